@@ -1,0 +1,7 @@
+namespace zalbeRex.Interfaces
+{
+  public interface ICompanySetting
+  {
+    TType GetCompanySetting<TType>(string key, TType defaultIfNotFound);
+  }
+}

@@ -1,0 +1,8 @@
+namespace PellaTra
+{
+    public enum ApplicationIdEnum
+    {
+        Unknown = 0,
+        PellaTra = 1,
+    }
+}

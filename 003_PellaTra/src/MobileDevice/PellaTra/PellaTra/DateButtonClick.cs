@@ -1,0 +1,7 @@
+using Android.Content;
+using Android.Widget;
+
+namespace PellaTra
+{
+    delegate void DateButtonClick(TimeItem TimeItem, Button Button);
+}

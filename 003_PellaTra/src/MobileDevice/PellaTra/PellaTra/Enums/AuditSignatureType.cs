@@ -1,0 +1,10 @@
+namespace PellaTra.Enums
+{
+    public enum AuditSignatureType
+    {
+        None,
+        People,
+        PeopleAndSite
+    }
+
+}

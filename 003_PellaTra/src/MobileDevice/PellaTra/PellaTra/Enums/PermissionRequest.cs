@@ -1,0 +1,7 @@
+namespace PellaTra.Enums
+{
+    public enum PermissionRequest
+    {
+        All
+    }
+}

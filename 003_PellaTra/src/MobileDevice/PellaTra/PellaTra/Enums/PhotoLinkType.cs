@@ -1,0 +1,8 @@
+namespace PellaTra.Enums
+{
+    public enum PhotoLinkType
+    {
+        Survey,
+        Audit
+    }
+}

@@ -1,0 +1,9 @@
+namespace PellaTra
+{
+    enum ExtraDataDataTypeEnum
+    {
+        Number = 0,
+        Text,
+        DecimalNumber
+    }
+}

@@ -1,0 +1,8 @@
+namespace PellaTra.Fragments
+{
+    public struct DecodeResult
+    {
+        public bool IsSuccess;
+        public string[] Payload;
+    }
+}

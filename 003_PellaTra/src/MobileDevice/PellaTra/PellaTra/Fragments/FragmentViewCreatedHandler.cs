@@ -1,0 +1,6 @@
+using System;
+
+namespace PellaTra.Fragments
+{
+    public delegate void FragmentViewCreatedHandler(object sender, EventArgs e);
+}

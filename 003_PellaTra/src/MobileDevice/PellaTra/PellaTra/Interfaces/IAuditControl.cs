@@ -1,0 +1,9 @@
+namespace PellaTra.Interfaces
+{
+    public interface IAuditControl
+    {
+        bool Validate();
+
+        void SetResponse(object response);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    public interface IAuditControlGetResponse
+    {
+        string GetResponse();
+    }
+}

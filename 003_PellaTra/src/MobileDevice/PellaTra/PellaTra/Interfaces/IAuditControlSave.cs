@@ -1,0 +1,9 @@
+using System;
+
+namespace PellaTra.Interfaces
+{
+    public interface IAuditControlSave
+    {
+        void Save(System.Guid responseId);
+    }
+}

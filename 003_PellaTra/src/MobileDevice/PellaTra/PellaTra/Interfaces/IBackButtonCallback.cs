@@ -1,0 +1,8 @@
+namespace PellaTra.Interfaces
+{
+    public interface IBackButtonCallback
+    {
+        bool OnShortBackPress();
+        bool OnLongBackPress(bool IsFirstFragment);
+    }
+}

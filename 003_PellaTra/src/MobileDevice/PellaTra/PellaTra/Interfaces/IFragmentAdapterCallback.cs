@@ -1,0 +1,9 @@
+using System;
+
+namespace PellaTra.Interfaces
+{
+    public interface IFragmentAdapterCallback
+    {
+        bool SelectFragmentType(Type TypeToSelect);
+    }
+}

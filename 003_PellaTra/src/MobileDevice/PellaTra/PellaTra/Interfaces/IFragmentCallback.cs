@@ -1,0 +1,8 @@
+namespace PellaTra.Interfaces
+{
+    public interface IFragmentCallback
+    {
+        void OnFocus();
+        void OnBlur();
+    }
+}

@@ -1,0 +1,9 @@
+using PellaTra.Logic;
+
+namespace PellaTra.Interfaces
+{
+    public interface IFragmentNfcCallback
+    {
+        void NfcTag(ScannedNfcTagData AlleriaNfcTag);
+    }
+}

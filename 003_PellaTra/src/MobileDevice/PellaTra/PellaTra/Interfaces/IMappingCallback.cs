@@ -1,0 +1,9 @@
+using BrataNor;
+
+namespace PellaTra.Interfaces
+{
+    public interface IMappingCallback
+    {
+        void SetDirections(DirectionsResponse Directions);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    public interface IOnBlur
+    {
+        void OnBlur();
+    }
+}

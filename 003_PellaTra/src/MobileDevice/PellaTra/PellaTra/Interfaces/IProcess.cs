@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    interface IProcess
+    {
+         void Process();
+    }
+}

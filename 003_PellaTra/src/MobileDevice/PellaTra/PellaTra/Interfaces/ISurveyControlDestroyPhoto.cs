@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    public interface ISurveyControlDestroyPhoto
+    {
+        void DeletePhoto();
+    }
+}

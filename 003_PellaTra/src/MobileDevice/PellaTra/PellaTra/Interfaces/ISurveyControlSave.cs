@@ -1,0 +1,8 @@
+namespace PellaTra.Interfaces
+{
+    public interface ISurveyControlSave
+    {
+        void Save(int responesId);
+    }
+
+}

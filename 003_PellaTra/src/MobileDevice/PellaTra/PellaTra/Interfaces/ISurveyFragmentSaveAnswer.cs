@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    public interface ISurveyFragmentSaveAnswer
+    {
+        void SaveAnswer(int timeId, long siteId);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PellaTra.Interfaces
+{
+    public interface ITitleProvider
+    {
+        string GetTitle(int Position);
+    }
+}

@@ -1,0 +1,8 @@
+namespace PellaTra.Interfaces
+{
+    public interface IViewPagerFixedLocker
+    {
+        void SetViewPagerLocked();
+        void SetViewPagerUnlocked();
+    }
+}

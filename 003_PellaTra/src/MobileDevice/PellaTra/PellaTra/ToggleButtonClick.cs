@@ -1,0 +1,6 @@
+using Android.Widget;
+
+namespace PellaTra
+{
+    delegate void ToggleButtonClick(TimeItem TimeItem, ToggleButton ToggleButton);
+}

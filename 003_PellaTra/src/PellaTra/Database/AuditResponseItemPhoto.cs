@@ -1,0 +1,23 @@
+using SQLite;
+using System;
+
+namespace PellaTra.Db
+{
+    [Preserve(AllMembers = true)]
+    [Table("AuditResponseItemPhoto")]
+    public class AuditResponseItemPhoto
+    {
+        [PrimaryKey, AutoIncrement]
+        public Guid AuditResponseItemPhotoId { get; set; }
+        public Guid AuditResponseItemId { get; set; }
+        public long RemoteAuditResponseItemId { get; set; }
+        public int AuditItemId { get; set; }
+        public string FullPath { get; set; }
+        public Guid Filename { get; set; }
+        public DateTime DateTaken { get; set; }
+        public Guid AuditResponseUniqueId { get; set; }
+        public bool IsInSync { get; set; }
+        public DateTime Created_At { get; set; }
+        public DateTime Updated_At { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Api.Monitor
+{
+    public class PushChannelData
+    {
+        public string channeluri { get; set; }
+    }
+}

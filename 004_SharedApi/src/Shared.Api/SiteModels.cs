@@ -1,0 +1,135 @@
+using System;
+
+namespace Shared.Api
+{
+    public class SiteData
+    {
+        public long id { get; set; }
+        public string siteuniqueid { get; set; }
+        public string referenceno { get; set; }
+        public double? latitude { get; set; }
+        public double? longitude { get; set; }
+        public string sitename { get; set; }
+        public string address1 { get; set; }
+        public string address2 { get; set; }
+        public string city { get; set; }
+        public string state { get; set; }
+        public string postcode { get; set; }
+        public string country { get; set; }
+        public string clientconditions { get; set; }
+        public string idnumber { get; set; }
+        public long rvno { get; set; }
+        public string contactnumber { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public bool ishidden { get; set; }
+        public string branchuniqueid { get; set; }
+        public string manageruniqueid { get; set; }
+        public string regionuniqueid { get; set; }
+        public long rvnoextra { get; set; }
+    }
+
+    public class AuditData
+    {
+        public int auditid { get; set; }
+        public string name { get; set; }
+        public int companylinkid { get; set; }
+        public long siteid { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public DateTime updatedat { get; set; }
+        public DateTime createdat { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class SurveyData
+    {
+        public long id { get; set; }
+        public string surveyname { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public bool ismandatory { get; set; }
+        public string startdate { get; set; }
+        public string enddate { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class AuditItemData
+    {
+        public int audititemid { get; set; }
+        public int auditid { get; set; }
+        public int companylinkid { get; set; }
+        public string groupname { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public string itemtext { get; set; }
+        public short minscore { get; set; }
+        public short maxscore { get; set; }
+        public bool isoptional { get; set; }
+        public bool isyesno { get; set; }
+        public bool isfreetext { get; set; }
+        public bool israg { get; set; }
+        public bool isphoto { get; set; }
+        public bool issignature { get; set; }
+        public DateTime updatedat { get; set; }
+        public DateTime createdat { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class SurveyItemPathData
+    {
+        public long id { get; set; }
+        public long surveyitemid { get; set; }
+        public long? nextitemid { get; set; }
+        public string answer { get; set; }
+        public bool isdeleted { get; set; }
+        public bool isendpoint { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class SurveyItemData
+    {
+        public long id { get; set; }
+        public long surveyid { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public string text { get; set; }
+        public short order { get; set; }
+        public short minscore { get; set; }
+        public short maxscore { get; set; }
+        public bool isoptional { get; set; }
+        public bool shownmonday { get; set; }
+        public bool showntuesday { get; set; }
+        public bool shownwednesday { get; set; }
+        public bool shownthursday { get; set; }
+        public bool shownfriday { get; set; }
+        public bool shownsaturday { get; set; }
+        public bool shownsunday { get; set; }
+        public bool isyesno { get; set; }
+        public bool isfreetext { get; set; }
+        public bool israg { get; set; }
+        public bool isphoto { get; set; }
+        public bool ismultiselect { get; set; }
+        public string multiselectoptions { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class SurveyItemResponseData
+    {
+        public long id { get; set; }
+        public long surveyitemid { get; set; }
+        public long peopleid { get; set; }
+        public long siteid { get; set; }
+        public long transactionid { get; set; }
+        public string score { get; set; }
+    }
+
+    public class SurveySiteLinkData
+    {
+        public long id { get; set; }
+        public long surveyid { get; set; }
+        public long siteid { get; set; }
+        public bool isdeleted { get; set; }
+        public long rvno { get; set; }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+
+namespace Shared.Api
+{
+    public class TimeData
+    {
+        public long id { get; set; }
+        public long peopleid { get; set; }
+        public string logindatetime { get; set; }
+        public string logoutdatetime { get; set; }
+        public string insiteuniqueid { get; set; }
+        public string insiteref { get; set; }
+        public string inunknownsitetype { get; set; }
+        public short intripaction { get; set; }
+        public string inlocation { get; set; }
+        public string inattributes { get; set; }
+        public string outsiteuniqueid { get; set; }
+        public string outsiteref { get; set; }
+        public string outunknownsitetype { get; set; }
+        public short outtripaction { get; set; }
+        public string outlocation { get; set; }
+        public string outattributes { get; set; }
+        public string workcodes { get; set; }
+        public long? matchedscheduleid { get; set; }
+        public long rvno { get; set; }
+        public bool isdeleted { get; set; }
+        public bool isautologgedout { get; set; }
+        public string uniqueid { get; set; }
+        public int autologouthours { get; set; }
+    }
+
+    public class TimeXData
+    {
+        public long id { get; set; }
+        public string datacode { get; set; }
+        public string datavalue { get; set; }
+        public short datainout { get; set; }
+        public long transactionid { get; set; }
+        public long extradataitemid { get; set; }
+        public long? extradatalistid { get; set; }
+        public long? excursionid { get; set; }
+        public long rvno { get; set; }
+    }
+
+    public class TimeXDefData
+    {
+        public long id { get; set; }
+        public string datalabel { get; set; }
+        public string dataprompt { get; set; }
+        public int dataorder { get; set; }
+        public int datatype { get; set; }
+        public bool showonlogin { get; set; }
+        public bool showonlogout { get; set; }
+        public bool showonexcursion { get; set; }
+        public int minvalue { get; set; }
+        public int maxvalue { get; set; }
+        public string siteuniqueid { get; set; }
+        public string peopleuniqueid { get; set; }
+        public bool listpromptforvalue { get; set; }
+        public string listprompttext { get; set; }
+        public bool isactive { get; set; }
+        public bool isdeleted { get; set; }
+        public string filteruniqueid { get; set; }
+        public string filtertype { get; set; }
+        public long rvno { get; set; }
+
+        public List<TimeXDefListData> list { get; set; }
+    }
+
+    public class TimeXDefListData
+    {
+        public long id { get; set; }
+        public int code { get; set; }
+        public string description { get; set; }
+        public long rvno { get; set; }
+    }
+}
