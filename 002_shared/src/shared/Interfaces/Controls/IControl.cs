@@ -1,0 +1,6 @@
+namespace zalbeRex.Interfaces.Controls
+{
+  public interface IControl
+  {
+  }
+}

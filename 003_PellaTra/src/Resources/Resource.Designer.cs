@@ -1,0 +1,8 @@
+namespace PellaTra {
+	public class Resource : global::_Microsoft.Android.Resource.Designer.Resource {
+		
+		public Resource ()
+		{
+		}
+	}
+}
