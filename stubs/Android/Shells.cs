@@ -16,7 +16,7 @@ namespace Android.OS
 namespace Android.App
 {
 	public partial class Application : Android.Content.ContextWrapper { }
-	public partial class Activity : Android.Content.ContextWrapper { }
+	public partial class Activity : Android.Views.ContextThemeWrapper { }
 	public sealed partial class PendingIntent : Java.Lang.Object { }
 }
 

@@ -33,7 +33,6 @@ namespace AndroidX.Fragment.App
 		public bool IsVisible => IsAdded && View != null && View.Parent != null && View.Visibility == ViewStates.Visible;
 		public bool UserVisibleHint { get; set; } = true;
 		public bool HasOptionsMenu { get; private set; }
-		public bool RetainInstance { get; set; }
 		public Fragment ParentFragment => Manager?.ParentFragment;
 		public FragmentManager FragmentManager => Manager;
 		public FragmentManager ParentFragmentManager => Manager;
@@ -42,15 +41,11 @@ namespace AndroidX.Fragment.App
 		public LayoutInflater LayoutInflater => new LayoutInflater(Activity, ChildFragmentManager);
 
 		public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.Exception("Fragment " + this + " not attached to an activity.");
-		public Context RequireContext() => RequireActivity();
-		public View RequireView() => View ?? throw new Java.Lang.Exception("Fragment " + this + " did not return a View from onCreateView()");
 		public string GetString(int resId) => Resources.GetString(resId);
 		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 		public string GetText(int resId) => Resources.GetText(resId);
 		public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
 		public void SetMenuVisibility(bool menuVisible) => MenuVisible = menuVisible;
-		public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
-		public void StartActivityForResult(Intent intent, int requestCode) => RequireActivity().StartActivityForResult(intent, requestCode);
 		public void RegisterForContextMenu(View view) => view.ContextMenuRegistered = true;
 
 		public virtual void OnAttach(Context context) { }
@@ -66,7 +61,6 @@ namespace AndroidX.Fragment.App
 		public virtual void OnDestroy() { }
 		public virtual void OnDetach() { }
 		public virtual void OnHiddenChanged(bool hidden) { }
-		public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 		public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
 		public virtual void OnPrepareOptionsMenu(IMenu menu) { }
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;

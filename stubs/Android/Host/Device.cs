@@ -64,7 +64,7 @@ namespace Android.Host
 			var permissionsFile = Path.Combine(DataDir, "permissions.txt");
 			granted = File.Exists(permissionsFile) ? new HashSet<string>(File.ReadAllLines(permissionsFile)) : new HashSet<string>();
 			Looper.MainLooper.Thread = Thread.CurrentThread;
-			while (Looper.MainLooper.TakeDue() != null) { }
+			Looper.MainLooper.Clear();
 			SharedPreferences.Reset();
 			ResourceTable.Load(appAssembly);
 			WatchHttp();

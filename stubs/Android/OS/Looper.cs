@@ -35,6 +35,11 @@ namespace Android.OS
 			}
 		}
 
+		internal void Clear()
+		{
+			lock (queue) queue.Clear();
+		}
+
 		internal Action TakeDue()
 		{
 			lock (queue)

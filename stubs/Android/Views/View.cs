@@ -55,6 +55,7 @@ namespace Android.Views
 			if (a["enabled"] is string en) enabled = en != "false";
 			if (a["tag"] is string tag) Tag = Host.ResourceTable.Text(tag);
 			if (a["focusable"] is string f) Focusable = f != "false";
+			if (a["clickable"] is string c) Clickable = c != "false";
 		}
 		protected View(IntPtr javaReference, JniHandleOwnership transfer) { }
 
@@ -194,8 +195,8 @@ namespace Android.Views
 			return true;
 		}
 
-		protected virtual Android.OS.IParcelable OnSaveInstanceState() => null;
-		protected virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
+		public virtual Android.OS.IParcelable OnSaveInstanceState() => null;
+		public virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
 		protected virtual void OnFinishInflate() { }
 		internal void FinishInflate() => OnFinishInflate();
 

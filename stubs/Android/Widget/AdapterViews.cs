@@ -248,6 +248,21 @@ namespace Android.Widget
 			}
 		}
 
+		public override Android.OS.IParcelable OnSaveInstanceState()
+		{
+			var state = new Android.OS.Bundle();
+			state.PutIntArray("expanded", expanded.ToArray());
+			return state;
+		}
+
+		public override void OnRestoreInstanceState(Android.OS.IParcelable state)
+		{
+			if (!(state is Android.OS.Bundle b) || b.GetIntArray("expanded") is not int[] groups) return;
+			expanded.Clear();
+			expanded.UnionWith(groups.Where(g => expandable != null && g < expandable.GroupCount));
+			Refresh();
+		}
+
 		public long GetExpandableListPosition(int flatListPosition) => flatListPosition >= 0 && flatListPosition < packed.Count ? packed[flatListPosition] : PackedPositionValueNull;
 		public int GetFlatListPosition(long packedPosition) => packed.IndexOf(packedPosition);
 		public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);

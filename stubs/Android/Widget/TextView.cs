@@ -23,6 +23,7 @@ namespace Android.Widget
 			if (a["maxLength"] is string max) filters = new IInputFilter[] { new InputFilterLengthFilter(int.Parse(max)) };
 			if (a["inputType"] is string it) InputType = ParseInputType(it);
 			if (a["hint"] is string hint) Hint = Host.ResourceTable.Text(hint);
+			if (a["imeOptions"] is string ime && Enum.TryParse<Android.Views.InputMethods.ImeAction>(ime.Replace("action", ""), true, out var action)) ImeOptions = action;
 			if (a["textAppearance"] is string ta) TextAppearance = Host.ResourceTable.ReferenceId(ta);
 			if (a["text"] is string t) text = Host.ResourceTable.Text(t);
 		}
