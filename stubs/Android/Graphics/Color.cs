@@ -40,7 +40,7 @@ namespace Android.Graphics
 	[Flags]
 	public enum PaintFlags { UnderlineText = 8 }
 
-	public enum Format { Opaque = -1, Rgba8888 = 1, Rgb565 = 4 }
+	public enum Format { Unknown = 0, Opaque = -1, Rgba8888 = 1, Rgb565 = 4 }
 
 	public enum ImageFormatType { Unknown = 0, Jpeg = 256 }
 

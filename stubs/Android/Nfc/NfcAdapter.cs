@@ -14,7 +14,6 @@ namespace Android.Nfc
 	{
 		public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
 		public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
-		public const string ExtraId = "android.nfc.extra.ID";
 		public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
 		public const string ExtraTag = "android.nfc.extra.TAG";
 
@@ -48,7 +47,6 @@ namespace Android.Nfc
 			var tag = Tag.Named(text);
 			var intent = new Intent(ActionTagDiscovered);
 			intent.PutExtra(ExtraTag, tag);
-			intent.PutExtra(ExtraId, tag.GetId());
 			intent.PutExtra(ExtraNdefMessages, new IParcelable[] { tag.Message });
 			new Handler(Looper.MainLooper).Post(() => current.PeriphNewIntent(intent));
 			return true;
