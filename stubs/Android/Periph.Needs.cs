@@ -1,17 +1,11 @@
-// Stand-in for Android.App.Activity and Android.Content.Intent (Mono.Android): what the device inputs need from the core part.
-namespace Android.App
-{
-	public partial class Activity
-	{
-		internal void PeriphNewIntent(Android.Content.Intent intent) => OnNewIntent(intent);
-	}
-}
+// Stand-in for Android.Content.Intent (Mono.Android): the parcelable-array extra an NFC intent carries, beside the core part's extras.
+using Android.OS;
 
 namespace Android.Content
 {
 	public partial class Intent
 	{
-		public Intent PutExtra(string name, Android.OS.IParcelable[] value) => Put(name, value);
-		public Android.OS.IParcelable[] GetParcelableArrayExtra(string name) => Get<Android.OS.IParcelable[]>(name, null);
+		public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
+		public IParcelable[] GetParcelableArrayExtra(string name) => Get<IParcelable[]>(name, null);
 	}
 }

@@ -1,19 +1,10 @@
-// Stand-in for AndroidX.Core.App.ActivityCompat and AndroidX.Core.Content.ContextCompat (Xamarin.AndroidX.Core): permission calls forwarded to the activity / context.
+// Stand-in for AndroidX.Core.App.ActivityCompat (Xamarin.AndroidX.Core): permission requests forwarded to the activity.
 using Android.App;
-using Android.Content;
 using Android.Content.PM;
-
-namespace AndroidX.Core.Content
-{
-	public class ContextCompat : Java.Lang.Object
-	{
-		public static Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
-	}
-}
 
 namespace AndroidX.Core.App
 {
-	public class ActivityCompat : AndroidX.Core.Content.ContextCompat
+	public class ActivityCompat : Java.Lang.Object
 	{
 		public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
 

@@ -19,6 +19,8 @@ namespace Android.Graphics
 
 		public int ToArgb() => argb;
 
+		public static implicit operator int(Color color) => color.argb;
+
 		public override string ToString() => "#" + argb.ToString("X8");
 	}
 

@@ -15,7 +15,7 @@ namespace Android.Host
 		public static bool Nfc(string text) => Android.Nfc.NfcAdapter.Present(CurrentActivity, text);
 
 		// A GPS fix.
-		public static void Gps(double lat, double lng) => ((LocationManager)SystemServices["location"]()).Fix(lat, lng);
+		public static void Gps(double lat, double lng) => ((LocationManager)GetSystemService("location")).Fix(lat, lng);
 
 		// A picture in front of the open camera.
 		public static bool Photo()
@@ -35,18 +35,15 @@ namespace Android.Host
 			return true;
 		}
 
-		// Registers the location, telephony and connectivity services (fresh ones on each call).
+		// Registers the location, telephony and connectivity services (fresh ones for each device start).
 #pragma warning disable CA2255
 		[ModuleInitializer]
 #pragma warning restore CA2255
 		internal static void RegisterPeriphServices()
 		{
-			var location = new LocationManager();
-			var phone = new TelephonyManager();
-			var connectivity = new ConnectivityManager();
-			SystemServices["location"] = () => location;
-			SystemServices["phone"] = () => phone;
-			SystemServices["connectivity"] = () => connectivity;
+			SystemServices["location"] = () => new LocationManager();
+			SystemServices["phone"] = () => new TelephonyManager();
+			SystemServices["connectivity"] = () => new ConnectivityManager();
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace Android.Nfc
 			var intent = new Intent(ActionTagDiscovered);
 			intent.PutExtra(ExtraTag, tag);
 			intent.PutExtra(ExtraNdefMessages, new IParcelable[] { tag.Message });
-			new Handler(Looper.MainLooper).Post(() => current.PeriphNewIntent(intent));
+			new Handler(Looper.MainLooper).Post(() => Android.Host.Device.NewIntent(current, intent));
 			return true;
 		}
 	}
