@@ -21,7 +21,6 @@ namespace Android.App
 	{
 		public static Context Context { get; internal set; }
 		public virtual void OnCreate() { }
-		public virtual void OnTerminate() { }
 	}
 
 	public partial class Activity
@@ -43,29 +42,24 @@ namespace Android.App
 		public Intent Intent { get; set; }
 		public Application Application => Device.App;
 		public bool IsFinishing { get; internal set; }
-		public bool IsDestroyed => State == LifeState.Destroyed;
 		public View CurrentFocus { get; internal set; }
 		public View ContentView { get; private set; }
-		public string Title { get; set; }
 		public Window Window => window ??= new Window(this);
 		public IWindowManager WindowManager => Android.Views.WindowManager.Instance;
 		public ComponentName ComponentName => new ComponentName(PackageName, GetType().FullName);
 		public virtual LayoutInflater LayoutInflater => inflater ??= new LayoutInflater(this);
 		public virtual MenuInflater MenuInflater => new MenuInflater(this);
 		public override Context ApplicationContext => Device.App;
-		public Activity Parent => null;
 
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
 		protected virtual void OnRestart() { }
 		protected virtual void OnResume() { }
-		protected virtual void OnPostResume() { }
 		protected virtual void OnPause() { }
 		protected virtual void OnStop() { }
 		protected virtual void OnDestroy() { }
 		protected virtual void OnNewIntent(Intent intent) { }
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-		protected virtual void OnSaveInstanceState(Bundle outState) { }
 		protected virtual Dialog OnCreateDialog(int id) => null;
 		protected virtual void OnPrepareDialog(int id, Dialog dialog) { }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
@@ -75,7 +69,6 @@ namespace Android.App
 		public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
 		public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-		public virtual void OnOptionsMenuClosed(IMenu menu) { }
 		public virtual bool DispatchTouchEvent(MotionEvent ev) => true;
 
 		public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
@@ -128,14 +121,10 @@ namespace Android.App
 			Device.Finish(this);
 		}
 
-		public void FinishAffinity() => Device.Activities.ToList().ForEach(a => a.Finish());
-
 		public bool RequestWindowFeature(WindowFeatures featureId) => true;
 		public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-		public void SetTitle(int titleId) => Title = GetString(titleId);
 
 		public void RegisterForContextMenu(View view) => view.ContextMenuRegistered = true;
-		public void UnregisterForContextMenu(View view) => view.ContextMenuRegistered = false;
 
 		internal void ShowContextMenu(View target, IContextMenuContextMenuInfo info)
 		{
@@ -152,13 +141,11 @@ namespace Android.App
 			Device.ShowMenu(this, menu, false);
 		}
 
-		public void CloseOptionsMenu() => Device.CloseMenu();
-		public void InvalidateOptionsMenu() { }
 
 		internal virtual bool DispatchCreateOptionsMenu(IMenu menu) => OnCreateOptionsMenu(menu);
 		internal virtual bool DispatchPrepareOptionsMenu(IMenu menu) => OnPrepareOptionsMenu(menu);
 		internal virtual bool DispatchOptionsItemSelected(IMenuItem item) => OnOptionsItemSelected(item);
-		internal virtual bool DispatchContextItemSelected(IMenuItem item) => OnContextItemSelected(item);
+		internal bool DispatchContextItemSelected(IMenuItem item) => OnContextItemSelected(item);
 
 		public void ShowDialog(int id)
 		{
@@ -170,16 +157,6 @@ namespace Android.App
 			}
 			OnPrepareDialog(id, dialog);
 			dialog.Show();
-		}
-
-		public void DismissDialog(int id)
-		{
-			if (managedDialogs.TryGetValue(id, out var dialog)) dialog.Dismiss();
-		}
-
-		public void RemoveDialog(int id)
-		{
-			if (managedDialogs.Remove(id, out var dialog) && dialog.IsShowing) dialog.Dismiss();
 		}
 
 		public void RequestPermissions(string[] permissions, int requestCode) => Device.RequestPermissions(this, permissions, requestCode);
@@ -211,7 +188,6 @@ namespace Android.App
 			OnResume();
 			State = LifeState.Resumed;
 			AfterResume();
-			OnPostResume();
 		}
 
 		internal void PerformPause()
@@ -254,13 +230,9 @@ namespace Android.App
 		public string Label { get; set; }
 		public string Icon { get; set; }
 		public string Theme { get; set; }
-		public string Name { get; set; }
 		public bool MainLauncher { get; set; }
-		public bool NoHistory { get; set; }
-		public bool Exported { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
 		public LaunchMode LaunchMode { get; set; }
-		public ScreenOrientation ScreenOrientation { get; set; }
 		public SoftInput WindowSoftInputMode { get; set; }
 	}
 
@@ -268,10 +240,6 @@ namespace Android.App
 	public sealed class ApplicationAttribute : Attribute
 	{
 		public string Label { get; set; }
-		public string Icon { get; set; }
-		public string Theme { get; set; }
-		public bool AllowBackup { get; set; }
-		public bool Debuggable { get; set; }
 	}
 
 	public class SearchableInfo : Java.Lang.Object

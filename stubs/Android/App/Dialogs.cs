@@ -15,19 +15,16 @@ namespace Android.App
 		public Context Context { get; }
 		public bool IsShowing { get; private set; }
 		public bool Cancelable { get; private set; } = true;
-		public View ContentView { get; private set; }
 		public string Title { get; set; }
 
 		public event EventHandler CancelEvent;
 		public event EventHandler DismissEvent;
-		public event EventHandler ShowEvent;
 
 		public virtual void Show()
 		{
 			if (IsShowing) return;
 			IsShowing = true;
 			Device.ShowDialog(this);
-			ShowEvent?.Invoke(this, EventArgs.Empty);
 		}
 
 		public virtual void Dismiss()
@@ -44,15 +41,7 @@ namespace Android.App
 			Dismiss();
 		}
 
-		public void Hide() => Dismiss();
 		public void SetCancelable(bool flag) => Cancelable = flag;
-		public void SetCanceledOnTouchOutside(bool cancel) { }
-		public void SetTitle(string title) => Title = title;
-		public void SetTitle(int titleId) => Title = Context.GetString(titleId);
-		public void SetContentView(View view) => ContentView = view;
-		public void SetContentView(int layoutResID) => ContentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
-		public View FindViewById(int id) => ContentView?.FindViewById(id);
-		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
 		// What a user can press on this dialog: buttons, list items.
 		public virtual IReadOnlyList<string> Choices => new string[0];
@@ -123,8 +112,6 @@ namespace Android.App
 			private EventHandler<DialogClickEventArgs> onPositive, onNegative, onNeutral, onItem;
 			private string[] items;
 			private bool cancelable = true;
-			private EventHandler onCancel;
-			private View view;
 
 			public Builder(Context context) => this.context = context;
 
@@ -133,10 +120,7 @@ namespace Android.App
 			public Builder SetTitle(int titleId) => SetTitle(S(titleId));
 			public Builder SetMessage(string message) { this.message = message; return this; }
 			public Builder SetMessage(int messageId) => SetMessage(S(messageId));
-			public Builder SetIcon(int iconId) => this;
 			public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-			public Builder SetView(View view) { this.view = view; return this; }
-			public Builder SetOnCancelListener(EventHandler handler) { onCancel = handler; return this; }
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { positive = text; onPositive = handler; return this; }
 			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(S(textId), handler);
 			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { negative = text; onNegative = handler; return this; }
@@ -144,7 +128,6 @@ namespace Android.App
 			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { neutral = text; onNeutral = handler; return this; }
 			public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(S(textId), handler);
 			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; onItem = handler; return this; }
-			public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(context.Resources.GetStringArray(itemsId), handler);
 
 			public AlertDialog Create()
 			{
@@ -153,8 +136,6 @@ namespace Android.App
 				if (negative != null) d.SetButton((int)DialogButtonType.Negative, negative, onNegative);
 				if (neutral != null) d.SetButton((int)DialogButtonType.Neutral, neutral, onNeutral);
 				d.SetCancelable(cancelable);
-				if (view != null) d.SetContentView(view);
-				if (onCancel != null) d.CancelEvent += onCancel;
 				return d;
 			}
 
@@ -172,11 +153,7 @@ namespace Android.App
 		public ProgressDialog(Context context) : base(context) { }
 
 		public bool Indeterminate { get; set; } = true;
-		public int Progress { get; set; }
-		public int Max { get; set; } = 100;
-		public void SetProgressStyle(ProgressDialogStyle style) { }
 
-		public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, false, false);
 		public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
 		{
 			var d = new ProgressDialog(context) { Title = title, Indeterminate = indeterminate };
@@ -185,12 +162,6 @@ namespace Android.App
 			d.Show();
 			return d;
 		}
-	}
-
-	public enum ProgressDialogStyle
-	{
-		Spinner = 0,
-		Horizontal = 1
 	}
 
 	public class DatePickerDialog : AlertDialog
@@ -207,7 +178,6 @@ namespace Android.App
 
 		// The date currently on the picker; the host sets it before pressing OK.
 		public DateTime Date { get; set; }
-		public void UpdateDate(int year, int month, int dayOfMonth) => Date = new DateTime(year, month + 1, dayOfMonth);
 
 		internal override void ClickButton(int which)
 		{
@@ -245,7 +215,6 @@ namespace Android.App
 
 		// The time currently on the picker; the host sets it before pressing OK.
 		public TimeSpan Time { get; set; }
-		public void UpdateTime(int hourOfDay, int minute) => Time = new TimeSpan(hourOfDay, minute, 0);
 
 		internal override void ClickButton(int which)
 		{

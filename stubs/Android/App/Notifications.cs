@@ -8,40 +8,24 @@ namespace Android.App
 	[Flags]
 	public enum NotificationFlags
 	{
-		ShowLights = 1,
 		OngoingEvent = 2,
-		Insistent = 4,
-		OnlyAlertOnce = 8,
-		AutoCancel = 16,
-		NoClear = 32
+		AutoCancel = 16
 	}
 
 	public enum NotificationImportance
 	{
-		None = 0,
-		Min = 1,
-		Low = 2,
-		Default = 3,
-		High = 4,
-		Max = 5
+		Default = 3
 	}
 
 	public enum NotificationVisibility
 	{
-		Secret = -1,
-		Private = 0,
-		Public = 1
+		Private = 0
 	}
 
 	[Flags]
 	public enum PendingIntentFlags
 	{
-		OneShot = 0x40000000,
-		NoCreate = 0x20000000,
-		CancelCurrent = 0x10000000,
-		UpdateCurrent = 0x08000000,
-		Immutable = 0x04000000,
-		Mutable = 0x02000000
+		UpdateCurrent = 0x08000000
 	}
 
 	public class Notification : Java.Lang.Object
@@ -71,7 +55,6 @@ namespace Android.App
 		public string Id { get; }
 		public string Name { get; }
 		public NotificationImportance Importance { get; }
-		public string Description { get; set; }
 		public NotificationVisibility LockscreenVisibility { get; set; }
 	}
 
@@ -80,7 +63,6 @@ namespace Android.App
 		public void CreateNotificationChannel(NotificationChannel channel) { }
 		public void Notify(int id, Notification notification) => Device.Notify(id, notification);
 		public void Cancel(int id) => Device.CancelNotification(id);
-		public void CancelAll() => Device.CancelNotification(null);
 	}
 
 	public sealed partial class PendingIntent
@@ -91,9 +73,5 @@ namespace Android.App
 
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, int flags) => new PendingIntent(intent);
-		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
-
-		// What the system does when the pending intent fires (a tapped notification, a dispatched tag).
-		public void Send() => Device.StartActivity(Application.Context, Intent, -1);
 	}
 }

@@ -23,11 +23,6 @@ namespace Android.Content
 		public const string NotificationService = "notification";
 		public const string SearchService = "search";
 		public const string TelephonyService = "phone";
-		public const string WindowService = "window";
-		public const string VibratorService = "vibrator";
-		public const string AudioService = "audio";
-		public const string NfcService = "nfc";
-		public const string PowerService = "power";
 
 		public virtual Context ApplicationContext => Android.App.Application.Context;
 		public virtual ApplicationInfo ApplicationInfo => new ApplicationInfo { DataDir = Device.DataDir, PackageName = PackageName };
@@ -38,13 +33,9 @@ namespace Android.Content
 		public virtual Java.IO.File FilesDir => Device.Folder("files");
 		public virtual Java.IO.File CacheDir => Device.Folder("cache");
 		public virtual Java.IO.File GetExternalFilesDir(string type) => Device.Folder(type == null ? "external/files" : "external/files/" + type);
-		public virtual Java.IO.File GetDir(string name, FileCreationMode mode) => Device.Folder("app_" + name);
-		public virtual Java.IO.File GetDatabasePath(string name) => new Java.IO.File(Device.Folder("databases"), name);
 
 		public string GetString(int resId) => Resources.GetString(resId);
-		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 		public string GetText(int resId) => Resources.GetText(resId);
-		public Java.Lang.ICharSequence GetTextFormatted(int resId) => new Java.Lang.String(Resources.GetText(resId));
 
 		public virtual Java.Lang.Object GetSystemService(string name) => Device.GetSystemService(name);
 		public virtual void StartActivity(Intent intent) => Device.StartActivity(this, intent, -1);
@@ -59,8 +50,7 @@ namespace Android.Content
 	public partial class ContextWrapper
 	{
 		public ContextWrapper() { }
-		public ContextWrapper(Context baseContext) => BaseContext = baseContext;
-		public Context BaseContext { get; private set; }
+		public ContextWrapper(Context baseContext) { }
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -72,9 +62,7 @@ namespace Android.Content
 	public sealed class BroadcastReceiverAttribute : Attribute
 	{
 		public string Name { get; set; }
-		public string Label { get; set; }
 		public string Permission { get; set; }
-		public bool Enabled { get; set; } = true;
 		public bool Exported { get; set; }
 	}
 
@@ -92,15 +80,13 @@ namespace Android.Content
 
 	public class ClipData : Java.Lang.Object
 	{
-		public string Label { get; private set; }
 		public string Text { get; private set; }
-		public static ClipData NewPlainText(string label, string text) => new ClipData { Label = label, Text = text };
+		public static ClipData NewPlainText(string label, string text) => new ClipData { Text = text };
 	}
 
 	public class ClipboardManager : Java.Lang.Object
 	{
 		public ClipData PrimaryClip { get; set; }
-		public bool HasPrimaryClip => PrimaryClip != null;
 	}
 
 	public interface IDialogInterface

@@ -28,10 +28,6 @@ namespace Android.Content
 		public const string ActionCall = "android.intent.action.CALL";
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionPick = "android.intent.action.PICK";
-		public const string ActionSend = "android.intent.action.SEND";
-		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
-		public const string CategoryDefault = "android.intent.category.DEFAULT";
 
 		private Bundle extras;
 
@@ -46,7 +42,6 @@ namespace Android.Content
 			Type = other.Type;
 			Flags = other.Flags;
 			ComponentType = other.ComponentType;
-			Categories.AddRange(other.Categories);
 			if (other.extras != null) extras = new Bundle(other.extras);
 		}
 
@@ -55,17 +50,13 @@ namespace Android.Content
 		public string Type { get; set; }
 		public ActivityFlags Flags { get; set; }
 		public Type ComponentType { get; set; }
-		public ComponentName Component => ComponentType == null ? null : new ComponentName(Android.Host.Device.PackageName, ComponentType.FullName);
-		public List<string> Categories { get; } = new List<string>();
 		public Bundle Extras => extras == null ? null : new Bundle(extras);
 
 		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent SetType(string type) { Type = type; return this; }
-		public Intent SetClass(Context packageContext, Type type) { ComponentType = type; return this; }
 		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-		public Intent AddCategory(string category) { Categories.Add(category); return this; }
 
 		private Intent Put(string name, object value)
 		{
@@ -80,28 +71,14 @@ namespace Android.Content
 		public Intent PutExtra(string name, long value) => Put(name, value);
 		public Intent PutExtra(string name, bool value) => Put(name, value);
 		public Intent PutExtra(string name, double value) => Put(name, value);
-		public Intent PutExtra(string name, float value) => Put(name, value);
-		public Intent PutExtra(string name, string[] value) => Put(name, value);
-		public Intent PutExtra(string name, int[] value) => Put(name, value);
 		public Intent PutExtra(string name, IParcelable value) => Put(name, value);
-		public Intent PutExtra(string name, Bundle value) => Put(name, value);
-		public Intent PutExtras(Bundle bundle)
-		{
-			(extras ??= new Bundle()).PutAll(bundle);
-			return this;
-		}
-		public void RemoveExtra(string name) => extras?.Remove(name);
 		public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 
 		public string GetStringExtra(string name) => extras?.GetRaw(name)?.ToString();
 		public int GetIntExtra(string name, int defaultValue) => Get(name, defaultValue);
 		public long GetLongExtra(string name, long defaultValue) => extras?.GetRaw(name) is int i ? i : Get(name, defaultValue);
 		public bool GetBooleanExtra(string name, bool defaultValue) => Get(name, defaultValue);
-		public double GetDoubleExtra(string name, double defaultValue) => extras?.GetRaw(name) is float f ? f : Get(name, defaultValue);
-		public float GetFloatExtra(string name, float defaultValue) => Get(name, defaultValue);
-		public string[] GetStringArrayExtra(string name) => Get<string[]>(name, null);
-		public int[] GetIntArrayExtra(string name) => Get<int[]>(name, null);
-		public Bundle GetBundleExtra(string name) => Get<Bundle>(name, null);
+		public double GetDoubleExtra(string name, double defaultValue) => Get(name, defaultValue);
 		public Java.Lang.Object GetParcelableExtra(string name) => Get<Java.Lang.Object>(name, null);
 	}
 
@@ -111,9 +88,7 @@ namespace Android.Content
 		public IntentFilter(string action) => AddAction(action);
 
 		public List<string> Actions { get; } = new List<string>();
-		public int Priority { get; set; }
 		public void AddAction(string action) => Actions.Add(action);
 		public bool HasAction(string action) => Actions.Contains(action);
-		public void AddCategory(string category) { }
 	}
 }

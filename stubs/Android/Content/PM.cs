@@ -33,13 +33,6 @@ namespace Android.Content.PM
 		SingleInstance = 3
 	}
 
-	public enum ScreenOrientation
-	{
-		Unspecified = -1,
-		Landscape = 0,
-		Portrait = 1
-	}
-
 	[Flags]
 	public enum PackageInfoFlags
 	{

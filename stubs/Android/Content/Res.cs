@@ -15,17 +15,9 @@ namespace Android.Content.Res
 		SizeMask = 15
 	}
 
-	public enum Orientation
-	{
-		Undefined = 0,
-		Portrait = 1,
-		Landscape = 2
-	}
-
 	public class Configuration : Java.Lang.Object
 	{
 		public ScreenLayout ScreenLayout { get; set; } = ScreenLayout.SizeNormal;
-		public Orientation Orientation { get; set; } = Orientation.Portrait;
 	}
 
 	public class Resources : Java.Lang.Object
@@ -41,9 +33,7 @@ namespace Android.Content.Res
 		public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
 
 		public string GetString(int id) => ResourceTable.String(id);
-		public string GetString(int id, params Java.Lang.Object[] formatArgs) => ResourceTable.Format(GetString(id), formatArgs);
 		public string GetText(int id) => GetString(id);
-		public Java.Lang.ICharSequence GetTextFormatted(int id) => new Java.Lang.String(GetString(id));
 
 		public string[] GetStringArray(int id)
 		{
@@ -59,7 +49,5 @@ namespace Android.Content.Res
 
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
 		public string GetResourceEntryName(int id) => ResourceTable.EntryName(id)?.Replace("android:", "") ?? throw new NotFoundException("Unable to find resource ID #0x" + id.ToString("x"));
-		public string GetResourceName(int id) => Device.PackageName + ":" + (ResourceTable.Name(id)?.ToLowerInvariant() ?? throw new NotFoundException("Unable to find resource ID #0x" + id.ToString("x")));
-		public int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.Id(defType, name);
 	}
 }

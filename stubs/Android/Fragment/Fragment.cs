@@ -28,21 +28,15 @@ namespace AndroidX.Fragment.App
 		public int Id => ContainerId;
 		public string Tag => FragmentTag;
 		public bool IsAdded => Manager != null && !Detached;
-		public bool IsDetached => Detached;
-		public bool IsResumed => State == FragmentManager.Resumed;
 		public bool IsVisible => IsAdded && View != null && View.Parent != null && View.Visibility == ViewStates.Visible;
 		public bool UserVisibleHint { get; set; } = true;
 		public bool HasOptionsMenu { get; private set; }
-		public Fragment ParentFragment => Manager?.ParentFragment;
-		public FragmentManager FragmentManager => Manager;
-		public FragmentManager ParentFragmentManager => Manager;
 		public FragmentManager ChildFragmentManager => ChildManager ??= new FragmentManager(null, this);
 		public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
 		public LayoutInflater LayoutInflater => new LayoutInflater(Activity, ChildFragmentManager);
 
 		public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.Exception("Fragment " + this + " not attached to an activity.");
 		public string GetString(int resId) => Resources.GetString(resId);
-		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 		public string GetText(int resId) => Resources.GetText(resId);
 		public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
 		public void SetMenuVisibility(bool menuVisible) => MenuVisible = menuVisible;
@@ -60,12 +54,9 @@ namespace AndroidX.Fragment.App
 		public virtual void OnDestroyView() { }
 		public virtual void OnDestroy() { }
 		public virtual void OnDetach() { }
-		public virtual void OnHiddenChanged(bool hidden) { }
 		public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
 		public virtual void OnPrepareOptionsMenu(IMenu menu) { }
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-		public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
-		public virtual bool OnContextItemSelected(IMenuItem item) => false;
 
 		internal void SetView(View view) => View = view;
 		public override string ToString() => GetType().Name + "{" + (FragmentTag ?? Android.Host.ResourceTable.EntryName(ContainerId) ?? "") + "}";
@@ -100,7 +91,6 @@ namespace AndroidX.Fragment.App
 		}
 
 		internal override bool DispatchOptionsItemSelected(IMenuItem item) => OnOptionsItemSelected(item) || SupportFragmentManager.MenuFragments().Any(f => f.OnOptionsItemSelected(item));
-		internal override bool DispatchContextItemSelected(IMenuItem item) => OnContextItemSelected(item) || SupportFragmentManager.AllFragments().Any(f => f.OnContextItemSelected(item));
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -124,13 +114,6 @@ namespace AndroidX.Fragment.App
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 		public Fragment FindFragmentById(int id) => Active.LastOrDefault(f => f.Id == id && !f.Detached) ?? Active.LastOrDefault(f => f.Id == id);
 		public Fragment FindFragmentByTag(string tag) => tag == null ? null : Active.LastOrDefault(f => f.Tag == tag);
-		public bool ExecutePendingTransactions()
-		{
-			Android.Host.Device.Pump();
-			return true;
-		}
-
-		internal IEnumerable<Fragment> AllFragments() => Fragments.SelectMany(f => new[] { f }.Concat(f.ChildManager?.AllFragments() ?? Enumerable.Empty<Fragment>())).ToList();
 		internal IEnumerable<Fragment> MenuFragments() => Fragments.Where(f => f.State >= Created && f.MenuVisible).SelectMany(f => (f.HasOptionsMenu ? new[] { f } : new Fragment[0]).Concat(f.ChildManager?.MenuFragments() ?? Enumerable.Empty<Fragment>())).ToList();
 
 		internal void Dispatch(int newState)
@@ -259,7 +242,6 @@ namespace AndroidX.Fragment.App
 			return this;
 		}
 
-		public FragmentTransaction Add(Fragment fragment, string tag) => Op(() => manager.Add(fragment, 0, tag));
 		public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
 		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op(() => manager.Add(fragment, containerViewId, tag));
 		public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
@@ -271,11 +253,6 @@ namespace AndroidX.Fragment.App
 		public FragmentTransaction Remove(Fragment fragment) => Op(() => manager.Remove(fragment));
 		public FragmentTransaction Detach(Fragment fragment) => Op(() => manager.Detach(fragment));
 		public FragmentTransaction Attach(Fragment fragment) => Op(() => manager.Attach(fragment));
-		public FragmentTransaction Show(Fragment fragment) => Op(() => { if (fragment.View != null) fragment.View.Visibility = ViewStates.Visible; fragment.OnHiddenChanged(false); });
-		public FragmentTransaction Hide(Fragment fragment) => Op(() => { if (fragment.View != null) fragment.View.Visibility = ViewStates.Gone; fragment.OnHiddenChanged(true); });
-		public FragmentTransaction SetTransition(int transit) => this;
-		public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-		public bool IsEmpty => ops.Count == 0;
 
 		public int Commit()
 		{

@@ -205,7 +205,7 @@ namespace Android.Host
 			activity.Intent = intent;
 			activity.RequestCode = requestCode;
 			activity.ResultTo = requestCode >= 0 ? caller : null;
-			activity.NoHistory = intent.Flags.HasFlag(ActivityFlags.NoHistory) || attr?.NoHistory == true;
+			activity.NoHistory = intent.Flags.HasFlag(ActivityFlags.NoHistory);
 			if (top?.State == Activity.LifeState.Resumed) top.PerformPause();
 			Stack.Add(activity);
 			activity.PerformCreate(null);
@@ -340,9 +340,9 @@ namespace Android.Host
 			}
 		}
 
-		internal static void CancelNotification(int? id)
+		internal static void CancelNotification(int id)
 		{
-			lock (Posted) Posted.RemoveAll(n => id == null || n.Id == id);
+			lock (Posted) Posted.RemoveAll(n => n.Id == id);
 		}
 
 		internal static void ShowMenu(Activity owner, IMenu menu, bool isContext)
@@ -354,7 +354,6 @@ namespace Android.Host
 
 		internal static void CloseMenu()
 		{
-			if (OpenMenu != null && !menuIsContext) menuOwner?.OnOptionsMenuClosed(OpenMenu);
 			OpenMenu = null;
 			menuOwner = null;
 		}
@@ -377,11 +376,6 @@ namespace Android.Host
 			if (item == null || !item.IsEnabled) return false;
 			var owner = menuOwner;
 			var context = menuIsContext;
-			if (item.HasSubMenu)
-			{
-				OpenMenu = item.SubMenu;
-				return true;
-			}
 			CloseMenu();
 			if (context) owner.DispatchContextItemSelected(item);
 			else owner.DispatchOptionsItemSelected(item);
@@ -406,7 +400,6 @@ namespace Android.Host
 					Context.NotificationService => new NotificationManager(),
 					Context.ClipboardService => new ClipboardManager(),
 					Context.InputMethodService => new Views.InputMethods.InputMethodManager(),
-					Context.WindowService => Views.WindowManager.Instance,
 					Context.SearchService => new SearchManager(),
 					_ => null
 				};

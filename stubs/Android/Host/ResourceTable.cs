@@ -150,33 +150,5 @@ namespace Android.Host
 			return sb.ToString();
 		}
 
-		// Java format ("%1$s", "%d", "%.2f", "%%") applied with .NET formatting.
-		internal static string Format(string format, object[] args)
-		{
-			var next = 0;
-			return Regex.Replace(format, @"%(?:(\d+)\$)?([-#+ 0,(]*)(\d+)?(?:\.(\d+))?([a-zA-Z%])", m =>
-			{
-				var conv = m.Groups[5].Value;
-				if (conv == "%") return "%";
-				if (conv == "n") return "\n";
-				var index = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++;
-				var arg = index < args.Length ? args[index] : null;
-				if (arg is Java.Lang.Object.Boxed b) arg = b.Value;
-				var ci = System.Globalization.CultureInfo.InvariantCulture;
-				var text = conv switch
-				{
-					"d" => Convert.ToInt64(arg).ToString(m.Groups[2].Value.Contains(",") ? "N0" : "D", ci),
-					"f" => Convert.ToDouble(arg).ToString("F" + (m.Groups[4].Success ? m.Groups[4].Value : "6"), ci),
-					"x" => Convert.ToInt64(arg).ToString("x"),
-					_ => Convert.ToString(arg, ci) ?? "null"
-				};
-				if (m.Groups[3].Success)
-				{
-					var width = int.Parse(m.Groups[3].Value);
-					text = m.Groups[2].Value.Contains("-") ? text.PadRight(width) : text.PadLeft(width, m.Groups[2].Value.Contains("0") ? '0' : ' ');
-				}
-				return text;
-			});
-		}
 	}
 }

@@ -86,25 +86,9 @@ namespace Android.OS
 		public void RemoveCallbacks(Action action) => looper.Remove(action);
 	}
 
-	public static class SystemClock
-	{
-		public static long ElapsedRealtime() => Looper.Now;
-		public static long UptimeMillis() => Looper.Now;
-	}
-
-	public enum AsyncTaskStatus
-	{
-		Pending,
-		Running,
-		Finished
-	}
-
 	public abstract class AsyncTask : Java.Lang.Object
 	{
-		private volatile bool cancelled;
-		public AsyncTaskStatus GetStatus() => status;
-		private volatile AsyncTaskStatus status = AsyncTaskStatus.Pending;
-		public bool IsCancelled => cancelled;
+		private bool started;
 
 		protected abstract Java.Lang.Object DoInBackground(params Java.Lang.Object[] @params);
 		protected virtual void OnPreExecute() { }
@@ -113,8 +97,8 @@ namespace Android.OS
 
 		public AsyncTask Execute(params Java.Lang.Object[] @params)
 		{
-			if (status != AsyncTaskStatus.Pending) throw new InvalidOperationException("Cannot execute task: the task is already running or has finished.");
-			status = AsyncTaskStatus.Running;
+			if (started) throw new InvalidOperationException("Cannot execute task: the task is already running or has finished.");
+			started = true;
 			OnPreExecute();
 			var thread = new System.Threading.Thread(() =>
 			{
@@ -125,24 +109,12 @@ namespace Android.OS
 				}
 				finally
 				{
-					Looper.MainLooper.Enqueue(() =>
-					{
-						status = AsyncTaskStatus.Finished;
-						if (cancelled) OnCancelled();
-						else OnPostExecute(result);
-					});
+					Looper.MainLooper.Enqueue(() => OnPostExecute(result));
 				}
 			}) { IsBackground = true, Name = GetType().Name };
 			Android.Host.Device.Track(thread);
 			thread.Start();
 			return this;
-		}
-
-		public bool Cancel(bool mayInterruptIfRunning)
-		{
-			if (status == AsyncTaskStatus.Finished) return false;
-			cancelled = true;
-			return true;
 		}
 	}
 }

@@ -18,9 +18,6 @@ namespace Android.Preferences
 	public class Preference : Java.Lang.Object
 	{
 		public string Key { get; set; }
-		public string Title { get; set; }
-		public string Summary { get; set; }
-		public bool Enabled { get; set; } = true;
 		public event EventHandler<PreferenceChangeEventArgs> PreferenceChange;
 
 		// Asks the listeners; true if the new value is to be kept.
@@ -63,10 +60,6 @@ namespace Android.Preferences
 	{
 	}
 
-	public class SwitchPreference : TwoStatePreference
-	{
-	}
-
 	public class PreferenceActivity : Android.App.ListActivity
 	{
 		private readonly List<Preference> preferences = new List<Preference>();
@@ -94,12 +87,8 @@ namespace Android.Preferences
 					Add(e);
 					continue;
 				}
-				if (!e.Name.LocalName.EndsWith("CheckBoxPreference") && !e.Name.LocalName.EndsWith("SwitchPreference")) continue;
-				var pref = e.Name.LocalName.EndsWith("SwitchPreference") ? (TwoStatePreference)new SwitchPreference() : new CheckBoxPreference();
-				pref.Key = A("key");
-				pref.Title = title;
-				pref.Summary = ResourceTable.Text(A("summary"));
-				pref.Default = A("defaultValue") == "true";
+				if (!e.Name.LocalName.EndsWith("CheckBoxPreference")) continue;
+				var pref = new CheckBoxPreference { Key = A("key"), Default = A("defaultValue") == "true" };
 				preferences.Add(pref);
 				var box = new CheckBox(this) { Id = ResourceTable.DynamicId(pref.Key), Text = title, Checked = pref.Checked, Tag = pref.Key };
 				box.CheckedChange += (s, args) =>

@@ -12,27 +12,14 @@ namespace Android.Text
 		ClassText = 1,
 		ClassNumber = 2,
 		ClassPhone = 3,
-		ClassDatetime = 4,
 		NumberFlagSigned = 4096,
 		NumberFlagDecimal = 8192,
-		NumberVariationPassword = 16,
-		TextFlagCapCharacters = 4096,
-		TextFlagCapWords = 8192,
-		TextFlagCapSentences = 16384,
-		TextFlagAutoCorrect = 32768,
-		TextFlagMultiLine = 131072,
-		TextFlagNoSuggestions = 524288,
-		TextVariationEmailAddress = 32,
-		TextVariationPassword = 128,
-		TextVariationVisiblePassword = 144
+		TextFlagMultiLine = 131072
 	}
 
 	public enum SpanTypes
 	{
-		InclusiveExclusive = 17,
-		InclusiveInclusive = 18,
-		ExclusiveExclusive = 33,
-		ExclusiveInclusive = 34
+		ExclusiveExclusive = 33
 	}
 
 	public interface ISpanned : Java.Lang.ICharSequence
@@ -72,7 +59,6 @@ namespace Android.Text
 		internal readonly List<(Java.Lang.Object What, int Start, int End)> Spans = new List<(Java.Lang.Object, int, int)>();
 
 		public SpannableStringBuilder() { }
-		public SpannableStringBuilder(string text) => this.text.Append(text);
 
 		public SpannableStringBuilder Append(string value)
 		{
@@ -100,15 +86,10 @@ namespace Android.Text
 
 	public class TextUtils : Java.Lang.Object
 	{
-		public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
-
 		public sealed class TruncateAt : Java.Lang.Object
 		{
 			private TruncateAt() { }
-			public static TruncateAt Start { get; } = new TruncateAt();
-			public static TruncateAt Middle { get; } = new TruncateAt();
 			public static TruncateAt End { get; } = new TruncateAt();
-			public static TruncateAt Marquee { get; } = new TruncateAt();
 		}
 	}
 

@@ -29,7 +29,6 @@ namespace AndroidX.ViewPager.Widget
 		public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
 		public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
 		public string GetPageTitle(int position) => GetPageTitleFormatted(position)?.ToString();
-		public virtual float GetPageWidth(int position) => 1f;
 		public virtual void NotifyDataSetChanged() => observers.ToList().ForEach(o => o.OnChanged());
 		public virtual void RegisterDataSetObserver(DataSetObserver observer) => observers.Add(observer);
 		public virtual void UnregisterDataSetObserver(DataSetObserver observer) => observers.Remove(observer);
@@ -110,9 +109,16 @@ namespace AndroidX.ViewPager.Widget
 		public Java.Lang.Object GetPageObject(int position) => items.FirstOrDefault(i => i.Position == position).Object;
 
 		public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
-		public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
-		public void ClearOnPageChangeListeners() => listeners.Clear();
-		public void SetOnPageChangeListener(IOnPageChangeListener listener) => AddOnPageChangeListener(listener);
+
+		// A user's swipe to a page: goes through OnTouchEvent (a pager subclass may refuse it), then SetCurrentItem.
+		public bool Swipe(int position)
+		{
+			if (!OnTouchEvent(new MotionEvent(MotionEventActions.Down, 0, 0))) return false;
+			SetCurrentItem(position, true);
+			return true;
+		}
+
+		public override bool OnTouchEvent(MotionEvent e) => true;
 
 		public void SetCurrentItem(int item, bool smoothScroll)
 		{
@@ -189,8 +195,15 @@ namespace AndroidX.ViewPager.Widget
 		public IReadOnlyList<string> Titles => Pager?.Adapter == null ? new string[0] : Enumerable.Range(0, Pager.Adapter.Count).Select(i => Pager.Adapter.GetPageTitle(i)).ToList();
 		public int SelectedIndex => Pager?.CurrentItem ?? -1;
 
-		// A tap on a tab.
-		public void SelectTab(int position) => Pager?.SetCurrentItem(position, true);
+		// A tap on a tab: goes through OnTouchEvent (a strip subclass may refuse it), then the pager's SetCurrentItem.
+		public bool SelectTab(int position)
+		{
+			if (Pager == null || !OnTouchEvent(new MotionEvent(MotionEventActions.Down, 0, 0))) return false;
+			Pager.SetCurrentItem(position, true);
+			return true;
+		}
+
+		public override bool OnTouchEvent(MotionEvent e) => true;
 	}
 
 	public class PagerTabStrip : PagerTitleStrip
@@ -198,10 +211,6 @@ namespace AndroidX.ViewPager.Widget
 		public PagerTabStrip(Context context) : base(context) { }
 		public PagerTabStrip(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		protected PagerTabStrip(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-		public bool DrawFullUnderline { get; set; }
-		public Android.Graphics.Color TabIndicatorColor { get; set; }
-		public void SetTabIndicatorColorResource(int resId) { }
 	}
 }
 

@@ -3,29 +3,18 @@ namespace Android.Views
 {
 	public enum Keycode
 	{
-		Unknown = 0,
-		Home = 3,
-		Back = 4,
-		Call = 5,
-		Enter = 66,
-		Del = 67,
-		Menu = 82,
-		Search = 84
+		Back = 4
 	}
 
 	public enum KeyEventActions
 	{
 		Down = 0,
-		Up = 1,
-		Multiple = 2
+		Up = 1
 	}
 
 	public enum MotionEventActions
 	{
-		Down = 0,
-		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Down = 0
 	}
 
 	public abstract class InputEvent : Java.Lang.Object, Android.OS.IParcelable

@@ -18,18 +18,7 @@ namespace Android.Views
 	[Flags]
 	public enum GravityFlags
 	{
-		NoGravity = 0,
-		Left = 3,
-		Right = 5,
-		Top = 48,
-		Bottom = 80,
-		CenterVertical = 16,
-		CenterHorizontal = 1,
-		Center = 17,
-		Start = 8388611,
-		End = 8388613,
-		FillHorizontal = 7,
-		FillVertical = 112
+		Top = 48
 	}
 
 	public interface IViewParent
@@ -54,8 +43,6 @@ namespace Android.Views
 			if (a["visibility"] is string v) visibility = v == "gone" ? ViewStates.Gone : v == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
 			if (a["enabled"] is string en) enabled = en != "false";
 			if (a["tag"] is string tag) Tag = Host.ResourceTable.Text(tag);
-			if (a["focusable"] is string f) Focusable = f != "false";
-			if (a["clickable"] is string c) Clickable = c != "false";
 		}
 		protected View(IntPtr javaReference, JniHandleOwnership transfer) { }
 
@@ -65,19 +52,9 @@ namespace Android.Views
 		public IViewParent Parent { get; internal set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public Android.Content.Res.Resources Resources => Context.Resources;
-		public int BackgroundResource { get; private set; }
-		public Android.Graphics.Color? BackgroundColor { get; private set; }
-		public bool Focusable { get; set; } = true;
-		public bool IsFocused => (Host.Device.ActivityOf(this)?.CurrentFocus) == this;
 		public bool Selected { get; set; }
-		public bool Activated { get; set; }
-		public bool Clickable { get; set; } = true;
-		public bool LongClickable { get; set; } = true;
-		public float Alpha { get; set; } = 1;
 		public int Width => 0;
-		public int Height => 0;
 		public Android.OS.IBinder WindowToken => null;
-		public View RootView => Parent is View p ? p.RootView : this;
 		internal bool ContextMenuRegistered { get; set; }
 
 		public virtual ViewStates Visibility
@@ -97,18 +74,6 @@ namespace Android.Views
 		public event EventHandler Click;
 		public event EventHandler<LongClickEventArgs> LongClick;
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
-		public event EventHandler<TouchEventArgs> Touch;
-
-		public interface IOnClickListener
-		{
-			void OnClick(View v);
-		}
-
-		public void SetOnClickListener(IOnClickListener listener)
-		{
-			Click = null;
-			if (listener != null) Click += (s, e) => listener.OnClick(this);
-		}
 
 		public virtual bool PerformClick()
 		{
@@ -132,7 +97,7 @@ namespace Android.Views
 			return ShowContextMenu();
 		}
 
-		public bool ShowContextMenu() => ShowContextMenuFor(this, null);
+		private bool ShowContextMenu() => ShowContextMenuFor(this, null);
 
 		internal bool ShowContextMenuFor(View target, IContextMenuContextMenuInfo info)
 		{
@@ -145,7 +110,6 @@ namespace Android.Views
 		public View FindViewById(int id) => id == NoId ? null : FindViewTraversal(id);
 		internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
 
-		public View FindViewWithTag(Java.Lang.Object tag) => Find(v => Equals(v.Tag, tag));
 		internal virtual View Find(Func<View, bool> match) => match(this) ? this : null;
 
 		public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
@@ -153,7 +117,7 @@ namespace Android.Views
 		public bool RequestFocus()
 		{
 			var activity = Host.Device.ActivityOf(this);
-			if (activity == null || !Focusable) return false;
+			if (activity == null) return false;
 			var old = activity.CurrentFocus;
 			activity.CurrentFocus = this;
 			if (old != this)
@@ -172,28 +136,10 @@ namespace Android.Views
 			FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
 		}
 
-		public virtual bool OnTouchEvent(MotionEvent e)
-		{
-			var handler = Touch;
-			if (handler == null) return false;
-			var args = new TouchEventArgs(true, e);
-			handler(this, args);
-			return args.Handled;
-		}
-
+		public virtual bool OnTouchEvent(MotionEvent e) => false;
 		public bool GetGlobalVisibleRect(Android.Graphics.Rect r) => IsShown;
-		public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
-		public void SetBackgroundResource(int resid) => BackgroundResource = resid;
-		public void SetPadding(int left, int top, int right, int bottom) { }
-		public void SetMinimumHeight(int minHeight) { }
-		public void SetMinimumWidth(int minWidth) { }
-		public void Invalidate() { }
-		public void RequestLayout() { }
-		public bool Post(Action action)
-		{
-			Android.OS.Looper.MainLooper.Enqueue(action);
-			return true;
-		}
+		public void SetBackgroundColor(Android.Graphics.Color color) { }
+		public void SetBackgroundResource(int resid) { }
 
 		public virtual Android.OS.IParcelable OnSaveInstanceState() => null;
 		public virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
@@ -214,16 +160,6 @@ namespace Android.Views
 			public bool HasFocus { get; }
 		}
 
-		public class TouchEventArgs : EventArgs
-		{
-			public TouchEventArgs(bool handled, MotionEvent e)
-			{
-				Handled = handled;
-				Event = e;
-			}
-			public bool Handled { get; set; }
-			public MotionEvent Event { get; }
-		}
 	}
 
 	public abstract partial class ViewGroup : IViewParent
@@ -238,13 +174,12 @@ namespace Android.Views
 
 		public int ChildCount => children.Count;
 		public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-		public int IndexOfChild(View child) => children.IndexOf(child);
+		internal int IndexOfChild(View child) => children.IndexOf(child);
 		internal IReadOnlyList<View> Children => children;
 
 		public virtual void AddView(View child) => AddView(child, -1, child.LayoutParameters);
 		public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters);
 		public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-		public virtual void AddView(View child, int width, int height) => AddView(child, -1, new LayoutParams(width, height));
 		public virtual void AddView(View child, int index, LayoutParams @params)
 		{
 			if (child.Parent != null) throw new Java.Lang.Exception("The specified child already has a parent. You must call removeView() on the child's parent first.");
@@ -260,8 +195,6 @@ namespace Android.Views
 		{
 			if (children.Remove(view)) view.Parent = null;
 		}
-
-		public virtual void RemoveViewAt(int index) => RemoveView(children[index]);
 
 		public virtual void RemoveAllViews()
 		{
@@ -303,7 +236,6 @@ namespace Android.Views
 				Height = height;
 			}
 
-			public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
 
 			public int Width { get; set; }
 			public int Height { get; set; }
@@ -312,7 +244,6 @@ namespace Android.Views
 		public class MarginLayoutParams : LayoutParams
 		{
 			public MarginLayoutParams(int width, int height) : base(width, height) { }
-			public MarginLayoutParams(LayoutParams source) : base(source) { }
 
 			public int LeftMargin { get; set; }
 			public int TopMargin { get; set; }

@@ -9,34 +9,21 @@ namespace Android.Views
 {
 	public enum WindowFeatures
 	{
-		OptionsPanel = 0,
-		NoTitle = 1,
-		Progress = 2,
-		IndeterminateProgress = 5,
-		ActionBar = 8
+		NoTitle = 1
 	}
 
 	[Flags]
 	public enum WindowManagerFlags
 	{
-		KeepScreenOn = 0x80,
-		Fullscreen = 0x400,
-		Secure = 0x2000
+		KeepScreenOn = 0x80
 	}
 
 	[Flags]
 	public enum SoftInput
 	{
-		StateUnspecified = 0,
-		StateUnchanged = 1,
 		StateHidden = 2,
-		StateAlwaysHidden = 3,
-		StateVisible = 4,
-		StateAlwaysVisible = 5,
-		AdjustUnspecified = 0,
 		AdjustResize = 16,
-		AdjustPan = 32,
-		AdjustNothing = 48
+		AdjustPan = 32
 	}
 
 	public enum SurfaceOrientation
@@ -49,14 +36,12 @@ namespace Android.Views
 
 	public enum SurfaceType
 	{
-		Normal = 0,
 		PushBuffers = 3
 	}
 
 	public class ContextThemeWrapper : ContextWrapper
 	{
 		public ContextThemeWrapper() { }
-		public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext) => ThemeResId = themeResId;
 		public int ThemeResId { get; private set; }
 		public virtual void SetTheme(int resid) => ThemeResId = resid;
 	}
@@ -67,14 +52,9 @@ namespace Android.Views
 		internal Window(Android.App.Activity activity) => this.activity = activity;
 
 		public WindowManagerFlags Flags { get; private set; }
-		public SoftInput SoftInputMode { get; private set; }
 		public View DecorView => activity.ContentView;
-		public View CurrentFocus => activity.CurrentFocus;
 		public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 		public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-		public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-		public bool RequestFeature(WindowFeatures featureId) => true;
 	}
 
 	public interface IWindowManager
@@ -98,12 +78,6 @@ namespace Android.Views
 		{
 			outSize.X = Width;
 			outSize.Y = Height;
-		}
-		public void GetMetrics(DisplayMetrics outMetrics)
-		{
-			outMetrics.WidthPixels = Width;
-			outMetrics.HeightPixels = Height;
-			outMetrics.Density = Metrics.Density;
 		}
 	}
 

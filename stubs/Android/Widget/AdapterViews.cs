@@ -14,7 +14,6 @@ namespace Android.Widget
 	public abstract class AdapterView : ViewGroup
 	{
 		public const int InvalidPosition = -1;
-		public const long InvalidRowId = long.MinValue;
 
 		protected AdapterView(Context context) : base(context) { }
 		protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -23,17 +22,12 @@ namespace Android.Widget
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-		public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
 		internal abstract IAdapter RawAdapter { get; }
 		public int Count => RawAdapter?.Count ?? 0;
-		public virtual int FirstVisiblePosition => 0;
-		public virtual int LastVisiblePosition => Count - 1;
-		public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
-		public virtual Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
-		public long SelectedItemId => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItemId(SelectedItemPosition) : InvalidRowId;
-		public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
-		public long GetItemIdAtPosition(int position) => RawAdapter?.GetItemId(position) ?? InvalidRowId;
+		public int FirstVisiblePosition => 0;
+		public int SelectedItemPosition { get; protected set; } = InvalidPosition;
+		public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
 		public virtual void SetSelection(int position) => SelectedItemPosition = position;
 
 		public virtual bool PerformItemClick(View view, int position, long id)
@@ -57,8 +51,7 @@ namespace Android.Widget
 
 		protected void RaiseItemSelected(int position)
 		{
-			if (position >= 0) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, GetItemIdAtPosition(position)));
-			else NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
+			if (position >= 0 && position < Count) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, RawAdapter.GetItemId(position)));
 		}
 
 		public class ItemClickEventArgs : EventArgs
@@ -111,12 +104,6 @@ namespace Android.Widget
 			public long Id { get; }
 		}
 
-		public class NothingSelectedEventArgs : EventArgs
-		{
-			public NothingSelectedEventArgs(AdapterView parent) => Parent = parent;
-			public AdapterView Parent { get; }
-		}
-
 		public class AdapterContextMenuInfo : Java.Lang.Object, IContextMenuContextMenuInfo
 		{
 			public AdapterContextMenuInfo(View targetView, int position, long id)
@@ -143,11 +130,6 @@ namespace Android.Widget
 
 		internal override IAdapter RawAdapter => adapter;
 		public Android.Graphics.Color CacheColorHint { get; set; }
-		public ChoiceMode ChoiceMode { get; set; }
-		public bool FastScrollEnabled { get; set; }
-		public int CheckedItemPosition { get; private set; } = InvalidPosition;
-		public void SetItemChecked(int position, bool value) => CheckedItemPosition = value ? position : CheckedItemPosition == position ? InvalidPosition : CheckedItemPosition;
-		public void SmoothScrollToPosition(int position) { }
 
 		public virtual IListAdapter Adapter
 		{
@@ -170,13 +152,6 @@ namespace Android.Widget
 		}
 	}
 
-	public enum ChoiceMode
-	{
-		None = 0,
-		Single = 1,
-		Multiple = 2
-	}
-
 	public class ListView : AbsListView
 	{
 		public ListView(Context context) : base(context) { }
@@ -184,9 +159,6 @@ namespace Android.Widget
 		public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 		public ListView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs) { }
 		protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-		public int DividerHeight { get; set; }
-		public bool ItemsCanFocus { get; set; }
 	}
 
 	public class ExpandableListView : ListView
@@ -203,16 +175,12 @@ namespace Android.Widget
 		protected ExpandableListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public event EventHandler<ChildClickEventArgs> ChildClick;
-		public event EventHandler<GroupClickEventArgs> GroupClick;
-		public event EventHandler<GroupExpandEventArgs> GroupExpand;
-		public event EventHandler<GroupCollapseEventArgs> GroupCollapse;
 
 		public const long PackedPositionValueNull = 0xffffffffL;
 		public static long GetPackedPositionForGroup(int groupPosition) => ((long)groupPosition & 0x7fffffff) << 32;
 		public static long GetPackedPositionForChild(int groupPosition, int childPosition) => long.MinValue | (((long)groupPosition & 0x7fffffff) << 32) | ((long)childPosition & 0xffffffff);
 		public static int GetPackedPositionGroup(long packedPosition) => packedPosition == PackedPositionValueNull ? -1 : (int)((packedPosition & 0x7fffffff00000000L) >> 32);
 		public static int GetPackedPositionChild(long packedPosition) => packedPosition == PackedPositionValueNull || packedPosition >= 0 ? -1 : (int)(packedPosition & 0xffffffff);
-		public static ExpandableListViewPositionType GetPackedPositionType(long packedPosition) => packedPosition == PackedPositionValueNull ? ExpandableListViewPositionType.Null : packedPosition < 0 ? ExpandableListViewPositionType.Child : ExpandableListViewPositionType.Group;
 
 		public IExpandableListAdapter ExpandableListAdapter => expandable;
 		internal override IAdapter RawAdapter => null;
@@ -251,28 +219,25 @@ namespace Android.Widget
 		public override Android.OS.IParcelable OnSaveInstanceState()
 		{
 			var state = new Android.OS.Bundle();
-			state.PutIntArray("expanded", expanded.ToArray());
+			state.PutRaw("expanded", expanded.ToArray());
 			return state;
 		}
 
 		public override void OnRestoreInstanceState(Android.OS.IParcelable state)
 		{
-			if (!(state is Android.OS.Bundle b) || b.GetIntArray("expanded") is not int[] groups) return;
+			if (!(state is Android.OS.Bundle b) || b.GetRaw("expanded") is not int[] groups) return;
 			expanded.Clear();
 			expanded.UnionWith(groups.Where(g => expandable != null && g < expandable.GroupCount));
 			Refresh();
 		}
 
 		public long GetExpandableListPosition(int flatListPosition) => flatListPosition >= 0 && flatListPosition < packed.Count ? packed[flatListPosition] : PackedPositionValueNull;
-		public int GetFlatListPosition(long packedPosition) => packed.IndexOf(packedPosition);
 		public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
 
-		public bool ExpandGroup(int groupPosition) => ExpandGroup(groupPosition, false);
 		public bool ExpandGroup(int groupPosition, bool animate)
 		{
 			if (expandable == null || groupPosition < 0 || groupPosition >= expandable.GroupCount || !expanded.Add(groupPosition)) return false;
 			Refresh();
-			GroupExpand?.Invoke(this, new GroupExpandEventArgs(groupPosition));
 			return true;
 		}
 
@@ -280,19 +245,12 @@ namespace Android.Widget
 		{
 			if (!expanded.Remove(groupPosition)) return false;
 			Refresh();
-			GroupCollapse?.Invoke(this, new GroupCollapseEventArgs(groupPosition));
 			return true;
 		}
 
-		public void SetSelectedGroup(int groupPosition) => SelectedItemPosition = GetFlatListPosition(GetPackedPositionForGroup(groupPosition));
-		public bool SetSelectedChild(int groupPosition, int childPosition, bool shouldExpandGroup)
-		{
-			if (shouldExpandGroup) ExpandGroup(groupPosition);
-			SelectedItemPosition = GetFlatListPosition(GetPackedPositionForChild(groupPosition, childPosition));
-			return SelectedItemPosition >= 0;
-		}
+		public void SetSelectedGroup(int groupPosition) => SelectedItemPosition = packed.IndexOf(GetPackedPositionForGroup(groupPosition));
 
-		// A tap on a row: a group toggles (unless GroupClick handles it), a child raises ChildClick.
+		// A tap on a row: a group toggles, a child raises ChildClick.
 		public override bool PerformItemClick(View view, int position, long id)
 		{
 			var p = GetExpandableListPosition(position);
@@ -300,15 +258,8 @@ namespace Android.Widget
 			if (p == PackedPositionValueNull) return false;
 			if (p >= 0)
 			{
-				var handler = GroupClick;
-				if (handler != null)
-				{
-					var args = new GroupClickEventArgs(true, this, view, group, expandable.GetGroupId(group));
-					handler(this, args);
-					if (args.Handled) return true;
-				}
 				if (IsGroupExpanded(group)) CollapseGroup(group);
-				else ExpandGroup(group);
+				else ExpandGroup(group, false);
 				return true;
 			}
 			var child = GetPackedPositionChild(p);
@@ -360,42 +311,6 @@ namespace Android.Widget
 			public long Id { get; }
 		}
 
-		public class GroupClickEventArgs : EventArgs
-		{
-			public GroupClickEventArgs(bool handled, ExpandableListView parent, View clickedView, int groupPosition, long id)
-			{
-				Handled = handled;
-				Parent = parent;
-				ClickedView = clickedView;
-				GroupPosition = groupPosition;
-				Id = id;
-			}
-
-			public bool Handled { get; set; }
-			public ExpandableListView Parent { get; }
-			public View ClickedView { get; }
-			public int GroupPosition { get; }
-			public long Id { get; }
-		}
-
-		public class GroupExpandEventArgs : EventArgs
-		{
-			public GroupExpandEventArgs(int groupPosition) => GroupPosition = groupPosition;
-			public int GroupPosition { get; }
-		}
-
-		public class GroupCollapseEventArgs : EventArgs
-		{
-			public GroupCollapseEventArgs(int groupPosition) => GroupPosition = groupPosition;
-			public int GroupPosition { get; }
-		}
-	}
-
-	public enum ExpandableListViewPositionType
-	{
-		Group = 0,
-		Child = 1,
-		Null = 2
 	}
 
 	public abstract class AbsSpinner : AdapterView
@@ -439,12 +354,7 @@ namespace Android.Widget
 	public class Spinner : AbsSpinner
 	{
 		public Spinner(Context context) : base(context) { }
-		public Spinner(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-			if (attrs is AttributeSet a && a["prompt"] is string prompt) Prompt = Host.ResourceTable.Text(prompt);
-		}
-
-		public string Prompt { get; set; }
+		public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class AutoCompleteTextView : EditText
@@ -453,13 +363,9 @@ namespace Android.Widget
 		private bool completing;
 
 		public AutoCompleteTextView(Context context) : base(context) { }
-		public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-			if (attrs is AttributeSet a && int.TryParse(a["completionThreshold"], out var t)) Threshold = t;
-		}
+		public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
-		public int Threshold { get; set; } = 2;
 		public int DropDownWidth { get; set; }
 
 		public IListAdapter Adapter
@@ -473,7 +379,7 @@ namespace Android.Widget
 		}
 
 		// The suggestions shown under the field for its current text.
-		public IList<string> Suggestions => adapter == null || Text.Length < Threshold ? new List<string>() : Enumerable.Range(0, adapter.Count).Select(i => adapter.GetItem(i)?.ToString()).ToList();
+		public IList<string> Suggestions => adapter == null || Text.Length == 0 ? new List<string>() : Enumerable.Range(0, adapter.Count).Select(i => adapter.GetItem(i)?.ToString()).ToList();
 
 		internal override void OnTextChanged(string before, string after)
 		{

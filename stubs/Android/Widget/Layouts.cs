@@ -26,17 +26,13 @@ namespace Android.Widget
 		protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Orientation Orientation { get; set; }
-		public GravityFlags Gravity { get; set; }
-		public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
 		public new class LayoutParams : MarginLayoutParams
 		{
 			public LayoutParams(int width, int height) : base(width, height) { }
 			public LayoutParams(int width, int height, float weight) : base(width, height) => Weight = weight;
-			public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
 
 			public float Weight { get; set; }
-			public GravityFlags Gravity { get; set; }
 		}
 	}
 
@@ -50,9 +46,6 @@ namespace Android.Widget
 		public new class LayoutParams : MarginLayoutParams
 		{
 			public LayoutParams(int width, int height) : base(width, height) { }
-			public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) => Gravity = gravity;
-
-			public GravityFlags Gravity { get; set; }
 		}
 	}
 
@@ -62,46 +55,12 @@ namespace Android.Widget
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 		protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-		public new class LayoutParams : MarginLayoutParams
-		{
-			public LayoutParams(int width, int height) : base(width, height) { }
-			public void AddRule(LayoutRules verb) { }
-			public void AddRule(LayoutRules verb, int subject) { }
-		}
-	}
-
-	public enum LayoutRules
-	{
-		LeftOf = 0,
-		RightOf = 1,
-		Above = 2,
-		Below = 3,
-		AlignParentLeft = 9,
-		AlignParentTop = 10,
-		AlignParentRight = 11,
-		AlignParentBottom = 12,
-		CenterInParent = 13,
-		CenterHorizontal = 14,
-		CenterVertical = 15
 	}
 
 	public class TableLayout : LinearLayout
 	{
 		public TableLayout(Context context) : base(context) => Orientation = Orientation.Vertical;
 		public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) => Orientation = Orientation.Vertical;
-
-		public bool StretchAllColumns { get; set; }
-		public bool ShrinkAllColumns { get; set; }
-		public void SetColumnStretchable(int columnIndex, bool isStretchable) { }
-		public void SetColumnShrinkable(int columnIndex, bool isShrinkable) { }
-
-		public new class LayoutParams : LinearLayout.LayoutParams
-		{
-			public LayoutParams() : base(MatchParent, WrapContent) { }
-			public LayoutParams(int width, int height) : base(width, height) { }
-			public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
-		}
 	}
 
 	public class TableRow : LinearLayout
@@ -113,8 +72,6 @@ namespace Android.Widget
 		{
 			public LayoutParams() : base(MatchParent, WrapContent) { }
 			public LayoutParams(int column) : this() => Column = column;
-			public LayoutParams(int width, int height) : base(width, height) { }
-			public LayoutParams(int width, int height, float weight) : base(width, height, weight) { }
 
 			public int Column { get; set; } = -1;
 			public int Span { get; set; } = 1;
@@ -125,23 +82,6 @@ namespace Android.Widget
 	{
 		public ScrollView(Context context) : base(context) { }
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-		public int ScrollY { get; private set; }
-		public void ScrollTo(int x, int y) => ScrollY = y;
-		public void SmoothScrollTo(int x, int y) => ScrollY = y;
-		public bool FullScroll(FocusSearchDirection direction) => true;
-	}
-
-	public class HorizontalScrollView : FrameLayout
-	{
-		public HorizontalScrollView(Context context) : base(context) { }
-		public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
-	public enum FocusSearchDirection
-	{
-		Up = 33,
-		Down = 130
 	}
 
 	// Shows one child at a time; the others are GONE, as on Android.
@@ -162,11 +102,8 @@ namespace Android.Widget
 			}
 		}
 
-		public View CurrentView => GetChildAt(displayed);
 		public void ShowNext() => DisplayedChild = displayed + 1;
 		public void ShowPrevious() => DisplayedChild = displayed - 1;
-		public void SetInAnimation(Context context, int resourceID) { }
-		public void SetOutAnimation(Context context, int resourceID) { }
 
 		internal override void OnChildAdded(View child)
 		{
@@ -179,17 +116,13 @@ namespace Android.Widget
 		public ViewFlipper(Context context) : base(context) { }
 		public ViewFlipper(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-		public bool IsFlipping { get; private set; }
-		public void StartFlipping() => IsFlipping = true;
-		public void StopFlipping() => IsFlipping = false;
+		public bool IsFlipping => false;
 	}
 
 	public class ViewSwitcher : ViewAnimator
 	{
 		public ViewSwitcher(Context context) : base(context) { }
 		public ViewSwitcher(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-		public View NextView => GetChildAt(DisplayedChild == 0 ? 1 : 0);
 	}
 
 	public class SearchView : LinearLayout
@@ -198,10 +131,7 @@ namespace Android.Widget
 		private IOnCloseListener closeListener;
 
 		public SearchView(Context context) : base(context) { }
-		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-			if (attrs is AttributeSet a && a["queryHint"] is string hint) QueryHint = Host.ResourceTable.Text(hint);
-		}
+		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public interface IOnQueryTextListener
 		{
@@ -215,14 +145,10 @@ namespace Android.Widget
 		}
 
 		public string Query { get; private set; } = "";
-		public string QueryHint { get; set; }
-		public bool Iconified { get; set; }
-		public Android.App.SearchableInfo SearchableInfo { get; private set; }
 
 		public void SetOnQueryTextListener(IOnQueryTextListener listener) => queryListener = listener;
 		public void SetOnCloseListener(IOnCloseListener listener) => closeListener = listener;
-		public void SetSearchableInfo(Android.App.SearchableInfo searchable) => SearchableInfo = searchable;
-		public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
+		public void SetSearchableInfo(Android.App.SearchableInfo searchable) { }
 
 		public void SetQuery(string query, bool submit)
 		{

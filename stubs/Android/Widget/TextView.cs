@@ -54,12 +54,6 @@ namespace Android.Widget
 		public Android.Graphics.PaintFlags PaintFlags { get; set; }
 		public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
 		public int TextAppearance { get; private set; }
-		public Android.Graphics.Color? TextColor { get; private set; }
-		public float TextSize { get; private set; } = 14;
-		public Android.Graphics.TypefaceStyle TypefaceStyle { get; private set; }
-		public bool SingleLine { get; private set; }
-		public int Lines { get; private set; }
-		public int Length() => text.Length;
 
 		protected virtual void SetTextInternal(string value)
 		{
@@ -82,21 +76,15 @@ namespace Android.Widget
 		public void SetText(string value) => Text = value;
 		public void SetText(int resid) => Text = Context.Resources.GetText(resid);
 		public void SetText(Java.Lang.ICharSequence value, BufferType type) => TextFormatted = value;
-		public void Append(string value) => Text = text + value;
 		public void SetHint(int resid) => Hint = Context.Resources.GetText(resid);
-		public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
 		public void SetFilters(IInputFilter[] filters) => this.filters = filters ?? new IInputFilter[0];
-		public IInputFilter[] GetFilters() => filters;
 		public void SetTextAppearance(int resId) => TextAppearance = resId;
-		public void SetTextAppearance(Context context, int resId) => TextAppearance = resId;
-		public void SetTextColor(Android.Graphics.Color color) => TextColor = color;
-		public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
-		public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) => TypefaceStyle = style;
+		public void SetTextColor(Android.Graphics.Color color) { }
+		public void SetTextSize(ComplexUnitType unit, float size) { }
+		public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) { }
 		public void SetWidth(int pixels) { }
-		public void SetHeight(int pixels) { }
-		public void SetLines(int lines) => Lines = lines;
-		public void SetMaxLines(int maxLines) { }
-		public void SetSingleLine(bool singleLine) => SingleLine = singleLine;
+		public void SetLines(int lines) { }
+		public void SetSingleLine(bool singleLine) { }
 		public void SetHorizontallyScrolling(bool whether) { }
 
 		// The IME action key (Done / Go / Next) on this field; true if a handler consumed it.
@@ -113,27 +101,17 @@ namespace Android.Widget
 		{
 			"text" => InputTypes.ClassText,
 			"textMultiLine" => InputTypes.ClassText | InputTypes.TextFlagMultiLine,
-			"textCapCharacters" => InputTypes.ClassText | InputTypes.TextFlagCapCharacters,
-			"textCapWords" => InputTypes.ClassText | InputTypes.TextFlagCapWords,
-			"textCapSentences" => InputTypes.ClassText | InputTypes.TextFlagCapSentences,
-			"textPassword" => InputTypes.ClassText | InputTypes.TextVariationPassword,
-			"textEmailAddress" => InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
-			"textNoSuggestions" => InputTypes.ClassText | InputTypes.TextFlagNoSuggestions,
 			"number" => InputTypes.ClassNumber,
 			"numberDecimal" => InputTypes.ClassNumber | InputTypes.NumberFlagDecimal,
 			"numberSigned" => InputTypes.ClassNumber | InputTypes.NumberFlagSigned,
-			"numberPassword" => InputTypes.ClassNumber | InputTypes.NumberVariationPassword,
 			"phone" => InputTypes.ClassPhone,
-			"datetime" or "date" or "time" => InputTypes.ClassDatetime,
 			_ => InputTypes.Null
 		});
 
 		public sealed class BufferType : Java.Lang.Object
 		{
 			private BufferType() { }
-			public static BufferType Normal { get; } = new BufferType();
 			public static BufferType Spannable { get; } = new BufferType();
-			public static BufferType Editable { get; } = new BufferType();
 		}
 
 		public class EditorActionEventArgs : EventArgs
@@ -157,10 +135,6 @@ namespace Android.Widget
 		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 		protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-
-		public int SelectionStart { get; private set; }
-		public void SetSelection(int index) => SelectionStart = index;
-		public void SelectAll() => SelectionStart = 0;
 	}
 
 	public class Button : TextView
@@ -197,8 +171,7 @@ namespace Android.Widget
 			}
 		}
 
-		public int ButtonDrawable { get; private set; }
-		public void SetButtonDrawable(int resId) => ButtonDrawable = resId;
+		public void SetButtonDrawable(int resId) { }
 		public virtual void Toggle() => Checked = !Checked;
 		internal virtual void OnCheckedChanged() { }
 		internal override void OnClicked() => Toggle();
@@ -239,43 +212,17 @@ namespace Android.Widget
 		public RadioGroup(Context context) : base(context) { }
 		public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 		public int CheckedRadioButtonId { get; private set; } = NoId;
-
-		public void Check(int id)
-		{
-			if (id == NoId) ClearCheck();
-			else if (FindViewById(id) is RadioButton rb) rb.Checked = true;
-		}
-
-		public void ClearCheck()
-		{
-			foreach (var rb in Children.OfType<RadioButton>()) rb.Checked = false;
-			SetChecked(NoId);
-		}
 
 		internal void OnChildChecked(RadioButton button)
 		{
 			foreach (var rb in Children.OfType<RadioButton>().Where(r => r != button)) rb.Checked = false;
-			SetChecked(button.Id);
+			CheckedRadioButtonId = button.Id;
 		}
 
 		internal override void OnChildAdded(View child)
 		{
 			if (child is RadioButton rb && rb.Checked) OnChildChecked(rb);
-		}
-
-		private void SetChecked(int id)
-		{
-			if (CheckedRadioButtonId == id) return;
-			CheckedRadioButtonId = id;
-			CheckedChange?.Invoke(this, new CheckedChangeEventArgs(id));
-		}
-
-		public class CheckedChangeEventArgs : EventArgs
-		{
-			public CheckedChangeEventArgs(int checkedId) => CheckedId = checkedId;
-			public int CheckedId { get; }
 		}
 	}
 
@@ -309,22 +256,13 @@ namespace Android.Widget
 		internal override void OnCheckedChanged() => Text = Checked ? textOn : textOff;
 	}
 
-	public class Switch : CompoundButton
-	{
-		public Switch(Context context) : base(context) { }
-		public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public string TextOn { get; set; }
-		public string TextOff { get; set; }
-	}
-
 	public class Chronometer : TextView
 	{
 		public Chronometer(Context context) : base(context) { }
 		public Chronometer(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public event EventHandler<ChronometerTickEventArgs> ChronometerTick;
-		public long Base { get; set; } = Android.OS.SystemClock.ElapsedRealtime();
-		public string Format { get; set; }
+		public long Base { get; set; }
 		public bool IsRunning { get; private set; }
 
 		public void Start()
@@ -333,16 +271,8 @@ namespace Android.Widget
 			Tick();
 		}
 
-		public void Stop() => IsRunning = false;
-
-		// Updates the elapsed time text and raises ChronometerTick (once at Start; the host may call it again).
-		public void Tick()
-		{
-			var elapsed = TimeSpan.FromMilliseconds(Math.Max(0, Android.OS.SystemClock.ElapsedRealtime() - Base));
-			var t = elapsed.TotalHours >= 1 ? $"{(int)elapsed.TotalHours}:{elapsed:mm\\:ss}" : elapsed.ToString("mm\\:ss");
-			Text = Format == null ? t : Format.Replace("%s", t);
-			ChronometerTick?.Invoke(this, new ChronometerTickEventArgs(this));
-		}
+		// Raises ChronometerTick, whose handlers set the text (once at Start; the host may call it again).
+		public void Tick() => ChronometerTick?.Invoke(this, new ChronometerTickEventArgs(this));
 
 		public class ChronometerTickEventArgs : EventArgs
 		{
@@ -396,10 +326,6 @@ namespace Android.Widget
 	{
 		public ProgressBar(Context context) : base(context) { }
 		public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-		public bool Indeterminate { get; set; } = true;
-		public int Progress { get; set; }
-		public int Max { get; set; } = 100;
 	}
 
 	public enum ToastLength
@@ -410,18 +336,12 @@ namespace Android.Widget
 
 	public class Toast : Java.Lang.Object
 	{
-		private Toast(string text, ToastLength duration)
-		{
-			Text = text;
-			Duration = duration;
-		}
+		private Toast(string text) => Text = text;
 
 		public string Text { get; }
-		public ToastLength Duration { get; set; }
 
-		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
-		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetText(resId), duration);
-		public static Toast MakeText(Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
+		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetText(resId));
 
 		public void Show()
 		{
@@ -429,6 +349,5 @@ namespace Android.Widget
 		}
 
 		public void Cancel() { }
-		public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
 	}
 }
