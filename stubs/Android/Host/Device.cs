@@ -45,7 +45,6 @@ namespace Android.Host
 		public static List<string> OpenedUris { get; } = new List<string>();
 		public static IMenu OpenMenu { get; private set; }
 		public static Dictionary<string, Func<Java.Lang.Object>> SystemServices { get; } = new Dictionary<string, Func<Java.Lang.Object>>();
-		public static IReadOnlyCollection<string> GrantedPermissions => granted.ToList();
 
 		// Creates the app's Application, calls OnCreate, starts the MainLauncher activity and pumps; the calling thread is the main thread.
 		public static void Start(Assembly appAssembly, string dataDir)

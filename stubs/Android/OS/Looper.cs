@@ -102,15 +102,8 @@ namespace Android.OS
 			OnPreExecute();
 			var thread = new System.Threading.Thread(() =>
 			{
-				Java.Lang.Object result = null;
-				try
-				{
-					result = DoInBackground(@params);
-				}
-				finally
-				{
-					Looper.MainLooper.Enqueue(() => OnPostExecute(result));
-				}
+				var result = DoInBackground(@params);
+				Looper.MainLooper.Enqueue(() => OnPostExecute(result));
 			}) { IsBackground = true, Name = GetType().Name };
 			Android.Host.Device.Track(thread);
 			thread.Start();
