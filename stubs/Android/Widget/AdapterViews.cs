@@ -25,6 +25,7 @@ namespace Android.Widget
 
 		internal abstract IAdapter RawAdapter { get; }
 		public int Count => RawAdapter?.Count ?? 0;
+		public long GetItemIdAtPosition(int position) => RawAdapter?.GetItemId(position) ?? position;
 		public int FirstVisiblePosition => 0;
 		public int SelectedItemPosition { get; protected set; } = InvalidPosition;
 		public Java.Lang.Object SelectedItem => SelectedItemPosition >= 0 && SelectedItemPosition < Count ? RawAdapter.GetItem(SelectedItemPosition) : null;
