@@ -7,11 +7,6 @@ namespace PellaTra.Logic
 {
     public static partial class DbLogic
     {
-        public static Expense GetExpense(int expenseId)
-        {
-            return Helper.Connection.Table<Expense>().FirstOrDefault(p => p.ExpenseId == expenseId);
-        }
-
         public static bool ShouldUpdateExpenseStatus(Expense expense)
         {
             return expense != null && expense.Status != (short)ExpenseData.ExpenseStatuses.SubmittedForPayment && expense.Status != (short)ExpenseData.ExpenseStatuses.Processed;

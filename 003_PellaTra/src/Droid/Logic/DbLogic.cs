@@ -118,10 +118,7 @@ namespace PellaTra.Logic
                 Helper.Connection.SaveTransactionPoint();
                 var mySchedules = myData.Select(myItem =>
                 {
-                    Schedule myRec = new()
-                    {
-                        ScheduleId = myItem.id
-                    };
+                    Schedule myRec = GetSchedule(myItem.id);
                     return myRec;
                 }).Where(myRec => myRec != null).ToList();
                 foreach (var myItem in myData)

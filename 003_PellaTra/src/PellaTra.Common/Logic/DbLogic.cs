@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalbeRex;
 using Java.Lang;
 using Newtonsoft.Json;
 using Shared.Api;

@@ -7,7 +7,7 @@ namespace PellaTra.Db
     [Table("AuditResponseItemPhoto")]
     public class AuditResponseItemPhoto
     {
-        [PrimaryKey, AutoIncrement]
+        [PrimaryKey]
         public Guid AuditResponseItemPhotoId { get; set; }
         public Guid AuditResponseItemId { get; set; }
         public long RemoteAuditResponseItemId { get; set; }

@@ -7,7 +7,7 @@ using Android.Widget;
 using PellaTra.Db;
 using PellaTra.Helpers;
 using Shared.Api;
-using SharedLogic;
+using static PellaTra.Logic.SharedLogic;
 using System;
 using System.Linq;
 using System.Threading;

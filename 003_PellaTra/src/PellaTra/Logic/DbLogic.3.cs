@@ -47,7 +47,7 @@ namespace PellaTra.Logic
                     }
                     catch (Exception ex)
                     {
-                        ExceptionAlerter.Send(Application.Context, ex, () => { CrashLogic.LogException(ex); });
+                        SharedLogic.LogException(AlleriaApplication.Employee, "DbLogic.SyncMessages", ex);
 
                         return null;
                     }
@@ -163,7 +163,7 @@ namespace PellaTra.Logic
                     }
                     catch (Exception ex)
                     {
-                        ExceptionAlerter.Send(Application.Context, ex, () => { CrashLogic.LogException(ex); });
+                        SharedLogic.LogException(AlleriaApplication.Employee, "DbLogic.SyncExpenses", ex);
                         
                         return null;
                     }
@@ -240,7 +240,7 @@ namespace PellaTra.Logic
                     }
                     catch (Exception ex)
                     {
-                        ExceptionAlerter.Send(Application.Context, ex, () => { CrashLogic.LogException(ex); });
+                        SharedLogic.LogException(AlleriaApplication.Employee, "DbLogic.SyncExpenseTypes", ex);
 
                         return null;
                     }

@@ -2,7 +2,6 @@ using System;
 using Android.Runtime;
 using PellaTra.Db;
 using PellaTra.Helpers;
-using ZalbeRex;
 using System.Linq;
 using Shared.Api;
 using System.Threading;
@@ -13,13 +12,13 @@ namespace PellaTra.Logic
 	{
         public static Excursion GetExcursionByTimeId(int timeId)
         {
-            return Helper.Connection.Table<Excursion>().Where(p => p.EndDate == default(DateTime)).OrderBy(p => p.ExcursionId).LastOrDefault(p => p.TimeId == timeId);
+            return Helper.Connection.Table<Excursion>().Where(p => p.EndDate == null).OrderBy(p => p.ExcursionId).LastOrDefault(p => p.TimeId == timeId);
         }
 
         public static JavaList<Excursion> GetOpenExcursionsByEmployeeId(long employeeId)
         {
             return new JavaList<Excursion>(Helper.Connection.Table<Excursion>()
-                .Where(p => (p.EmployeeId == employeeId) && (p.EndDate == default(DateTime))));
+                .Where(p => (p.EmployeeId == employeeId) && (p.EndDate == null)));
         }
 
         public static void StartExcursion(int timeId, long employeeId)
@@ -71,7 +70,7 @@ namespace PellaTra.Logic
                 Helper.Connection.SaveTransactionPoint();
                 var localData = myData.Select(myItem =>
                 {
-                    return new Excursion() { RemoteId = myItem.id, RvNo = myItem.rvno};
+                    return Helper.Connection.Table<Excursion>().FirstOrDefault(p => p.RemoteId == myItem.id);
 
                 }).Where(myRec => myRec != null).ToList();
 
@@ -195,7 +194,7 @@ namespace PellaTra.Logic
                 Helper.Connection.SaveTransactionPoint();
                 var localData = myData.Select(myItem =>
                 {
-                    return new Survey() { SurveyId = myItem.id };
+                    return Helper.Connection.Table<Survey>().FirstOrDefault(p => p.SurveyId == myItem.id);
 
                 }).Where(myRec => myRec != null).ToList();
 
@@ -272,7 +271,7 @@ namespace PellaTra.Logic
                 Helper.Connection.SaveTransactionPoint();
                 var localData = myData.Select(myItem =>
                 {
-                    return new SurveySiteLink() { SurveySiteLinkId = myItem.id };
+                    return Helper.Connection.Table<SurveySiteLink>().FirstOrDefault(p => p.SurveySiteLinkId == myItem.id);
 
                 }).Where(myRec => myRec != null).ToList();
 

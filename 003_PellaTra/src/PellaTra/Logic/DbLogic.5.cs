@@ -7,8 +7,6 @@ using PellaTra.Db;
 using PellaTra.Helpers;
 using SQLite;
 using Shared.Api;
-using static PellaTra.Global;
-using static PellaTra.Logic.InternetLogic;
 using System.Threading;
 
 namespace PellaTra.Logic
@@ -85,7 +83,7 @@ namespace PellaTra.Logic
             {
                 Helper.Connection.SaveTransactionPoint();
                 List<SurveyItem> surveyItemList = myData.Select(
-                    x => x == null ? null : new SurveyItem()).Where(myRec => myRec != null).ToList();
+                    x => x == null ? null : GetSurveyItem(x.id)).Where(myRec => myRec != null).ToList();
                 
                 foreach (var myItem in myData)
                 {
@@ -271,7 +269,7 @@ namespace PellaTra.Logic
             try
             {
                 Helper.Connection.SaveTransactionPoint();
-                List<SurveyItemPath> list = myData.Select(x => x == null ? null : new SurveyItemPath())
+                List<SurveyItemPath> list = myData.Select(x => x == null ? null : Helper.Connection.Table<SurveyItemPath>().FirstOrDefault(p => p.SurveyItemPathId == x.id))
                     .Where(myRec => myRec != null).ToList();
                 
 

@@ -1,5 +1,6 @@
 using Java.Lang;
 using SQLite;
+using SQLiteNetExtensions.Extensions;
 using PellaTra.Db;
 using Shared.Api;
 using System;

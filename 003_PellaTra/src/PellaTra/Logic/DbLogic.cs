@@ -13,7 +13,6 @@ namespace PellaTra.Logic
 	public static partial class DbLogic
 	{
         private const long NoLatestRv = -1L;
-        private static readonly DatabaseHelper Helper;
 		
 		public static IQueryable<TData> GetAll<TData>() where TData : class, new()
 		{
@@ -90,7 +89,7 @@ namespace PellaTra.Logic
             {
                 Helper.Connection.SaveTransactionPoint();
 
-                List<CompanySetting> allActuals = myData.Select(p => new CompanySetting() { Key = p.key }).Where(mCompanySetting => mCompanySetting != null).ToList();
+                List<CompanySetting> allActuals = myData.Select(p => Helper.Connection.Table<CompanySetting>().FirstOrDefault(s => s.Key == p.key)).Where(mCompanySetting => mCompanySetting != null).ToList();
 
                 foreach (var myItem in myData)
                 {
@@ -154,7 +153,7 @@ namespace PellaTra.Logic
             {
                 Helper.Connection.SaveTransactionPoint();
 
-                List<PhoneSetting> allActuals = myData.Select(p => new PhoneSetting() { Key = p.key }).Where(myRec => myRec != null).ToList();
+                List<PhoneSetting> allActuals = myData.Select(p => Helper.Connection.Table<PhoneSetting>().FirstOrDefault(s => s.Key == p.key)).Where(myRec => myRec != null).ToList();
 
                 foreach (var myItem in myData)
                 {
@@ -245,7 +244,7 @@ namespace PellaTra.Logic
 		        Helper.Connection.SaveTransactionPoint();
 
 		        List<Employee> allActuals =
-		   myData.Select(p => new Employee() { EmployeeId = p.id }).Where(myRec => myRec != null).ToList();
+		   myData.Select(p => GetEmployee(p.id)).Where(myRec => myRec != null).ToList();
                 
 		        foreach (var myItem in myData)
 		        {
@@ -321,7 +320,7 @@ namespace PellaTra.Logic
 
 
                 List<Employee> allActuals =
-                    myData.Select(p => new Employee() { EmployeeId = p.peopleid }).Where(myRec => myRec != null).ToList();
+                    myData.Select(p => GetEmployee(p.peopleid)).Where(myRec => myRec != null).ToList();
 
                 foreach (var myItem in myData)
                 {

@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Telephony;
 using PellaTra.Db;
 using PellaTra.Helpers;
-using PellaTra.Shared.Helpers;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Shared.Api;

@@ -7,11 +7,6 @@ namespace PellaTra.Logic
 {
     public static partial class DbLogic
     {
-        public static Excursion GetExcursion(int excursionId)
-        {
-            return Helper.Connection.Table<Excursion>().FirstOrDefault(p => p.ExcursionId == excursionId);
-        }
-
         public static Excursion InsertExcursion(ExcursionData myItem)
         {
             var excursion = Helper.Connection.Table<Excursion>().FirstOrDefault(p => p.RemoteId == myItem.id);

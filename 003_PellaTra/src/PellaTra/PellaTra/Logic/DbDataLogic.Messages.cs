@@ -7,11 +7,6 @@ namespace PellaTra.Logic
 {
 	public static partial class DbLogic
 	{
-		public static Message GetMessage(int messageId)
-		{
-			return Helper.Connection.Table<Message>().FirstOrDefault(message => message.MessageId == messageId);
-		}
-
 		public static Message InsertMessage(MessageData myItem)
 		{
 			var message = Helper.Connection.Table<Message>().FirstOrDefault(p => p.RemoteId == myItem.id);

@@ -1,7 +1,7 @@
 using Android.Runtime;
 using PellaTra.Db;
 using PellaTra.Helpers;
-using PellaTra.ListAdapters.AuditDetailAdapter;
+using static PellaTra.ListAdapters.AuditDetailAdapter;
 using SQLite;
 using System;
 using System.Linq;

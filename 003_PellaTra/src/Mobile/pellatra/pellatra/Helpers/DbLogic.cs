@@ -27,11 +27,11 @@ namespace PellaTra.Logic
                     var deladatarecord = (from ResponseList in responses
                                           where ResponseList != null
                                           join photoslist in photos
-                                               on ResponseList.RecordGuid equals photoslist.AuditResponseItemGuid into Result
+                                               on ResponseList.AuditResponseUniqueId equals photoslist.AuditResponseItemId into Result
                                           join itemslist in (from s in ItemList
-                                                             let photo = photos.FirstOrDefault(p => p.AuditResponseItemGuid == s.RecordGuid)
+                                                             let photo = photos.FirstOrDefault(p => p.AuditResponseItemId == s.AuditResponseItemUniqueId)
                                                              select new { isValid = CheckAuditResponseItemValidation(s) || photo != null, data = s }).ToList()
-                                               on ResponseList.RecordGuid equals itemslist.data.AuditResponseGuid into ItemResult
+                                               on ResponseList.AuditResponseUniqueId equals itemslist.data.AuditResponseUniqueId into ItemResult
                                           let responsePhotos = Result
                                           let responseItems = ItemResult.Where(i => false == i.isValid)
                                           let validItemCount = ItemResult.Count(i => i.isValid)

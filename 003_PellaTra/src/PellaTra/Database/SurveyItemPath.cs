@@ -1,0 +1,17 @@
+using SQLite;
+
+namespace PellaTra.Db
+{
+    [Preserve(AllMembers = true)]
+    [Table("SurveyItemPath")]
+    public class SurveyItemPath
+    {
+        [PrimaryKey]
+        public long SurveyItemPathId { get; set; }
+        public long SurveyItemId { get; set; }
+        public long? NextItemId { get; set; }
+        public string AnswerValue { get; set; }
+        public bool IsEndpoint { get; set; }
+        public long RvNo { get; set; }
+    }
+}
