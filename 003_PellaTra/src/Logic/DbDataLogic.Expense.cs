@@ -30,7 +30,7 @@ namespace PellaTra.Logic
                 {
                     expense.CreatedFrom = expense_data.createdFrom;
                     expense.Amount = expense_data.amount;
-                    expense.ExpenseTypeId = expense_data.expenseTypeId;
+                    expense.ExpenseTypeId = expense_data.expensetypeid;
                     expense.Date = expense_data.date;
                     expense.Status = expense_data.status;
                     expense.EmpId = expense_data.empId;

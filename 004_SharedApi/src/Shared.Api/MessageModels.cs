@@ -22,6 +22,10 @@ namespace Shared.Api
         public bool isdeleted { get; set; }
         public bool isurgent { get; set; }
         public string subject { get; set; }
+        public DateTime createdAt { get; set; }
+        public string messageText { get; set; }
+        public string subtitle { get; set; }
+        public string title { get; set; }
     }
 
     public class NfcTagData

@@ -28,6 +28,12 @@ namespace Shared.Api
         public string manageruniqueid { get; set; }
         public string regionuniqueid { get; set; }
         public long rvnoextra { get; set; }
+        public string cellphone { get; set; }
+        public string firstname { get; set; }
+        public string homephone { get; set; }
+        public string initial { get; set; }
+        public string lastname { get; set; }
+        public string workemail { get; set; }
     }
 
     public class PeopleTripData
@@ -35,5 +41,11 @@ namespace Shared.Api
         public long peopleid { get; set; }
         public bool active { get; set; }
         public long rvno { get; set; }
+        public string cellphone { get; set; }
+        public string firstname { get; set; }
+        public string homephone { get; set; }
+        public string initial { get; set; }
+        public string lastname { get; set; }
+        public string workemail { get; set; }
     }
 }

@@ -20,6 +20,8 @@ namespace Shared.Api
         public long rvnoextra { get; set; }
 
         public List<ScheduleTaskData> list { get; set; }
+        public string name { get; set; }
+        public int projektId { get; set; }
     }
 
     public class ScheduleTaskData

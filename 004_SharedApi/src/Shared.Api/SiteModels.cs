@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Shared.Api
 {
@@ -27,6 +28,11 @@ namespace Shared.Api
         public string manageruniqueid { get; set; }
         public string regionuniqueid { get; set; }
         public long rvnoextra { get; set; }
+        public string address { get; set; }
+        public double checkinradius { get; set; }
+        public string name { get; set; }
+        public string sitecode { get; set; }
+        public string zipcode { get; set; }
     }
 
     public class AuditData
@@ -40,6 +46,19 @@ namespace Shared.Api
         public DateTime updatedat { get; set; }
         public DateTime createdat { get; set; }
         public long rvno { get; set; }
+        public string auid { get; set; }
+        public bool billable { get; set; }
+        public DateTime? datumTime { get; set; }
+        public DateTime? datumUtc { get; set; }
+        public string email { get; set; }
+        public int empId { get; set; }
+        public int empIdManager { get; set; }
+        public string empUUID { get; set; }
+        public int loginTypeId { get; set; }
+        public int logoutTypeId { get; set; }
+        public int status { get; set; }
+        public int timeCheckId { get; set; }
+        public int timeId { get; set; }
     }
 
     public class SurveyData
@@ -52,6 +71,22 @@ namespace Shared.Api
         public string startdate { get; set; }
         public string enddate { get; set; }
         public long rvno { get; set; }
+        public int auditLocId { get; set; }
+        public string auditLocName { get; set; }
+        public string auditTemplateName { get; set; }
+        public string auditTemplateUID { get; set; }
+        public string comments { get; set; }
+        public int empId { get; set; }
+        public bool hesSurvey { get; set; }
+        public string kalenderUID { get; set; }
+        public DateTime lastUpdate { get; set; }
+        public int lastUpdateEmp { get; set; }
+        public long locId { get; set; }
+        public int moduleIds { get; set; }
+        public string objects { get; set; }
+        public bool paused { get; set; }
+        public List<SurveySiteLinkData> surveySites { get; set; }
+        public string title { get; set; }
     }
 
     public class AuditItemData
@@ -74,6 +109,24 @@ namespace Shared.Api
         public DateTime updatedat { get; set; }
         public DateTime createdat { get; set; }
         public long rvno { get; set; }
+        public bool Completed { get; set; }
+        public int? DateTimeValue { get; set; }
+        public string Description { get; set; }
+        public bool DoNotEmailWhenComplete { get; set; }
+        public bool Editable { get; set; }
+        public bool Flag { get; set; }
+        public int Id { get; set; }
+        public int ItemType { get; set; }
+        public int ListOrder { get; set; }
+        public bool Mandatory { get; set; }
+        public string NotificationEmail { get; set; }
+        public int? ParentAuditItemId { get; set; }
+        public long PeopleId { get; set; }
+        public string Question { get; set; }
+        public long RemoteGid { get; set; }
+        public string Trigger { get; set; }
+        public string UpdatedGMT { get; set; }
+        public string VerifiedBy { get; set; }
     }
 
     public class SurveyItemPathData
@@ -85,6 +138,14 @@ namespace Shared.Api
         public bool isdeleted { get; set; }
         public bool isendpoint { get; set; }
         public long rvno { get; set; }
+        public bool Checked { get; set; }
+        public int PathValue1 { get; set; }
+        public int PathValue2 { get; set; }
+        public int PathValue3 { get; set; }
+        public int PathValue4 { get; set; }
+        public int SurveyItemPathId { get; set; }
+        public string TemplateName { get; set; }
+        public string TemplatePath { get; set; }
     }
 
     public class SurveyItemData
@@ -112,6 +173,9 @@ namespace Shared.Api
         public bool ismultiselect { get; set; }
         public string multiselectoptions { get; set; }
         public long rvno { get; set; }
+        public int OrderNumber { get; set; }
+        public string SurveyItemOptions { get; set; }
+        public List<SurveyItemPathData> SurveyItemPaths { get; set; }
     }
 
     public class SurveyItemResponseData
@@ -131,5 +195,9 @@ namespace Shared.Api
         public long siteid { get; set; }
         public bool isdeleted { get; set; }
         public long rvno { get; set; }
+        public int empId { get; set; }
+        public bool isActive { get; set; }
+        public string siteAddress { get; set; }
+        public string siteName { get; set; }
     }
 }

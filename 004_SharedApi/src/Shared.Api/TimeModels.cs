@@ -1,9 +1,15 @@
+using System;
 using System.Collections.Generic;
 
 namespace Shared.Api
 {
     public class TimeData
     {
+        public enum TimeStatuses
+        {
+            WaitingApproval
+        }
+
         public long id { get; set; }
         public long peopleid { get; set; }
         public string logindatetime { get; set; }
@@ -40,6 +46,24 @@ namespace Shared.Api
         public long? extradatalistid { get; set; }
         public long? excursionid { get; set; }
         public long rvno { get; set; }
+        public int BatteryLevel { get; set; }
+        public DateTime? CheckDate { get; set; }
+        public DateTime Created { get; set; }
+        public string CreatedFrom { get; set; }
+        public int EmpId { get; set; }
+        public int? ExcursionIdKey { get; set; }
+        public int IntVal { get; set; }
+        public string LinkValue { get; set; }
+        public string MetricsR { get; set; }
+        public int ModuleId { get; set; }
+        public bool? Progressive { get; set; }
+        public int? ProjektIdKey { get; set; }
+        public int RelationId { get; set; }
+        public string StringVal { get; set; }
+        public int? SurveyIdKey { get; set; }
+        public int? TimeIdKey { get; set; }
+        public string Value { get; set; }
+        public string ValueFrom { get; set; }
     }
 
     public class TimeXDefData
@@ -65,6 +89,10 @@ namespace Shared.Api
         public long rvno { get; set; }
 
         public List<TimeXDefListData> list { get; set; }
+        public int moduleId { get; set; }
+        public int projektId { get; set; }
+        public int relationId { get; set; }
+        public string typeCode { get; set; }
     }
 
     public class TimeXDefListData

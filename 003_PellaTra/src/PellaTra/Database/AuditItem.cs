@@ -25,5 +25,25 @@ namespace PellaTra.Db
         public virtual bool IsScore { get { return this.MaxScore - this.MinScore == 0 ? false : true; } }
         public virtual bool IsSmallScore { get { return this.MaxScore - this.MinScore <= 4; } }
         public virtual int ScoreRange { get { return this.MaxScore - this.MinScore; } }
+        public int AuditItemTypeId { get; set; }
+        public int AuditTemplateId { get; set; }
+        public string Category { get; set; }
+        public bool Completed { get; set; }
+        public string Description { get; set; }
+        public bool DoNotEmailWhenComplete { get; set; }
+        public bool Editable { get; set; }
+        public bool Flag { get; set; }
+        public long InsertedRemoteGid { get; set; }
+        public int ItemType { get; set; }
+        public int ListOrder { get; set; }
+        public bool Mandatory { get; set; }
+        public string Name { get; set; }
+        public string NotificationEmail { get; set; }
+        public int? ParentAuditItemId { get; set; }
+        public double Points { get; set; }
+        public int AccountId { get; set; }
+        public string Question { get; set; }
+        public long RemoteGid { get; set; }
+        public int Sequence { get; set; }
     }
 }

@@ -18,5 +18,17 @@ namespace PellaTra.Db
         public bool IsInSync { get; set; }
         public long RvNo { get; set; }
         public long RemoteId { get; set; }
+        public int AccountId { get; set; }
+        public DateTime CompletedTime { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public byte[] FileData { get; set; }
+        public string FileName { get; set; }
+        public bool FileNotFound { get; set; }
+        public long RemoteGid { get; set; }
+        public bool? RemoteSent { get; set; }
+        public string SignatureBase64 { get; set; }
+        public float SolutionBatteryPercentage { get; set; }
+        public string TemplateCode { get; set; }
+        public string TemplateName { get; set; }
     }
 }

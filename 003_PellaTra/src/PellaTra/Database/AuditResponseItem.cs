@@ -17,5 +17,22 @@ namespace PellaTra.Db
         public Guid Filename { get; set; }
         public bool IsInSync { get; set; }
         public long RemoteId { get; set; }
+        public int AccountId { get; set; }
+        public int AuditId { get; set; }
+        public int AuditItemTypeId { get; set; }
+        public string Comment { get; set; }
+        public string Description { get; set; }
+        public DateTime DeviceCreated { get; set; }
+        public DateTime DeviceUpdated { get; set; }
+        public long InsertedRemoteGid { get; set; }
+        public string Name { get; set; }
+        public long RemoteGid { get; set; }
+        public bool? ResponseBoolean { get; set; }
+        public DateTime? ResponseDateTime { get; set; }
+        public decimal? ResponseDecimal { get; set; }
+        public int? ResponseInt { get; set; }
+        public int? ResponseList { get; set; }
+        public string ResponseText { get; set; }
+        public int Sequence { get; set; }
     }
 }

@@ -19,5 +19,14 @@ namespace PellaTra.Db
         public bool IsInSync { get; set; }
         public DateTime Created_At { get; set; }
         public DateTime Updated_At { get; set; }
+        public byte[] PhotoBytes { get; set; }
+        public bool? PhotoDownloadNotCompleted { get; set; }
+        public string PhotoFileName { get; set; }
+        public string PhotoFilePath { get; set; }
+        public string PhotoFileTypeDescription { get; set; }
+        public string PhotoFileTypeMimetype { get; set; }
+        public bool PhotoSent { get; set; }
+        public Guid PhotoUniqueId { get; set; }
+        public Guid ResponsePhotoUniqueId { get; set; }
     }
 }

@@ -19,5 +19,11 @@ namespace PellaTra.Db
         public bool IsBiotouchEnroller { get; set; }
         public bool IsActive { get; set; }
         public long RvNo { get; set; }
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string MiddleName { get; set; }
+        public string Phone1 { get; set; }
+        public string Phone2 { get; set; }
     }
 }

@@ -16,5 +16,13 @@ namespace PellaTra.Db
         public DateTime? EndDate { get; set; }
         public long RvNo { get; set; }
         public bool IsInSync { get; set; }
+        public int EmpId { get; set; }
+        public int EndCityId { get; set; }
+        public int EndKm { get; set; }
+        public bool IsActive { get; set; }
+        public DateTime LastUpdate { get; set; }
+        public int StartCityId { get; set; }
+        public int StartKm { get; set; }
+        public int Status { get; set; }
     }
 }

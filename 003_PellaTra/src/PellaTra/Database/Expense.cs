@@ -20,5 +20,26 @@ namespace PellaTra.Db
         public DateTime? StatusDate { get; set; }
         public long RvNo { get; set; }
         public bool IsInSync { get; set; }
+        public decimal AccommodationCost { get; set; }
+        public int AccommodationEmpId { get; set; }
+        public decimal Amount { get; set; }
+        public string CreatedFrom { get; set; }
+        public string Currency { get; set; }
+        public int EmpId { get; set; }
+        public int EmpUnionId { get; set; }
+        public int FiscalYear { get; set; }
+        public int FiscalYearPeriod { get; set; }
+        public bool IsActive { get; set; }
+        public decimal Km { get; set; }
+        public DateTime LastUpdate { get; set; }
+        public decimal OtherCosts { get; set; }
+        public string OtherCostsCaption { get; set; }
+        public string OtherCurrency { get; set; }
+        public decimal ParkingFees { get; set; }
+        public decimal RefundAmount { get; set; }
+        public string RefundComment { get; set; }
+        public DateTime? RefundDate { get; set; }
+        public decimal TaxiFees { get; set; }
+        public decimal TollFees { get; set; }
     }
 }

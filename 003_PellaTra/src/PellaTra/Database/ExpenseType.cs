@@ -11,5 +11,7 @@ namespace PellaTra.Db
         public string Description { get; set; }
         public bool IsActive { get; set; }
         public long RvNo { get; set; }
+        public bool Active { get; set; }
+        public string Name { get; set; }
     }
 }

@@ -25,5 +25,9 @@ namespace PellaTra.Db
         public DateTime? RepliedAt { get; set; }
         public long RvNo { get; set; }
         public bool IsInSync { get; set; }
+        public DateTime LastUpdate { get; set; }
+        public string MessageText { get; set; }
+        public string Subtitle { get; set; }
+        public string Title { get; set; }
     }
 }

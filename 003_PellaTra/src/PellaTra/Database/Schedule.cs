@@ -23,5 +23,7 @@ namespace PellaTra.Db
         public bool IsInSync { get; set; }
         public bool IsUpdated { get; set; }
         public long RvNo { get; set; }
+        public string Name { get; set; }
+        public int ProjektId { get; set; }
     }
 }

@@ -24,5 +24,14 @@ namespace PellaTra.Db
         public string IdNumber { get; set; }
         public long RvNo { get; set; }
         public string ContactNumber { get; set; }
+        public string Address { get; set; }
+        public GpsStatus GpsStatus { get; set; }
+        public string Name { get; set; }
+        public int Radius { get; set; }
+        public long RemoteGid { get; set; }
+        public string SiteCode { get; set; }
+        public double SiteLatitude { get; set; }
+        public double SiteLongitude { get; set; }
+        public string Zip { get; set; }
     }
 }

@@ -1,4 +1,6 @@
+using Shared.Api;
 using SQLite;
+using System.Collections.Generic;
 
 namespace PellaTra.Db
 {
@@ -32,5 +34,10 @@ namespace PellaTra.Db
         public virtual bool IsScore { get { return this.MaxScore - this.MinScore == 0 ? false : true; } }
         public virtual bool IsSmallScore { get { return this.MaxScore - this.MinScore <= 4; } }
         public virtual int ScoreRange { get { return this.MaxScore - this.MinScore; } }
+        public int EmpId { get; set; }
+        public int OrderNumber { get; set; }
+        public string SurveyItemOptions { get; set; }
+        [Ignore]
+        public List<SurveyItemPathData> SurveyItemPaths { get; set; }
     }
 }

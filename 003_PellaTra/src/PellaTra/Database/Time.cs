@@ -34,5 +34,8 @@ namespace PellaTra.Db
         public bool IsAutoLogoutHandled { get; set; }
         public bool IsInSync { get; set; }
         public long RvNo { get; set; }
+        public bool Active { get; set; }
+        public int EmpId { get; set; }
+        public short Status { get; set; }
     }
 }

@@ -23,5 +23,9 @@ namespace PellaTra.Db
         public bool ShowOnLogOut { get; set; }
         public bool ShowOnExcursion { get; set; }
         public long RvNo { get; set; }
+        public int ModuleId { get; set; }
+        public int ProjektId { get; set; }
+        public int RelationId { get; set; }
+        public string TypeCode { get; set; }
     }
 }

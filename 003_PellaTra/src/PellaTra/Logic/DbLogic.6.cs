@@ -20,7 +20,7 @@ namespace PellaTra.Logic
         {
             var myItem = new SurveyItemPathData
             {
-                SurveyItemId = surveyItemId,
+                surveyitemid = surveyItemId,
                 PathValue1 = pathValue1,
                 PathValue2 = pathValue2,
                 PathValue3 = pathValue3,
@@ -48,10 +48,10 @@ namespace PellaTra.Logic
             }
             else
             {
-                surveyItemPathId = dataItem.SurveyItemPathId;
+                surveyItemPathId = (int)dataItem.SurveyItemPathId;
             }
 
-            surveyItemPath = Helper.Connection.Table<SurveyItemPath>().FirstOrDefault(x => x.SurveyItemPathId == surveyItemPathId);
+            surveyItemPath = Helper.Connection.Find<SurveyItemPath>(surveyItemPathId);
         }
         #endregion
 
@@ -60,7 +60,7 @@ namespace PellaTra.Logic
         {
             var myItem = new AuditData
             {
-                AuditId = auditId,
+                auditid = auditId,
             };
             
             var dataItem = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.AuditId == auditId);
@@ -76,7 +76,7 @@ namespace PellaTra.Logic
                 }
             }
 
-            return myItem.AuditId;
+            return myItem.auditid;
         }
 
         private static bool ExtendAudit(long remoteId, int auditId,long employeeId, string assetNo = "", string latitude = "", string longitude = "", string remarks = "", bool completed = false)
@@ -111,9 +111,9 @@ namespace PellaTra.Logic
         {
             var myAuditItem = new AuditItemData()
             {
-                AuditItemId = auditItemId,
+                audititemid = auditItemId,
                 RemoteGid = remoteId,
-                AuditId = auditId,
+                auditid = auditId,
                 ParentAuditItemId =   parentAuditItemId,
                 PeopleId =  peopleId,
                 DateTimeValue =   dateTimeValue,

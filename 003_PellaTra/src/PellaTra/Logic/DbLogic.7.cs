@@ -437,5 +437,24 @@ namespace PellaTra.Logic
         }
 
         #endregion
+
+        #region Used by the files written against another schema
+
+        public static AuditResponsible GetUserPerson(int accountId)
+        {
+            return Helper.Connection.Table<AuditResponsible>().FirstOrDefault(p => p.AccountId == accountId);
+        }
+
+        static string GetListText(int value)
+        {
+            return "[Answer] " + value;
+        }
+
+        static string GetTextDescription(string text)
+        {
+            return string.IsNullOrEmpty(text) ? string.Empty : "[Comment] " + text;
+        }
+
+        #endregion
     }
 }

@@ -23,12 +23,12 @@ namespace PellaTra.Logic
             audit.EmpUUID = myItem.empUUID;
             audit.TimeId = myItem.timeId;
             audit.TimeCheckId = myItem.timeCheckId;
-            audit.SiteId = myItem.siteId;
+            audit.SiteId = myItem.siteid;
             audit.Email = myItem.email;
             audit.Status = myItem.status;
             audit.EmpIdManager = myItem.empIdManager;
             audit.Billable = myItem.billable;
-            audit.IsActive = myItem.isActive;
+            audit.IsActive = myItem.isactive;
             audit.LoginTypeId = myItem.loginTypeId;
             audit.LogoutTypeId = myItem.logoutTypeId;
             audit.RemoteId = myItem.auditid;

@@ -352,7 +352,7 @@ namespace PellaTra.Logic
                 double selectedPoints = (from myAuditItem in currentAuditItems
                                          let myAuditResponseItem = Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(p => p.AuditItemId == myAuditItem.AuditItemId
                                                                 && p.AuditResponseUniqueId == auditResponse.AuditResponseUniqueId)
-                                         where myAuditResponseItem?.Response == 1
+                                         where myAuditResponseItem?.Response == "1"
                                          select myAuditItem.Points).Sum();
 
                 System.Diagnostics.Debug.WriteLine("SelectedPoints: " + selectedPoints);
@@ -392,7 +392,7 @@ namespace PellaTra.Logic
         {
             foreach (AuditResponseItem myAuditResponseItem in from myAuditResponseItem in Helper.Connection.Table<AuditResponseItem>().Where(p => p.AuditResponseUniqueId == auditResponseUniqueId) let myAuditItem = Helper.Connection.Table<AuditItem>().FirstOrDefault(p => p.AuditItemId == myAuditResponseItem.AuditItemId) select myAuditResponseItem)
             {
-                return myAuditResponseItem.Response;
+                return int.TryParse(myAuditResponseItem.Response, out var response) ? response : null;
             }
 
             return null;

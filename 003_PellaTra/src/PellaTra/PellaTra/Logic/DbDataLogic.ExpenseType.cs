@@ -17,7 +17,7 @@ namespace PellaTra.Logic
             }
 
             expenseType.Name = myItem.name;
-            expenseType.Active = myItem.isActive;
+            expenseType.Active = myItem.isactive;
 
             Helper.Connection.Update(expenseType);
 

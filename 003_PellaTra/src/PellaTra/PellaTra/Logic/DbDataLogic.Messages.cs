@@ -23,7 +23,7 @@ namespace PellaTra.Logic
 			message.CreatedAt = myItem.createdAt;
 			message.Subtitle = myItem.subtitle;
 			message.Title = myItem.title;
-			message.MessageTypeName = myItem.messageTypeName;
+			message.MessageTypeName = myItem.messagetypename;
 
 			message.LastUpdate = DateTime.UtcNow;
 

@@ -25,7 +25,7 @@ namespace PellaTra.Logic
                 survey.LocId = myItem.locId;
                 survey.LastUpdate = myItem.lastUpdate;
                 survey.ModuleIds = myItem.moduleIds;
-                survey.IsActive = myItem.isActive;
+                survey.IsActive = myItem.isactive;
                 survey.KalenderUID = myItem.kalenderUID;
                 survey.LastUpdateEmp = myItem.lastUpdateEmp;
                 survey.Paused = myItem.paused;
@@ -67,7 +67,7 @@ namespace PellaTra.Logic
 
                         surveySiteLinkFromDb.SiteName = surveySiteLink.siteName;
                         surveySiteLinkFromDb.SiteAddress = surveySiteLink.siteAddress;
-                        surveySiteLinkFromDb.SurveyId = surveySiteLink.surveyId;
+                        surveySiteLinkFromDb.SurveyId = surveySiteLink.surveyid;
                         surveySiteLinkFromDb.EmpId = surveySiteLink.empId;
                         surveySiteLinkFromDb.IsActive = surveySiteLink.isActive;
 
@@ -94,7 +94,7 @@ namespace PellaTra.Logic
 
             surveySiteLink.SiteName = myItem.siteName;
             surveySiteLink.SiteAddress = myItem.siteAddress;
-            surveySiteLink.SurveyId = myItem.surveyId;
+            surveySiteLink.SurveyId = myItem.surveyid;
             surveySiteLink.EmpId = myItem.empId;
             surveySiteLink.IsActive = myItem.isActive;
 
@@ -151,7 +151,7 @@ namespace PellaTra.Logic
 
                     surveyitemPathfromDb.TemplateName = surveyItemPath.TemplateName;
                     surveyitemPathfromDb.TemplatePath = surveyItemPath.TemplatePath;
-                    surveyitemPathfromDb.SurveyItemId = surveyItemPath.SurveyItemId;
+                    surveyitemPathfromDb.SurveyItemId = surveyItemPath.surveyitemid;
                     surveyitemPathfromDb.Checked = surveyItemPath.Checked;
 
                     Helper.Connection.Update(surveyitemPathfromDb);
@@ -160,10 +160,10 @@ namespace PellaTra.Logic
 
             Helper.Connection.Update(surveyItem);
 
-            var currentSurvey = Helper.Connection.Table<Survey>().FirstOrDefault(s => s.SurveyId == myItem.SurveyId);
+            var currentSurvey = Helper.Connection.Table<Survey>().FirstOrDefault(s => s.SurveyId == myItem.surveyid);
             if (currentSurvey != null)
             {
-                currentSurvey.SurveyItems = myItem.SurveyId;
+                currentSurvey.SurveyItems = myItem.surveyid;
 
                 Helper.Connection.Update(currentSurvey);
             }
@@ -184,7 +184,7 @@ namespace PellaTra.Logic
                     SurveyItemPathUID = surveyItem.SurveyItemId + "-" + surveyItem.EmpId,
                     Lat = survey.Lat,
                     Long = survey.Long,
-                    BatteryLevel = ((BaseActivity)GpsService.CurrentActivity).BatteryLevel,
+                    BatteryLevel = 0,
                     SurveyItemAnswer = "",
                     ImageList = "",
                     SurveyId = surveyItem.SurveyId,

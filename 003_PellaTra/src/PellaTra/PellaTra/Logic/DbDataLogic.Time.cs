@@ -60,8 +60,8 @@ namespace PellaTra.Logic
             }
 
             schedule.Name = myItem.name;
-            schedule.StartTime = myItem.startTime;
-            schedule.EndTime = myItem.endTime;
+            schedule.StartTime = CommonLogic.TryParseDate(myItem.starttime);
+            schedule.EndTime = CommonLogic.TryParseDate(myItem.endtime);
             schedule.ProjektId = myItem.projektId;
 
             Helper.Connection.Update(schedule);
@@ -83,8 +83,8 @@ namespace PellaTra.Logic
 
             if (item.TimeIdKey != null)
             {
-                localItem.TimeId = item.TimeIdKey.ToString();
-                var myTime = GetTime(item.TimeIdKey.ToString());
+                localItem.TimeId = item.TimeIdKey.Value;
+                var myTime = GetTime(item.TimeIdKey.Value);
                 if (myTime != null)
                     localItem.EmpId = myTime.EmpId;
             }
