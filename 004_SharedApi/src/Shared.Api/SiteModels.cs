@@ -59,6 +59,11 @@ namespace Shared.Api
         public int status { get; set; }
         public int timeCheckId { get; set; }
         public int timeId { get; set; }
+        public long remoteid { get; set; }
+        public string assetno { get; set; }
+        public string latitude { get; set; }
+        public string longitude { get; set; }
+        public string remarks { get; set; }
     }
 
     public class SurveyData

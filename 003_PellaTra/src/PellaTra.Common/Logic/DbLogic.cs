@@ -7,7 +7,6 @@ using SQLite;
 using System.Reflection.Emit;
 using PellaTra.Db;
 using PellaTra.ListAdapters;
-using Java.Nio.Channels;
 
 
 

@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.OS;
 using SQLite;
 using System;
 using System.Collections.Concurrent;
@@ -15,7 +16,7 @@ namespace PellaTra.Helpers
         private readonly Context _Context;
         private readonly string _DbName;
         private readonly Type[] _Tables;
-        private readonly int _UiThreadId;
+        private int _UiThreadId;
         private readonly ConcurrentDictionary<int, SQLiteConnection> _Connections = new ConcurrentDictionary<int, SQLiteConnection>();
 
         private DatabaseHelper(Context context, Assembly assembly, string dbName)
@@ -23,7 +24,6 @@ namespace PellaTra.Helpers
             _Context = context;
             _DbName = dbName;
             _Tables = assembly.GetTypes().Where(t => t.Namespace == "PellaTra.Db" && t.GetCustomAttribute<TableAttribute>() != null).ToArray();
-            _UiThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 
         public static DatabaseHelper GetInstance(Context context, Assembly assembly, string dbName)
@@ -31,11 +31,28 @@ namespace PellaTra.Helpers
             return _Instance ??= new DatabaseHelper(context, assembly, dbName);
         }
 
-        public SQLiteConnection Connection => _Connections.GetOrAdd(Thread.CurrentThread.ManagedThreadId, id => Open());
-
-        private SQLiteConnection Open()
+        public SQLiteConnection Connection
         {
-            var connection = new SQLiteConnection(Path.Combine(_Context.FilesDir.AbsolutePath, _DbName)) { BusyTimeout = TimeSpan.FromSeconds(10) };
+            get
+            {
+                var path = Path.Combine(_Context.FilesDir.AbsolutePath, _DbName);
+                var id = Thread.CurrentThread.ManagedThreadId;
+                if (_Connections.TryGetValue(id, out var connection) && connection.DatabasePath == path)
+                {
+                    return connection;
+                }
+                connection?.Close();
+                return _Connections[id] = Open(path);
+            }
+        }
+
+        private SQLiteConnection Open(string path)
+        {
+            if (Looper.MyLooper() == Looper.MainLooper)
+            {
+                _UiThreadId = Thread.CurrentThread.ManagedThreadId;
+            }
+            var connection = new SQLiteConnection(path) { BusyTimeout = TimeSpan.FromSeconds(10) };
             foreach (var table in _Tables)
             {
                 connection.CreateTable(table);
