@@ -102,7 +102,7 @@ namespace BrataNor
             if (!IsInitialised) throw new Exception("GoogleApiManager is not initialised");
 
             var url =
-                "https://maps.googleapis.com/maps/api/directions/json?origin={0}&destination={1}&sensor=false&units={2}&client=gme-YOUR_CLIENT_ID";
+                (Environment.GetEnvironmentVariable("PELLATRA_DIRECTIONS_URL")?.TrimEnd('/') ?? "https://maps.googleapis.com") + "/maps/api/directions/json?origin={0}&destination={1}&sensor=false&units={2}&client=gme-YOUR_CLIENT_ID";
 
             try
             {
@@ -180,7 +180,7 @@ namespace BrataNor
             string hash = Convert.ToBase64String(cryptoTransformSHA1.ComputeHash(encodedBytes)).Replace("+", "-").Replace("/", "_");
 
             // Concatenate the string.
-            return uri.Scheme + "://" + uri.Host + uri.LocalPath + uri.Query + "&signature=" + hash;
+            return uri.Scheme + "://" + uri.Authority + uri.LocalPath + uri.Query + "&signature=" + hash;
         }
 
         /// <summary>

@@ -23,10 +23,10 @@ namespace PellaTra.Fragments
         private const string ApiStagingNZ = @"https://staging-nz.example/mobileoem/api/";
         private const string ApiStagingAU = @"https://staging-au.example/mobileoem/api/";
         private const string ApiStagingUK = @"https://staging-uk.example/mobileoem/api/";
-        private const string ApiDev = "http://192.168.70.34/trunk_mobileoemdata/api/";
+        private static readonly string ApiDev = Environment.GetEnvironmentVariable("PELLATRA_API_DEV") ?? "http://192.168.70.34/trunk_mobileoemdata/api/";
 
-        private const string ActFirst = @"ACTIVATION_USERNAME_BASE64_PLACEHOLDER";
-        private const string ActSecond = @"ACTIVATION_PASSWORD_BASE64_PLACEHOLDER";
+        private const string ActFirst = @"cGVsbGF0cmEtYWN0aXZhdGlvbg==";
+        private const string ActSecond = @"U3RhbmRJbi1BY3RpdmF0ZS0yMDI0";
 
         private const string RegionAlpha2NZ = @"NZ";
         private const string RegionAlpha2AU = @"AU";
