@@ -45,7 +45,6 @@ namespace Android.Host
 		public static List<string> OpenedUris { get; } = new List<string>();
 		public static IMenu OpenMenu { get; private set; }
 		public static Dictionary<string, Func<Java.Lang.Object>> SystemServices { get; } = new Dictionary<string, Func<Java.Lang.Object>>();
-		public static IReadOnlyCollection<string> GrantedPermissions => granted.ToList();
 
 		// Creates the app's Application, calls OnCreate, starts the MainLauncher activity and pumps; the calling thread is the main thread.
 		public static void Start(Assembly appAssembly, string dataDir)
@@ -64,7 +63,7 @@ namespace Android.Host
 			var permissionsFile = Path.Combine(DataDir, "permissions.txt");
 			granted = File.Exists(permissionsFile) ? new HashSet<string>(File.ReadAllLines(permissionsFile)) : new HashSet<string>();
 			Looper.MainLooper.Thread = Thread.CurrentThread;
-			while (Looper.MainLooper.TakeDue() != null) { }
+			Looper.MainLooper.Clear();
 			SharedPreferences.Reset();
 			ResourceTable.Load(appAssembly);
 			WatchHttp();
@@ -205,7 +204,7 @@ namespace Android.Host
 			activity.Intent = intent;
 			activity.RequestCode = requestCode;
 			activity.ResultTo = requestCode >= 0 ? caller : null;
-			activity.NoHistory = intent.Flags.HasFlag(ActivityFlags.NoHistory) || attr?.NoHistory == true;
+			activity.NoHistory = intent.Flags.HasFlag(ActivityFlags.NoHistory);
 			if (top?.State == Activity.LifeState.Resumed) top.PerformPause();
 			Stack.Add(activity);
 			activity.PerformCreate(null);
@@ -340,9 +339,9 @@ namespace Android.Host
 			}
 		}
 
-		internal static void CancelNotification(int? id)
+		internal static void CancelNotification(int id)
 		{
-			lock (Posted) Posted.RemoveAll(n => id == null || n.Id == id);
+			lock (Posted) Posted.RemoveAll(n => n.Id == id);
 		}
 
 		internal static void ShowMenu(Activity owner, IMenu menu, bool isContext)
@@ -354,7 +353,6 @@ namespace Android.Host
 
 		internal static void CloseMenu()
 		{
-			if (OpenMenu != null && !menuIsContext) menuOwner?.OnOptionsMenuClosed(OpenMenu);
 			OpenMenu = null;
 			menuOwner = null;
 		}
@@ -377,11 +375,6 @@ namespace Android.Host
 			if (item == null || !item.IsEnabled) return false;
 			var owner = menuOwner;
 			var context = menuIsContext;
-			if (item.HasSubMenu)
-			{
-				OpenMenu = item.SubMenu;
-				return true;
-			}
 			CloseMenu();
 			if (context) owner.DispatchContextItemSelected(item);
 			else owner.DispatchOptionsItemSelected(item);
@@ -406,7 +399,6 @@ namespace Android.Host
 					Context.NotificationService => new NotificationManager(),
 					Context.ClipboardService => new ClipboardManager(),
 					Context.InputMethodService => new Views.InputMethods.InputMethodManager(),
-					Context.WindowService => Views.WindowManager.Instance,
 					Context.SearchService => new SearchManager(),
 					_ => null
 				};
