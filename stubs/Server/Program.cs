@@ -165,6 +165,16 @@ namespace StandIn
 				return Base64($"{a.username}|{Base64(a.password)}|{r.Scheme}://{r.Host}/mobileoem/api/");
 			}
 
+			IResult One(HttpRequest r, string resource, Func<JObject, bool> match)
+			{
+				if (User(r, D.accounts) == null) return Results.Unauthorized();
+				lock (Store)
+				{
+					var row = Store[resource].FirstOrDefault(match);
+					return row == null ? Results.NotFound() : Json(row);
+				}
+			}
+
 			public void Map(WebApplication app)
 			{
 				var api = app.MapGroup("/mobileoem/api");
@@ -205,15 +215,9 @@ namespace StandIn
 						: new ActivationData { result = true, encodeddata = Encoded(r, d.account), message = "Phone activated." });
 				});
 
-				api.MapGet("site/{guid:guid}", (HttpRequest r, Guid guid) =>
-				{
-					if (User(r, D.accounts) == null) return Results.Unauthorized();
-					lock (Store)
-					{
-						var row = Store["site"].FirstOrDefault(s => Guid.TryParse((string)s["siteuniqueid"], out var g) && g == guid);
-						return row == null ? Results.NotFound() : Json(row);
-					}
-				});
+				api.MapGet("site/{guid:guid}", (HttpRequest r, Guid guid) => One(r, "site", s => Guid.TryParse((string)s["siteuniqueid"], out var g) && g == guid));
+
+				api.MapGet("audit/{id:long}", (HttpRequest r, long id) => One(r, "audit", a => (long)a["auditid"] == id));
 
 				api.MapGet("{resource}", (HttpRequest r, string resource, long? rvno, long? rvnoextra) =>
 				{

@@ -132,6 +132,13 @@ namespace PellaTra.Logic
 
 		public void GetNfcSite(Guid siteUniqueId, Action<SiteData> ok, Action<ApiResult> fail) => Call(HttpMethod.Get, "site/" + siteUniqueId, null, ok, fail);
 
+		public AuditData GetAuditData(int auditId)
+		{
+			AuditData auditData = null;
+			Call<AuditData>(HttpMethod.Get, "audit/" + auditId, null, data => auditData = data, null);
+			return auditData;
+		}
+
 		#endregion
 
 		#region Uploads
