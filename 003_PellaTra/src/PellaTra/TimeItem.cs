@@ -103,7 +103,7 @@ namespace PellaTra
             IsTimeRequired = true;
         }
 
-        public void SetTrip(bool IsTripActive, ToggleButtonClick OnToggleButtonClick)
+        public void SetTrip(bool IsTripActive, ToggleButtonClick OnToggleButtonClick = null)
         {
             if ((SharedLogic.AutoStartTrip() && AlleriaApplication.LoginData.IsFirstLogin) || (SharedLogic.SilentAutoTrip()))
             {

@@ -4,7 +4,7 @@ using AndroidX.Fragment.App;
 using Android.Views;
 using Android.Widget;
 using zalbeRex;
-using zalbeRex.Constants;
+using static zalbeRex.Constants;
 using zalbeRex.Controller;
 using zalbeRex.Interfaces.Controllers;
 using zalbeRex.Interfaces.Controls;

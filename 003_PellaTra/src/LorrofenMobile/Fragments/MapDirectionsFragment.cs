@@ -4,7 +4,7 @@ using AndroidX.Fragment.App;
 using Android.Views;
 using Android.Widget;
 using BrataNor;
-using BrataNor.Models.DirectionsResult;
+using static BrataNor.Models.DirectionsResult;
 using PellaTra.Interfaces;
 using PellaTra.ListAdapters;
 using PellaTra.Logic;
@@ -95,7 +95,7 @@ namespace PellaTra.Fragments
 
                 string time = @"<b>From here to " + SiteName + @":</b><br/>";
 
-                time += Directions.Distance.ToString() + (Directions.UnitOfMeasure == UnitOfMeasureEnum.KILOMETERS ? " kms" : " miles");
+                time += Directions.Distance.ToString() + (Directions.UnitOfMeasure == UnitOfMeasureEnum.Km ? " kms" : " miles");
 
                 time += string.Format(" ({0} {1} {2} {3})", distanceTime.Hours, this.Activity.GetText(Resource.String.directions_hh), distanceTime.Minutes, this.Activity.GetText(Resource.String.directions_mm));
 

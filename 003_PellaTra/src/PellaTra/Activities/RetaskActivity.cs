@@ -23,7 +23,7 @@ namespace PellaTra.Activities
         private Button BtnCancel, BtnLogin;
         private ListView LstSummary;
 
-        public RetaskActivity() : base(bIsBlockLocationUpdates: false) { }
+        public RetaskActivity() : base(isSingleShot: false) { }
 
         protected override void OnCreate(Android.OS.Bundle bundle)
         {

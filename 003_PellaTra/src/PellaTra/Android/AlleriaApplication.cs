@@ -28,6 +28,15 @@ namespace PellaTra
         private const string KeyEnableFeatureAudits = "EnableFeatureAudits";
         private const string KeyHideSiteNumber = "HideSiteNumber";
         private const string KeyDisableAutologoutCorrection = "DisableAutLgoutCorrection";
+
+        // Request codes double as the sync flags MainActivity syncs with when the started activity returns Ok
+        public enum StartActivityRequestCodes
+        {
+            Status = Tasks.DataSyncFlags.Transactions,
+            AutoLogout = Tasks.DataSyncFlags.Transactions,
+            Excursion = Tasks.DataSyncFlags.Excursions,
+            Survey = Tasks.DataSyncFlags.Surveys
+        }
         #endregion
 
         #region Fields

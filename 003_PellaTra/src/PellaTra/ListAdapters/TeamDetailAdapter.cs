@@ -18,6 +18,11 @@ namespace PellaTra.ListAdapters
 			public TextView TextSiteCount;
 		}
 
+		public static class SiteDetailType
+		{
+			public const int SiteCount = 1;
+		}
+
 		public class SiteDetail
 		{
 			public string TextSiteName;

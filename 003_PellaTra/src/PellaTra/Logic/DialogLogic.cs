@@ -21,7 +21,7 @@ namespace PellaTra.Logic
             myAlertDialogBuilder.Show();
         }
 
-        public static void ShowYesNoAlertDialog(Android.Content.Context context, string title, string message, Action yesButtonOnClick, Action noButtonOnClick)
+        public static void ShowYesNoAlertDialog(Android.Content.Context context, string title, string message, Action yesButtonOnClick, Action noButtonOnClick = null)
         {
             var myAlertDialogBuilder = new Android.App.AlertDialog.Builder(context);
 

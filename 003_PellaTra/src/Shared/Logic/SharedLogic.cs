@@ -26,6 +26,15 @@ namespace PellaTra.Logic
             ShowOnLogOut,
             ShowOnExcursion
         }
+        public enum DataTypeEnum
+        {
+            Numeric = ExtraDataDataTypeEnum.Number,
+            Alphanumeric = ExtraDataDataTypeEnum.Text,
+            Decimal = ExtraDataDataTypeEnum.DecimalNumber
+        }
+
+        public const string PreferencesSingleUser = "SingleUser";
+        public const string PreferencesSingleUserPin = "SingleUserPin";
 
         private static string _ProductFlavour;
         private static string _SiteFlavour;

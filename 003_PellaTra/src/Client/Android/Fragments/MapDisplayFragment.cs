@@ -299,7 +299,7 @@ namespace PellaTra.Fragments
                     });
                 }
 
-                if (CurrentLocation != null && SiteLocation != null && Directions != null && Directions.Result == GoogleResultEnum.Ok)
+                if (CurrentLocation != null && SiteLocation != null && Directions != null && Directions.Result == GoogleResultEnum.OK)
                 {
                     SetupDirections();
                 }

@@ -5,7 +5,7 @@ namespace PellaTra.Extensions
 {
     public static class HolderExtensions
     {
-        public static THolder GetHolder<THolder>(View view, bool holderExists) where THolder : GenericHolder, new()
+        public static THolder GetHolder<THolder>(this View view, bool holderExists) where THolder : GenericHolder, new()
         {
             THolder Holder;
 

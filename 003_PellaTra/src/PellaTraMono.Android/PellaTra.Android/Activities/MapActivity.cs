@@ -80,11 +80,11 @@ namespace PellaTra.Activities
                     UnitOfMeasureEnum unitType;
                     if (countryCode == "UK" || countryCode == "US" || countryCode == "ZA")
                     {
-                        unitType = UnitOfMeasureEnum.Imperial;
+                        unitType = UnitOfMeasureEnum.Miles;
                     }
                     else
                     {
-                        unitType = UnitOfMeasureEnum.Metric;
+                        unitType = UnitOfMeasureEnum.Km;
                     }
                     Task.Factory.StartNew(() =>
                     {

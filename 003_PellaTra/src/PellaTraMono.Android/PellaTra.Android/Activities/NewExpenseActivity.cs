@@ -182,7 +182,7 @@ namespace PellaTra.Activities
             expense.ExpenseTypeId = expenseType.ExpenseTypeId;
             if (submit)
             {
-                expense.Status = (int)Expense.StatusEnum.Submitted;
+                expense.Status = (int)ExpenseStatus.Submitted;
                 expense.StatusDate = DateTime.UtcNow;
             }
             DbLogic.SaveExpense(expense);

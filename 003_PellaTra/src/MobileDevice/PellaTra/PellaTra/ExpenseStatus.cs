@@ -1,0 +1,10 @@
+namespace PellaTra
+{
+    enum ExpenseStatus : short
+    {
+        Logged = 0,
+        Submitted,
+        Processed,
+        Billed
+    }
+}

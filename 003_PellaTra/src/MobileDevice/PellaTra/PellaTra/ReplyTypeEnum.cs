@@ -1,0 +1,7 @@
+namespace PellaTra
+{
+    enum ReplyTypeEnum : short
+    {
+        Admin = 1
+    }
+}
