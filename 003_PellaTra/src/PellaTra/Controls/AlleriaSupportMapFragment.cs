@@ -1,0 +1,8 @@
+using Android.Gms.Maps;
+
+namespace PellaTra.Controls
+{
+    public class AlleriaSupportMapFragment : SupportMapFragment
+    {
+    }
+}
