@@ -68,9 +68,9 @@ namespace PellaTra.Fragments
             }
         }
 
-        public override void OnViewCreated(View view, Bundle savedInstanceState)
+        public override void OnResume()
         {
-            base.OnViewCreated(view, savedInstanceState);
+            base.OnResume();
             ValidateControls(this, EventArgs.Empty);
         }
 
