@@ -21,7 +21,7 @@ namespace PellaTra
             var record = (intent.GetParcelableArrayExtra(NfcAdapter.ExtraNdefMessages) ?? new Android.OS.IParcelable[0])
                 .OfType<NdefMessage>()
                 .SelectMany(m => m.GetRecords())
-                .FirstOrDefault(r => r.ToMimeType() == SharedLogic.NfcMimeType);
+                .FirstOrDefault(r => r.Tnf == NdefRecord.TnfMimeMedia && Encoding.ASCII.GetString(r.GetTypeInfo()) == SharedLogic.NfcMimeType);
 
             if (record == null)
             {

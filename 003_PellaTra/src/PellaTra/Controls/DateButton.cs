@@ -43,7 +43,7 @@ namespace PellaTra.Controls
             MaxDateTime = p_MaxDateTime;
             DateButtonType = p_DateButtonType;
 
-            if (Resources.GetResourceTypeName(p_DateButtonResourceId) == "array")
+            if (Resources.GetResourceName(p_DateButtonResourceId).Contains(":array/"))
             {
                 PickerTitles = Resources.GetStringArray(p_DateButtonResourceId);
                 ErrorMessage = Context.GetString(Resource.String.AttemptedValve);

@@ -4,14 +4,13 @@ using Android.Content;
 using Android.Hardware;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 
 namespace PellaTra.Controls
 {
-    // Lays its child (the camera preview) out at the full width, with the height of the largest preview size's aspect
-    public class PhotoCameraLayout : ViewGroup
+    // Holds the camera preview at the full width, as high as the largest preview size's aspect makes it
+    public class PhotoCameraLayout : FrameLayout
     {
-        private Camera.Size PreviewSize;
-
         public PhotoCameraLayout(Context context) : base(context)
         {
         }
@@ -22,22 +21,16 @@ namespace PellaTra.Controls
 
         public void SetSupportedSizes(IList<Camera.Size> supportedSizes)
         {
-            PreviewSize = supportedSizes?.OrderByDescending(s => s.Width * s.Height).FirstOrDefault();
-        }
-
-        protected override void OnLayout(bool changed, int l, int t, int r, int b)
-        {
-            var width = r - l;
-            var height = b - t;
-
-            if (PreviewSize != null && PreviewSize.Width > 0)
+            var previewSize = supportedSizes?.OrderByDescending(s => s.Width * s.Height).FirstOrDefault();
+            if (previewSize == null || previewSize.Width == 0)
             {
-                height = System.Math.Min(height, width * PreviewSize.Height / PreviewSize.Width);
+                return;
             }
 
+            var height = Resources.DisplayMetrics.WidthPixels * previewSize.Height / previewSize.Width;
             for (int i = 0; i < ChildCount; i++)
             {
-                GetChildAt(i).Layout(0, 0, width, height);
+                GetChildAt(i).LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, height);
             }
         }
     }

@@ -48,6 +48,19 @@ namespace PellaTra.Helpers
             Preferences.Edit().PutBoolean(KeySentToServer, true).Commit();
         }
 
-        public bool IsGoogleMapsInstalled => Context.PackageManager.GetLaunchIntentForPackage(GoogleMapsPackage) != null;
+        public bool IsGoogleMapsInstalled
+        {
+            get
+            {
+                try
+                {
+                    return Context.PackageManager.GetPackageInfo(GoogleMapsPackage, 0) != null;
+                }
+                catch (Java.Lang.Exception)
+                {
+                    return false;
+                }
+            }
+        }
     }
 }

@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Views;
-using AndroidX.Core.App;
 using AndroidX.Core.Content;
 
 namespace PellaTra.Helpers
@@ -31,7 +30,7 @@ namespace PellaTra.Helpers
                 return true;
             }
 
-            ActivityCompat.RequestPermissions(activity, missing, 0);
+            activity.RequestPermissions(missing, 0);
             return false;
         }
     }

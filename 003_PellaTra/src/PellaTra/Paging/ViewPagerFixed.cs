@@ -21,10 +21,5 @@ namespace PellaTra.Paging
         {
             return PagingEnabled && base.OnTouchEvent(e);
         }
-
-        public override bool OnInterceptTouchEvent(MotionEvent ev)
-        {
-            return PagingEnabled && base.OnInterceptTouchEvent(ev);
-        }
     }
 }

@@ -50,7 +50,7 @@ namespace PellaTra.Controls.AlleriaControls
 
         public IControlAlleriaButton SetPaddings(int? left, int? top, int? right, int? bottom)
         {
-            SetPadding(left ?? PaddingLeft, top ?? PaddingTop, right ?? PaddingRight, bottom ?? PaddingBottom);
+            SetPadding(left ?? 0, top ?? 0, right ?? 0, bottom ?? 0);
             return this;
         }
 
