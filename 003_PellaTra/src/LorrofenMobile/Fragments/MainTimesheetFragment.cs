@@ -8,7 +8,6 @@ using static zalbeRex.Constants;
 using zalbeRex.Controller;
 using zalbeRex.Interfaces.Controllers;
 using zalbeRex.Interfaces.Controls;
-using zalbeRex.Interfaces.DbController;
 using zalbeRex.Interfaces.Timesheet;
 using zalbeRex.Objects;
 using PellaTra.Activities;

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 using zalbeRex.Interfaces.Controls;
-using Shared.Api.Droid.Extensions;
 
 namespace PellaTra.Controls.AlleriaControls
 {

@@ -1,0 +1,6 @@
+namespace PellaTra.Fragments
+{
+    public class BiotouchNfcFragment : TransNfcFragment
+    {
+    }
+}
