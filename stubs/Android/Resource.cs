@@ -28,6 +28,8 @@ namespace Android
 			public const int IcMenuRotate = 0x0108004f;
 			public const int IcMenuSend = 0x01080050;
 			public const int IcMenuWeek = 0x01080051;
+			public const int IcMediaNext = 0x01080021;
+			public const int IcMediaPrevious = 0x01080025;
 		}
 
 		public class Id

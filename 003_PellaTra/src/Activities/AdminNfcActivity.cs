@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using PellaTra.FragmentAdapters;
 using PellaTra.Interfaces;
-using PellaTra.Nfc;
 using PellaTra.Tasks;
 using AndroidX.ViewPager.Widget;
 using AndroidX.Fragment.App;
@@ -12,13 +11,9 @@ using System;
 using Android.Nfc;
 using AndroidResult = Android.App.Result;
 using PellaTra.Logic;
-using AndroidX.Core.View;
-using PellaTra.Resources;
 using PellaTra.Db;
-using PellaTra.Models;
 using PellaTra.Enums;
 using Android.Provider;
-using Trace = Android.OS.Trace;
 using Debug = System.Diagnostics.Debug;
 
 namespace PellaTra.Activities

@@ -19,8 +19,6 @@ using Android.Locations;
 
 using Java.IO;
 using Java.Lang;
-using Java.Util;
-using Java.Net;
 
 using Stream = System.IO.Stream;
 using Camera = Android.Hardware.Camera;
@@ -28,7 +26,6 @@ using Camera = Android.Hardware.Camera;
 using PellaTra.Tasks;
 using PellaTra.Logic;
 using PellaTra.Controls;
-using ALLERIA.DorvibexApi_Model_;
 
 namespace PellaTra.Activities
 {

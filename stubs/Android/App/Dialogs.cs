@@ -16,6 +16,8 @@ namespace Android.App
 		public bool IsShowing { get; private set; }
 		public bool Cancelable { get; private set; } = true;
 		public string Title { get; set; }
+		public void SetTitle(string title) => Title = title;
+		public void SetTitle(int titleId) => Title = Context.GetString(titleId);
 
 		public event EventHandler CancelEvent;
 		public event EventHandler DismissEvent;

@@ -34,6 +34,7 @@ namespace Android.Content.Res
 
 		public string GetString(int id) => ResourceTable.String(id);
 		public string GetText(int id) => GetString(id);
+		public string GetResourceName(int id) => Android.Host.Device.PackageName + ":" + ResourceTable.Name(id)?.ToLowerInvariant();
 
 		public string[] GetStringArray(int id)
 		{

@@ -139,6 +139,9 @@ namespace Android.Views
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
 		public bool GetGlobalVisibleRect(Android.Graphics.Rect r) => IsShown;
 		public void SetBackgroundColor(Android.Graphics.Color color) { }
+		public void SetPadding(int left, int top, int right, int bottom) { }
+		public void SetMinimumWidth(int minWidth) { }
+		public void SetMinimumHeight(int minHeight) { }
 		public void SetBackgroundResource(int resid) { }
 
 		public virtual Android.OS.IParcelable OnSaveInstanceState() => null;

@@ -9,7 +9,6 @@ using Android.Widget;
 using PellaTra.Controls;
 using PellaTra.Db;
 using PellaTra.Logic;
-using Java.Util;
 
 namespace PellaTra.Activities
 {

@@ -141,7 +141,7 @@ namespace PellaTra.Activities
                 {
                     // SetLogInValues will not have ActionType, so SetTrip will reset SelectedTripAction to default if trip type == user selected
                     tripAction = timeItem.SelectedTripAction; 
-                    if (timeItem.ActionType == TripActionEnum.Start)
+                    if (timeItem.ActionType == SharedLogic.ActionTypeEnum.Login)
                     {
                         timeItem.TimeRecord.InTripAction = (short)tripAction;
                     }
@@ -155,7 +155,7 @@ namespace PellaTra.Activities
             // Auto-Start Trip must be logged on first login. 
             if (SharedLogic.AutoStartTrip() && AlleriaApplication.LoginData.IsFirstLogin)
             {
-                if (timeItem.ActionType == TripActionEnum.Start)
+                if (timeItem.ActionType == SharedLogic.ActionTypeEnum.Login)
                 {
                     tripAction = TripActionEnum.Start;
                     timeItem.TimeRecord.InTripAction = (short)tripAction; // Override. 

@@ -9,6 +9,7 @@ using Android.Widget;
 
 using AndroidX.Core.Widget;
 
+using PellaTra.Db;
 using PellaTra.Logic;
 
 namespace PellaTra.Activities

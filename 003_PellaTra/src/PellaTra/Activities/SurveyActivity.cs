@@ -20,7 +20,6 @@ using PellaTra.Interfaces;
 using PellaTra.Logic;
 using PellaTra.Paging;
 using System.Timers;
-using PellaTra.Classes;
 
 namespace PellaTra.Activities
 {

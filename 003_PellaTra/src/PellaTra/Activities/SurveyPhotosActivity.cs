@@ -12,6 +12,7 @@ using PellaTra.Interfaces;
 using PellaTra.Logic;
 using Java.IO;
 using System.IO;
+using Android.Runtime;
 
 namespace PellaTra.Activities
 {

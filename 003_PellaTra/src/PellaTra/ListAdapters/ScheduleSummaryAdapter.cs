@@ -6,10 +6,10 @@ using Android.Views;
 using Android.Widget;
 using PellaTra.Db;
 using Java.Lang;
-using Java.Util;
 using PellaTra.ViewHolders;
 using String = System.String;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

@@ -8,9 +8,9 @@ using PellaTra.Activities;
 using PellaTra.Db;
 using PellaTra.Logic;
 using Java.Lang;
-using Java.Util;
 using String = System.String;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

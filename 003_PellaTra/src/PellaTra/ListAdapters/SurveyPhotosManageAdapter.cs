@@ -5,12 +5,12 @@ using Android.Widget;
 using PellaTra.Logic;
 using PellaTra.ViewHolders;
 using Android.Content;
-using Java.Util;
 using Java.Lang;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using String = System.String;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

@@ -5,8 +5,8 @@ using Android.Views;
 using Android.Widget;
 using PellaTra.Logic;
 using Java.Lang;
-using Java.Util;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

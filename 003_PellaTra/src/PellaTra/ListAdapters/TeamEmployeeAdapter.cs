@@ -6,9 +6,9 @@ using Android.Widget;
 using PellaTra.Activities;
 using PellaTra.Logic;
 using Java.Lang;
-using Java.Util;
 using String = System.String;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

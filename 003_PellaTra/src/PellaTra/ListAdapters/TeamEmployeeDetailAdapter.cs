@@ -7,8 +7,8 @@ using Android.Widget;
 using PellaTra.Activities;
 using PellaTra.Logic;
 using Java.Lang;
-using Java.Util;
 using Object = Java.Lang.Object;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

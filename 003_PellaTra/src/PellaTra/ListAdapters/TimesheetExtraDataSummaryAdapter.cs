@@ -6,9 +6,9 @@ using Android.Widget;
 using PellaTra.Extensions;
 using PellaTra.Logic;
 using PellaTra.ViewHolders;
-using Java.Util;
 
 using static zalbeRex.Constants;
+using Android.Runtime;
 
 namespace PellaTra.ListAdapters
 {

@@ -1,3 +1,4 @@
+using Android.Runtime;
 using Java.Lang;
 using SQLite;
 using SQLiteNetExtensions.Extensions;
@@ -814,9 +815,9 @@ namespace PellaTra.Logic
 
         #region SITE
 
-        public static List<Site> GetSites()
+        public static JavaList<Site> GetSites()
         {
-            return Helper.Connection.Table<Site>().ToList();
+            return new JavaList<Site>(Helper.Connection.Table<Site>().ToList());
         }
 
         public static bool SiteExists(long remoteId)

@@ -4,7 +4,6 @@ using Android.Content.Res;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Widget;
-using PellaTra.EventArgs;
 using PellaTra.Helpers;
 
 using String = System.String;

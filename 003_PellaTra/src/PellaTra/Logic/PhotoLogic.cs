@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using zalbeRex.Helpers;
-using Java.Interop;
 using Android.Media;
 using Exception = System.Exception;
 using File = Java.IO.File;

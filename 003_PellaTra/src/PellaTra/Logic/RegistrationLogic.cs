@@ -1,6 +1,5 @@
 using Android.Content;
 using AndroidX.Preference;
-using PellaTra.EventArgs;
 using PellaTra.Helpers;
 using Shared.Api;
 using System;

@@ -4,7 +4,6 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Net;
-using Android.Net.Wifi;
 using Android.OS;
 using Android.Widget;
 using PellaTra.Logic;

@@ -10,6 +10,7 @@ using PellaTra.Logic;
 using AndroidX.ViewPager.Widget;
 using System;
 using Android.Graphics;
+using Android.Runtime;
 
 namespace PellaTra.Activities
 {

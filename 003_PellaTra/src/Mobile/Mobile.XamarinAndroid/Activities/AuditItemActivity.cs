@@ -10,7 +10,6 @@ using PellaTra.Db;
 using PellaTra.Logic;
 using AndroidX.ViewPager.Widget;
 using PellaTra.Controls.AuditControls;
-using PellaTra.Models;
 using PellaTra.Interfaces;
 using PellaTra.Helpers;
 

@@ -1,7 +1,5 @@
 using Android;
 using Android.Content;
-using Android.Net.Http;
-using Android.Webkit;
 using static PellaTra.Logic.SharedLogic;
 
 namespace PellaTra

@@ -12,7 +12,6 @@ using Android.Telephony;
 using PellaTra.Db;
 using PellaTra.Helpers;
 using Newtonsoft.Json;
-using Xamarin.Essentials;
 using Shared.Api;
 
 namespace PellaTra.Logic

@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Xamarin.Essentials;
 // APPLICATION PROJECT REFERENCES
 using PellaTra.Logic;
 

@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Xamarin.Essentials;
 // APPLICATION PROJECT REFERENCES
 using PellaTra.Db;
 using PellaTra.ListAdapters;

@@ -56,7 +56,7 @@ namespace PellaTra.Activities
                     return;
                 }
 
-                var lstSurveys = DbLogic.GetActiveUncompletedSurveysForSite(this.LoginSite.SiteId,                       timeId:TimeId ?? AlleriaApplication.LoginData.OpenTimeId, GetMasterSurveys:true);
+                var lstSurveys = DbLogic.GetActiveUncompletedSurveysForSite(this.LoginSite.SiteId,                       timeId:TimeId ?? AlleriaApplication.LoginData.OpenTimeId, mandatoryOnly:true);
                 if ((lstSurveys == null) || (lstSurveys.Count == 0))
                 {
                     // Skip this and move on
@@ -132,7 +132,7 @@ namespace PellaTra.Activities
                 base.OnActivityResult(requestCode, resultCode, data);
                 if (resultCode == Result.Ok)
                 {
-                    var lstSurveys = DbLogic.GetActiveUncompletedSurveysForSite(LoginSite.SiteId, timeId:TimeId ?? AlleriaApplication.LoginData.OpenTimeId, GetMasterSurveys:true);
+                    var lstSurveys = DbLogic.GetActiveUncompletedSurveysForSite(LoginSite.SiteId, timeId:TimeId ?? AlleriaApplication.LoginData.OpenTimeId, mandatoryOnly:true);
                     if ((lstSurveys == null) || (lstSurveys.Count == 0))
                     {
                         // Skip this and move on

@@ -1,6 +1,5 @@
 using System;
 using Android.Content;
-using Android.Webkit;
 
 namespace PellaTra.Interfaces
 {

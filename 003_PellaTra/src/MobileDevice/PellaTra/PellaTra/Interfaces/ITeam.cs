@@ -1,5 +1,6 @@
 using PellaTra.Activities;
 using Java.Lang;
+using Android.Runtime;
 
 namespace PellaTra.Interfaces
 {
