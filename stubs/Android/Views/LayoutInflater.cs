@@ -80,7 +80,9 @@ namespace Android.Views
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
 				throw;
 			}
-			view.LayoutParameters ??= new ViewGroup.LayoutParams(Size(attrs["layout_width"]), Size(attrs["layout_height"]));
+			int width = Size(attrs["layout_width"]), height = Size(attrs["layout_height"]);
+			view.LayoutParameters ??= parent is Android.Widget.TableRow ? new Android.Widget.TableRow.LayoutParams() : parent is Android.Widget.LinearLayout ? new Android.Widget.LinearLayout.LayoutParams(width, height)
+				: parent is Android.Widget.FrameLayout ? new Android.Widget.FrameLayout.LayoutParams(width, height) : new ViewGroup.MarginLayoutParams(width, height);
 			if (view is ViewGroup group) AddChildren(e, group);
 			view.FinishInflate();
 			return view;
