@@ -22,7 +22,7 @@ namespace PellaTra.Tests
   {
     public DataLayerTests()
     {
-      Device.Start(typeof(DataTestActivity).Assembly, Path.Combine(Path.GetTempPath(), "pellatra-data-" + Guid.NewGuid().ToString("N")));
+      Android.Host.Device.Start(typeof(DataTestActivity).Assembly, Path.Combine(Path.GetTempPath(), "pellatra-data-" + Guid.NewGuid().ToString("N")));
     }
 
     static JavaList<T> List<T>(params T[] items) => new JavaList<T>(items);
