@@ -21,7 +21,6 @@ using Xunit;
 namespace PellaTra.Tests
 {
   // The app's own tasks against the stand-in server, started in process on a free loopback port.
-  [Collection("Device")]
   public class ServerApiTests : IDisposable
   {
     readonly WebApplication Server;
@@ -37,6 +36,8 @@ namespace PellaTra.Tests
 
     public void Dispose()
     {
+      TaskQueue.Instance.CancelAll();
+      DbLogic.CloseAllConnections(true);
       Server.StopAsync().Wait();
       Directory.Delete(DataDir, true);
     }
@@ -133,17 +134,20 @@ namespace PellaTra.Tests
     [Fact]
     public void GoogleApiManager_gets_a_route_from_the_stand_in()
     {
+      var directionsUrl = Environment.GetEnvironmentVariable("PELLATRA_DIRECTIONS_URL");
       Environment.SetEnvironmentVariable("PELLATRA_DIRECTIONS_URL", Server.Urls.First());
       var request = new DirectionsRequest { LatLngFrom = new LatLng(-41.2865, 174.7762), LatLngTo = new LatLng(-41.2901, 174.7684), UnitOfMeasure = UnitOfMeasureEnum.Km };
 
       var response = GoogleApiManager.Instance.GetDirections(request);
+      var none = GoogleApiManager.Instance.GetDirections(new DirectionsRequest { LatLngFrom = request.LatLngFrom, LatLngTo = request.LatLngFrom });
+      Environment.SetEnvironmentVariable("PELLATRA_DIRECTIONS_URL", directionsUrl);
 
       Assert.Equal(GoogleResultEnum.OK, response.Result);
       Assert.InRange(response.Distance, 0.9, 1.2);
       var points = GoogleApiManager.Instance.GetDirectionPointList(response);
       Assert.Equal((-41.2865, 174.7762), (points.First().Latitude, points.First().Longitude));
       Assert.Equal((-41.2901, 174.7684), (points.Last().Latitude, points.Last().Longitude));
-      Assert.Equal(GoogleResultEnum.NotFound, GoogleApiManager.Instance.GetDirections(new DirectionsRequest { LatLngFrom = request.LatLngFrom, LatLngTo = request.LatLngFrom }).Result);
+      Assert.Equal(GoogleResultEnum.NotFound, none.Result);
     }
   }
 }
