@@ -7,11 +7,6 @@ namespace PellaTra.Logic
 {
     public static partial class DbLogic
     {
-        public static Expense GetExpense(int expenseId)
-        {
-            return Helper.Connection.Table<Expense>().FirstOrDefault(p => p.ExpenseId == expenseId);
-        }
-
         public static bool ShouldUpdateExpenseStatus(Expense expense)
         {
             return expense != null && expense.Status != (short)ExpenseData.ExpenseStatuses.SubmittedForPayment && expense.Status != (short)ExpenseData.ExpenseStatuses.Processed;
@@ -35,7 +30,7 @@ namespace PellaTra.Logic
                 {
                     expense.CreatedFrom = expense_data.createdFrom;
                     expense.Amount = expense_data.amount;
-                    expense.ExpenseTypeId = expense_data.expenseTypeId;
+                    expense.ExpenseTypeId = expense_data.expensetypeid;
                     expense.Date = expense_data.date;
                     expense.Status = expense_data.status;
                     expense.EmpId = expense_data.empId;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalbeRex;
 using Java.Lang;
 using Newtonsoft.Json;
 using Shared.Api;
@@ -8,7 +7,6 @@ using SQLite;
 using System.Reflection.Emit;
 using PellaTra.Db;
 using PellaTra.ListAdapters;
-using Java.Nio.Channels;
 
 
 

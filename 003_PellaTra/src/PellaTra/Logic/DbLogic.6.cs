@@ -1,5 +1,7 @@
+using Android.Runtime;
 using Java.Lang;
 using SQLite;
+using SQLiteNetExtensions.Extensions;
 using PellaTra.Db;
 using Shared.Api;
 using System;
@@ -19,7 +21,7 @@ namespace PellaTra.Logic
         {
             var myItem = new SurveyItemPathData
             {
-                SurveyItemId = surveyItemId,
+                surveyitemid = surveyItemId,
                 PathValue1 = pathValue1,
                 PathValue2 = pathValue2,
                 PathValue3 = pathValue3,
@@ -47,10 +49,10 @@ namespace PellaTra.Logic
             }
             else
             {
-                surveyItemPathId = dataItem.SurveyItemPathId;
+                surveyItemPathId = (int)dataItem.SurveyItemPathId;
             }
 
-            surveyItemPath = Helper.Connection.Table<SurveyItemPath>().FirstOrDefault(x => x.SurveyItemPathId == surveyItemPathId);
+            surveyItemPath = Helper.Connection.Find<SurveyItemPath>(surveyItemPathId);
         }
         #endregion
 
@@ -59,7 +61,7 @@ namespace PellaTra.Logic
         {
             var myItem = new AuditData
             {
-                AuditId = auditId,
+                auditid = auditId,
             };
             
             var dataItem = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.AuditId == auditId);
@@ -75,7 +77,7 @@ namespace PellaTra.Logic
                 }
             }
 
-            return myItem.AuditId;
+            return myItem.auditid;
         }
 
         private static bool ExtendAudit(long remoteId, int auditId,long employeeId, string assetNo = "", string latitude = "", string longitude = "", string remarks = "", bool completed = false)
@@ -110,9 +112,9 @@ namespace PellaTra.Logic
         {
             var myAuditItem = new AuditItemData()
             {
-                AuditItemId = auditItemId,
+                audititemid = auditItemId,
                 RemoteGid = remoteId,
-                AuditId = auditId,
+                auditid = auditId,
                 ParentAuditItemId =   parentAuditItemId,
                 PeopleId =  peopleId,
                 DateTimeValue =   dateTimeValue,
@@ -813,9 +815,9 @@ namespace PellaTra.Logic
 
         #region SITE
 
-        public static List<Site> GetSites()
+        public static JavaList<Site> GetSites()
         {
-            return Helper.Connection.Table<Site>().ToList();
+            return new JavaList<Site>(Helper.Connection.Table<Site>().ToList());
         }
 
         public static bool SiteExists(long remoteId)

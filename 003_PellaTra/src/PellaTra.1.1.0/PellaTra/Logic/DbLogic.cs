@@ -11,9 +11,7 @@ using Android.Runtime;
 using Android.Telephony;
 using PellaTra.Db;
 using PellaTra.Helpers;
-using PellaTra.Shared.Helpers;
 using Newtonsoft.Json;
-using Xamarin.Essentials;
 using Shared.Api;
 
 namespace PellaTra.Logic
