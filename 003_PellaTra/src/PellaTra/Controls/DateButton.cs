@@ -23,7 +23,7 @@ namespace PellaTra.Controls
         private DateTime MaxDateTime;
         private DateButtonTypeEnum DateButtonType;
         private string ErrorMessage;
-        private string[] PickerLabels;
+        private string[] PickerTitles;
 
         public DateButton(Context context) : base(context)
         {
@@ -36,21 +36,21 @@ namespace PellaTra.Controls
         }
 
         // p_DateButtonResourceId: a string shown as the error when the date is out of range,
-        // or a string array of the date and time pickers' labels
+        // or a string array of the date and time picker titles
         public void Initialise(FragmentManager p_FragmentManager, DateTime p_DateTime, DateTime p_MinDateTime, DateTime p_MaxDateTime, DateButtonTypeEnum p_DateButtonType, int p_DateButtonResourceId)
         {
             MinDateTime = p_MinDateTime;
             MaxDateTime = p_MaxDateTime;
             DateButtonType = p_DateButtonType;
 
-            try
+            if (Resources.GetResourceName(p_DateButtonResourceId).Contains(":array/"))
             {
-                PickerLabels = Resources.GetStringArray(p_DateButtonResourceId);
+                PickerTitles = Resources.GetStringArray(p_DateButtonResourceId);
                 ErrorMessage = Context.GetString(Resource.String.AttemptedValve);
             }
-            catch (Android.Content.Res.Resources.NotFoundException)
+            else
             {
-                PickerLabels = null;
+                PickerTitles = null;
                 ErrorMessage = Context.GetString(p_DateButtonResourceId);
             }
 
@@ -102,9 +102,9 @@ namespace PellaTra.Controls
                 }
 
                 var dialog = new DatePickerDialog(Context, OnDateSet, SelectedDateTime.Year, SelectedDateTime.Month - 1, SelectedDateTime.Day);
-                if (PickerLabels != null && PickerLabels.Length > 0)
+                if (PickerTitles != null && PickerTitles.Length > 0)
                 {
-                    dialog.SetMessage(PickerLabels[0]);
+                    dialog.SetTitle(PickerTitles[0]);
                 }
                 dialog.Show();
             }
@@ -126,9 +126,9 @@ namespace PellaTra.Controls
             }
 
             var dialog = new TimePickerDialog(Context, OnTimeSet, SelectedDateTime.Hour, SelectedDateTime.Minute, true);
-            if (PickerLabels != null && PickerLabels.Length > 1)
+            if (PickerTitles != null && PickerTitles.Length > 1)
             {
-                dialog.SetMessage(PickerLabels[1]);
+                dialog.SetTitle(PickerTitles[1]);
             }
             dialog.Show();
         }
