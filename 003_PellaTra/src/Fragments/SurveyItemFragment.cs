@@ -53,9 +53,15 @@ namespace PellaTra.Fragments
 
                 PhotoPaths = SurveyContext.GetPhotoPathsForItem(SurveyItemId);
 
-                Controls = SurveyControlBase.GetAllControlClasses(this, SurveyItem);
+                // A page the pager detached and attaches again shows its controls, answers kept
+                if (Controls.Count == 0)
+                {
+                    Controls = SurveyControlBase.GetAllControlClasses(this, SurveyItem);
+                }
+
                 foreach (var control in Controls)
                 {
+                    (control.Parent as ViewGroup)?.RemoveView(control);
                     layout.AddView(control);
                 }
 
@@ -84,12 +90,12 @@ namespace PellaTra.Fragments
             return string.Join("|", Controls.OfType<ISurveyControlGetResponse>().Select(c => c.GetResponse()));
         }
 
-        // Enables the activity's Next button when this item, the one on screen, is answered
+        // Enables the activity's Next button when this item, the page on screen, is answered
         public void ValidateControls(object sender, EventArgs e)
         {
             try
             {
-                if (View == null || SurveyContext.CurrentSurveyItemId != SurveyItemId)
+                if (View == null || !UserVisibleHint)
                 {
                     return;
                 }
