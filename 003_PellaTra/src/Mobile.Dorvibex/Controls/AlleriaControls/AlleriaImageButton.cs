@@ -1,6 +1,7 @@
 using System;
 using Android.Content;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 using zalbeRex.Interfaces.Controls;
 using static zalbeRex.Constants;
@@ -29,13 +30,17 @@ namespace PellaTra.Controls.AlleriaControls
 
         public IControlAlleriaImageButton SetWidth(int width)
         {
-            SetMinimumWidth(width);
+            var layoutParams = LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            layoutParams.Width = width;
+            LayoutParameters = layoutParams;
             return this;
         }
 
         public IControlAlleriaImageButton SetHeight(int height)
         {
-            SetMinimumHeight(height);
+            var layoutParams = LayoutParameters ?? new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+            layoutParams.Height = height;
+            LayoutParameters = layoutParams;
             return this;
         }
 
