@@ -74,6 +74,11 @@ namespace PellaTra.Device
 				}
 				case "type":
 				{
+					if (Find(Arg(parts, 1)) is SearchView search)
+					{
+						search.SetQuery(rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty, false);
+						return null;
+					}
 					var view = Find(Arg(parts, 1)) as TextView;
 					if (view == null) return "no text field " + Arg(parts, 1);
 					view.Text = rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty;
@@ -291,6 +296,8 @@ namespace PellaTra.Device
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
 				case ViewPager _:
 					return $"{type}{Name(view)}";
+				case SearchView search:
+					return $"{type}{Name(view)} \"{search.Query}\"";
 				case ViewGroup _:
 					return null;
 				default:

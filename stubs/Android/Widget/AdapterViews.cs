@@ -185,6 +185,25 @@ namespace Android.Widget
 
 		public IExpandableListAdapter ExpandableListAdapter => expandable;
 		internal override IAdapter RawAdapter => null;
+		private Connector connector;
+
+		// As on Android, Adapter is the connector that flattens groups and children; notifying it redraws the rows.
+		public override IListAdapter Adapter => expandable == null ? null : connector ??= new Connector(this);
+
+		private sealed class Connector : BaseAdapter
+		{
+			private readonly ExpandableListView list;
+			internal Connector(ExpandableListView list) => this.list = list;
+			public override int Count => list.packed.Count;
+			public override long GetItemId(int position) => position;
+			public override View GetView(int position, View convertView, ViewGroup parent) => list.GetChildAt(position);
+			public override void NotifyDataSetChanged() => list.Refresh();
+			public override Java.Lang.Object GetItem(int position)
+			{
+				var p = list.GetExpandableListPosition(position);
+				return p < 0 ? list.expandable.GetChild(GetPackedPositionGroup(p), GetPackedPositionChild(p)) : list.expandable.GetGroup(GetPackedPositionGroup(p));
+			}
+		}
 		public new int Count => packed.Count;
 
 		public void SetAdapter(IExpandableListAdapter adapter)

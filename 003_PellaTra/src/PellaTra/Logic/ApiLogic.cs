@@ -265,7 +265,8 @@ namespace PellaTra.Logic
 			auditresponseitemuniqueid = item.AuditResponseItemUniqueId,
 			auditresponseid = response.RemoteId,
 			audititemid = item.AuditItemId,
-			response = item.Response
+			response = item.Response,
+			imagedata = string.IsNullOrEmpty(item.FullPath) ? null : File.ReadAllBytes(item.FullPath)
 		}, ok, fail);
 
 		public void AddAuditResponseItemPhoto(AuditResponseItemPhoto photo, Action<ApiResult> ok, Action<ApiResult> fail) => Post("photo", new PhotoData

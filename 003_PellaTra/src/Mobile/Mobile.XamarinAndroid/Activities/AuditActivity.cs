@@ -390,6 +390,7 @@ namespace PellaTra.Activities
             if (this.HasFinished())
             {
                 DbLogic.FinishResponse(Audit.AuditId);
+                SetResult(Result.Ok);
                 Finish();
                 this.OverridePendingTransition(0, 0);
             }
