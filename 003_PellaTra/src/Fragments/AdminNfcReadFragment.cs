@@ -29,6 +29,11 @@ namespace PellaTra.Fragments
         {
             try
             {
+                if (!UserVisibleHint)
+                {
+                    return;
+                }
+
                 var lblSite = View.FindViewById<TextView>(Resource.Id.lblNfcReadSite);
 
                 View.FindViewById<TextView>(Resource.Id.lblNfcReadTagId).Text = string.Format(GetText(Resource.String.admin_nfc_tag_id), ScannedNfcTagData.GetTagId(alleriaNfcTag.NfcTag));

@@ -38,6 +38,11 @@ namespace PellaTra.Fragments
         {
             try
             {
+                if (!UserVisibleHint)
+                {
+                    return;
+                }
+
                 var txtSite = View.FindViewById<AutoCompleteTextView>(Resource.Id.txtNfcWriteSite);
                 var lblStatus = View.FindViewById<TextView>(Resource.Id.lblNfcWriteStatus);
                 var site = DbLogic.GetSiteByName(txtSite.Text.Trim());
@@ -54,6 +59,7 @@ namespace PellaTra.Fragments
                     return;
                 }
 
+                txtSite.Error = null;
                 DbLogic.SaveNfcTag(new Db.NfcTag { SiteUniqueId = site.SiteUniqueId, TagId = ScannedNfcTagData.GetTagId(alleriaNfcTag.NfcTag), IsInSync = false });
                 ((IParentCallback)Activity).RequestSync(DataSyncFlags.NfcTags);
 

@@ -57,6 +57,7 @@ namespace PellaTra.Fragments
                     return;
                 }
 
+                txtPin.Error = null;
                 txtPin.Text = string.Empty;
                 ((IParentCallback)Activity).RequestShowToast(string.Format(GetText(Resource.String.team_added), Team.Count()), ToastLength.Short);
             }
