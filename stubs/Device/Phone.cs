@@ -177,10 +177,13 @@ namespace PellaTra.Device
 			}
 		}
 
+		// ID is an id name, or for views without one the type name as printed, e.g. EditText or EditText:1 (the second).
 		public View Find(string idName, int occurrence = 0)
 		{
+			var at = idName.LastIndexOf(':');
+			if (at > 0 && int.TryParse(idName.Substring(at + 1), out var nth)) (idName, occurrence) = (idName.Substring(0, at), nth);
 			var id = Android.Host.Device.ResourceId("Id", idName);
-			var matches = Visible(Root()).Where(v => v.Id == id && id != 0).ToList();
+			var matches = Visible(Root()).Where(v => id != 0 ? v.Id == id : v.GetType().Name == idName).ToList();
 			if (matches.Count == 0)
 			{
 				foreach (var list in Visible(Root()).OfType<AdapterView>())
@@ -282,7 +285,7 @@ namespace PellaTra.Device
 				case TextView text:
 					if (!string.IsNullOrEmpty(text.Hint)) state.Append($" hint=\"{text.Hint}\"");
 					if (!string.IsNullOrEmpty(text.Error)) state.Append($" error=\"{text.Error}\"");
-					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0) return null;
+					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0 && !(view is EditText)) return null;
 					return $"{type}{Name(view)} \"{text.Text}\"{state}";
 				case AdapterView list:
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
