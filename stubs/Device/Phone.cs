@@ -76,6 +76,7 @@ namespace PellaTra.Device
 				{
 					var view = Find(Arg(parts, 1)) as TextView;
 					if (view == null) return "no text field " + Arg(parts, 1);
+					view.Error = null;
 					view.Text = rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty;
 					return null;
 				}
