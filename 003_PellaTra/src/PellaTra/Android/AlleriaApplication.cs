@@ -34,7 +34,7 @@ namespace PellaTra
         {
             Status = Tasks.DataSyncFlags.Transactions,
             AutoLogout = Tasks.DataSyncFlags.Transactions,
-            Excursion = Tasks.DataSyncFlags.Excursions,
+            Excursion = Tasks.DataSyncFlags.Excursions | Tasks.DataSyncFlags.ExtraData,
             Survey = Tasks.DataSyncFlags.Surveys
         }
         #endregion
