@@ -175,6 +175,21 @@ namespace StandIn
 				}
 			}
 
+			// As the backend does: an open time older than its employee's auto-logout hours is logged out at login + hours.
+			void AutoLogout()
+			{
+				foreach (var t in Store["time"].Where(t => t["logoutdatetime"].Type == JTokenType.Null).ToList())
+				{
+					var hours = (int?)Store["people"].FirstOrDefault(p => (long)p["id"] == (long)t["peopleid"])?["autologouthours"] ?? 0;
+					var login = DateTime.Parse((string)t["logindatetime"], CultureInfo.InvariantCulture);
+					if (hours <= 0 || login.AddHours(hours) > DateTime.Now) continue;
+					t["logoutdatetime"] = login.AddHours(hours).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+					t["isautologgedout"] = true;
+					t["autologouthours"] = hours;
+					Stamp(t);
+				}
+			}
+
 			public void Map(WebApplication app)
 			{
 				var api = app.MapGroup("/mobileoem/api");
@@ -225,7 +240,10 @@ namespace StandIn
 					if (!Store.ContainsKey(resource)) return Results.NotFound();
 					var since = Math.Min(rvno ?? -1, rvnoextra ?? rvno ?? -1);
 					lock (Store)
+					{
+						if (resource == "time") AutoLogout();
 						return Json(Store[resource].Where(x => ((long?)x["rvno"] ?? 0) > since && !(resource == "service" && (bool)x["hasrun"])).OrderBy(x => (long)x["rvno"]).ToList());
+					}
 				});
 
 				api.MapPost("{resource}", async (HttpRequest r, string resource) =>
