@@ -11,7 +11,7 @@ namespace Android.Telephony
 
 		public string DeviceId => Imei;
 
-		public string Imei => imei ??= MakeImei(Android.Host.Device.DataDir);
+		public string Imei { get => imei ??= MakeImei(Android.Host.Device.DataDir); set => imei = value; }
 
 		public string Line1Number => "+6421" + Imei.Substring(8, 7);
 

@@ -217,7 +217,10 @@ namespace PellaTra.Tasks
 		{
 			while (!RequestQueue.IsEmpty)
 			{
-				RequestQueue.TryDequeue(out _);
+				if (RequestQueue.TryDequeue(out var MyTask) && MyTask.RaiseEvents)
+				{
+					Application.Context.SendBroadcast(new Intent(SharedLogic.TaskCancelledBroadcast).PutExtra("Task", (int)MyTask.TaskEnum));
+				}
 			}
 
 			// ReSharper disable once UseNullPropagation

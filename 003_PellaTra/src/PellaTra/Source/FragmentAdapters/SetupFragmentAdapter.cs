@@ -12,7 +12,8 @@ namespace PellaTra.FragmentAdapters
             JavaList<FragmentDef> list = new JavaList<FragmentDef>
             {
                 new FragmentDef(Resource.String.fragment_title_setup_scan, typeof(SetupScanFragment)),
-                new FragmentDef(Resource.String.fragment_title_setup_register, typeof(SetupRegisterFragment))
+                new FragmentDef(Resource.String.fragment_title_setup_register, typeof(SetupRegisterFragment)),
+                new FragmentDef(Resource.String.fragment_title_setup_device_id, typeof(SetupDeviceIdFragment))
             };
 
             FragmentDefs = list;
