@@ -177,10 +177,13 @@ namespace PellaTra.Device
 			}
 		}
 
+		// ID is an id name, or for views without one the type name as printed, e.g. EditText or EditText:1 (the second).
 		public View Find(string idName, int occurrence = 0)
 		{
+			var at = idName.LastIndexOf(':');
+			if (at > 0 && int.TryParse(idName.Substring(at + 1), out var nth)) (idName, occurrence) = (idName.Substring(0, at), nth);
 			var id = Android.Host.Device.ResourceId("Id", idName);
-			var matches = Visible(Root()).Where(v => v.Id == id && id != 0).ToList();
+			var matches = Visible(Root()).Where(v => id != 0 ? v.Id == id : v.GetType().Name == idName).ToList();
 			if (matches.Count == 0)
 			{
 				foreach (var list in Visible(Root()).OfType<AdapterView>())
@@ -288,6 +291,8 @@ namespace PellaTra.Device
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
 				case ViewPager _:
 					return $"{type}{Name(view)}";
+				case Android.Gms.Maps.MapView map:
+					return $"{type}{Name(view)} {map}";
 				case ViewGroup _:
 					return null;
 				default:

@@ -48,7 +48,13 @@ namespace Android.Gms.Maps
 	{
 		readonly GoogleMap map = new GoogleMap();
 
-		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => new MapView(Context, map);
+		// like the real one, a frame holding the map's view
+		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+			var frame = new Android.Widget.FrameLayout(Context);
+			frame.AddView(new MapView(Context, map));
+			return frame;
+		}
 
 		public void GetMapAsync(IOnMapReadyCallback callback) => new Handler(Looper.MainLooper).Post(() => callback.OnMapReady(map));
 	}

@@ -43,6 +43,7 @@ namespace AndroidX.ViewPager.Widget
 		private PagerAdapter adapter;
 		private DataSetObserver observer;
 		private int current, offscreen = 1;
+		private bool populatePending;
 		private readonly List<(int Position, Java.Lang.Object Object)> items = new List<(int, Java.Lang.Object)>();
 		private readonly List<IOnPageChangeListener> listeners = new List<IOnPageChangeListener>();
 
@@ -154,9 +155,16 @@ namespace AndroidX.ViewPager.Widget
 		}
 
 		// Keeps the current page and OffscreenPageLimit pages on each side instantiated.
+		// Like the real pager, nothing is populated before the view is attached to its window (the activity's first resume).
 		private void Populate()
 		{
 			if (adapter == null) return;
+			if (Context is Android.App.Activity a && a.State < Android.App.Activity.LifeState.Resumed)
+			{
+				if (!populatePending) new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => { populatePending = false; if (a.State != Android.App.Activity.LifeState.Destroyed) Populate(); });
+				populatePending = true;
+				return;
+			}
 			var count = adapter.Count;
 			current = Math.Max(0, Math.Min(current, count - 1));
 			adapter.StartUpdate(this);

@@ -228,7 +228,7 @@ namespace BrataNor
         private DirectionsResponse CreateDirectionsResponse(UnitOfMeasureEnum UnitOfMeasure, DirectionsResult Result)
         {
             var duration = double.Parse(Result.routes[0].legs[0].duration.value) / 60;
-            var distance = double.Parse(Result.routes[0].legs[0].distance.value) / 1000;
+            var distance = double.Parse(Result.routes[0].legs[0].distance.value) / (UnitOfMeasure == UnitOfMeasureEnum.Km ? 1000 : 1609.344);
 
             // round to 2dp
             distance = Math.Round(distance, 2);

@@ -77,7 +77,7 @@ namespace PellaTra.FragmentAdapters
             lock (Locker)
             {
                 base.DestroyItem(p0, p1, p2);
-                FragmentDefs[p1].Instance = null;
+                if (p1 < FragmentDefs.Count) FragmentDefs[p1].Instance = null;
             }
         }
 

@@ -1,0 +1,49 @@
+using System.Linq;
+using Xunit;
+
+namespace PellaTra.Tests
+{
+  public class ScheduleMapStatsAdminTests
+  {
+    const string Northgate = "scan d5a403d5-61dd-4210-8650-da0605906838|Northgate Depot";
+
+    [Fact]
+    public void J24_schedule_days_detail_site_info_and_log_in_and_out_from_the_schedule()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      Assert.Contains("[0] Northgate Depot", session.Run("page 1"));
+      Assert.Contains("(0 items)", session.Run("page 3", "tap imgBtnNext"));
+      Assert.Contains("Depot walk-round.", session.Run("tap imgBtnPrevious", "tap lstSummary 0"));
+      Assert.Contains("N1 7BB", session.Run("tap TextView:1"));
+      Assert.Contains("== SiteInfoActivity ==", session.Screen);
+      session.Run("back", "tap lstSummary 0", "tap btnScheduleAction");
+      Assert.Contains("This schedule is for a different site", session.Run("scan 41f2b74c-7ec4-401d-89f3-1854a71e1a04|Parkview House"));
+      session.Run("dialog OK", "tap lstSummary 0", "tap btnScheduleAction", Northgate, "tap frame_layout_ok", "wait");
+      Assert.Contains("\"Log out\"", session.Run("page 3", "tap lstSummary 0"));
+      session.Run("tap btnScheduleAction", Northgate, "tap frame_layout_ok", "wait");
+      Assert.Contains("Clocked out", session.Run("page 3", "tap lstSummary 0"));
+      var time = session.Listed("time").Single();
+      Assert.Equal(603, (long)time["matchedscheduleid"]);
+      Assert.NotNull((string)time["logoutdatetime"]);
+    }
+
+    [Fact]
+    public void J25_map_shows_markers_and_route_with_a_fix_and_says_so_without_one()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      session.Run("page 3", "tap lstSummary 0", "tap HapticButton", "wait");
+      Assert.Contains("markers: Northgate Depot", session.Screen);
+      Assert.Contains("No directions are available.", session.Run("page 1"));
+      session.Run("back", "back", "gps 51.5079 -0.0877", "page 3", "tap lstSummary 0", "tap HapticButton", "wait");
+      Assert.Contains("markers: Your Location lat/lng: (51.5079,-0.0877), Northgate Depot", session.Screen);
+      Assert.Contains("lines: 14 points", session.Screen);
+      var directions = session.Run("page 1");
+      Assert.Contains("2.45 miles (0 h 6 m)", directions);
+      Assert.Contains("[2] Turn left and head west", directions);
+    }
+  }
+}
