@@ -45,5 +45,26 @@ namespace PellaTra.Tests
       Assert.Contains("2.45 miles (0 h 6 m)", directions);
       Assert.Contains("[2] Turn left and head west", directions);
     }
+
+    [Fact]
+    public void J26_timesheet_week_starts_on_the_company_day_with_totals_and_extra_data_summary()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      session.Run("page 3", "tap lstSummary 0", "tap btnScheduleAction", Northgate, "tap frame_layout_ok", "wait");
+      session.Run("page 3", "tap lstSummary 0", "tap btnScheduleAction", Northgate, "type EditText:4 42", "tap frame_layout_ok", "wait");
+      var start = System.DateTime.Today.AddDays(-(((int)System.DateTime.Today.DayOfWeek - 3 + 7) % 7));
+      var week = session.Run("page 5");
+      Assert.Contains($"#txtTimesheetHeader \"{zalbeRex.Common.ToOrdinalDay(start)} - ", week);
+      Assert.Contains("(NOR002) Northgate Depot | Expected: 08:00 - 18:00", week);
+      Assert.Contains("Expected (10h0m)", week);
+      Assert.Contains("[0] travel km (LO) | 42", session.Run("tap btnTimesheetShowTotal"));
+      var previous = session.Run("back", "tap imgBtnTimesheetPrevious");
+      Assert.Contains($"\"{zalbeRex.Common.ToOrdinalDay(start.AddDays(-7))} - ", previous);
+      Assert.Contains("#lstTimesheet (0 items)", previous);
+      Assert.Contains("imgBtnTimesheetPrevious is disabled", session.Run("tap imgBtnTimesheetPrevious"));
+      Assert.Contains("Northgate Depot", session.Run("tap imgBtnTimesheetNext"));
+    }
   }
 }
