@@ -76,6 +76,7 @@ namespace PellaTra.Device
 				{
 					var view = Find(Arg(parts, 1)) as TextView;
 					if (view == null) return "no text field " + Arg(parts, 1);
+					view.Error = null;
 					view.Text = rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty;
 					return null;
 				}
@@ -285,7 +286,7 @@ namespace PellaTra.Device
 				case TextView text:
 					if (!string.IsNullOrEmpty(text.Hint)) state.Append($" hint=\"{text.Hint}\"");
 					if (!string.IsNullOrEmpty(text.Error)) state.Append($" error=\"{text.Error}\"");
-					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0) return null;
+					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0 && !(view is EditText)) return null;
 					return $"{type}{Name(view)} \"{text.Text}\"{state}";
 				case AdapterView list:
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
