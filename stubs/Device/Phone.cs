@@ -292,6 +292,8 @@ namespace PellaTra.Device
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
 				case ViewPager _:
 					return $"{type}{Name(view)}";
+				case Android.Gms.Maps.MapView map:
+					return $"{type}{Name(view)} {map}";
 				case ViewGroup _:
 					return null;
 				default:
