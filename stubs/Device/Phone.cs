@@ -81,6 +81,7 @@ namespace PellaTra.Device
 					}
 					var view = Find(Arg(parts, 1)) as TextView;
 					if (view == null) return "no text field " + Arg(parts, 1);
+					view.Error = null;
 					view.Text = rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty;
 					return null;
 				}
@@ -298,6 +299,8 @@ namespace PellaTra.Device
 					return $"{type}{Name(view)}";
 				case SearchView search:
 					return $"{type}{Name(view)} \"{search.Query}\"";
+				case Android.Gms.Maps.MapView map:
+					return $"{type}{Name(view)} {map}";
 				case ViewGroup _:
 					return null;
 				default:
