@@ -51,6 +51,12 @@ namespace PellaTra.Tasks
 							AutoResetEvent.WaitOne();
 						}
 
+						if (_Instance.AsyncTask != this)
+						{
+							AutoResetEvent.Set();
+							return null;
+						}
+
 						if (!RequestQueue.TryDequeue(out var MyTask))
 						{
 							continue;
