@@ -130,6 +130,9 @@ namespace PellaTra.Tests
       Assert.Equal(new[] { "Work type=1", "Kilometres=12", "Notes=Gate fixed", "Materials=5.5", "Rating=4", "Hours=0", "Work type=2" }, timex);
       Assert.True((bool)session.Listed("peopletrip").Single()["active"]);
       Assert.Contains("Site check", session.Run("tap btnAction", "scan " + Parkview + "|Parkview House"));
+      Assert.Contains("Logged out at Parkview House", session.Run("tap TransSurvey_LstSurveys 0", "check rNo", "tap btn_next", "type txtResponse Lock broken", "tap btn_next"));
+      Assert.Contains("You are logged out", session.Run("tap frame_layout_ok", "wait"));
+      Assert.Contains(session.Listed("surveyitemresponse"), x => (string)x["score"] == "Lock broken" && (long)x["siteid"] == 3);
     }
 
     [Fact]
