@@ -79,6 +79,8 @@ namespace PellaTra.Tests
       Android.Host.Device.Wait(TimeSpan.FromSeconds(10));
       PellaTra.Tasks.TaskQueue.Instance.CancelAll();
       PellaTra.Logic.DbLogic.CloseAllConnections(true);
+      PellaTra.AlleriaApplication.Close();
+      PellaTra.AlleriaApplication.RegistrationDetailsNotFoundCount = 0;
       Server.StopAsync().Wait();
     }
   }

@@ -57,7 +57,6 @@ namespace Android.Host
 			Receivers.Clear();
 			Services.Clear();
 			OpenMenu = null;
-			lock (Threads) Threads.Clear();
 			DataDir = Path.GetFullPath(dataDir);
 			Directory.CreateDirectory(DataDir);
 			var permissionsFile = Path.Combine(DataDir, "permissions.txt");

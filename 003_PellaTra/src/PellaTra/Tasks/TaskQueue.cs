@@ -229,7 +229,6 @@ namespace PellaTra.Tasks
 				TokenSource.Cancel();
 			}
 
-			AsyncTask = null;
 			TokenSource = null;
 		}
 
