@@ -76,6 +76,7 @@ namespace PellaTra.Device
 				{
 					var view = Find(Arg(parts, 1)) as TextView;
 					if (view == null) return "no text field " + Arg(parts, 1);
+					view.Error = null;
 					view.Text = rest.Length > parts[1].Length ? rest.Substring(parts[1].Length).Trim() : string.Empty;
 					return null;
 				}
@@ -177,10 +178,13 @@ namespace PellaTra.Device
 			}
 		}
 
+		// ID is an id name, or for views without one the type name as printed, e.g. EditText or EditText:1 (the second).
 		public View Find(string idName, int occurrence = 0)
 		{
+			var at = idName.LastIndexOf(':');
+			if (at > 0 && int.TryParse(idName.Substring(at + 1), out var nth)) (idName, occurrence) = (idName.Substring(0, at), nth);
 			var id = Android.Host.Device.ResourceId("Id", idName);
-			var matches = Visible(Root()).Where(v => v.Id == id && id != 0).ToList();
+			var matches = Visible(Root()).Where(v => id != 0 ? v.Id == id : v.GetType().Name == idName).ToList();
 			if (matches.Count == 0)
 			{
 				foreach (var list in Visible(Root()).OfType<AdapterView>())
@@ -282,12 +286,14 @@ namespace PellaTra.Device
 				case TextView text:
 					if (!string.IsNullOrEmpty(text.Hint)) state.Append($" hint=\"{text.Hint}\"");
 					if (!string.IsNullOrEmpty(text.Error)) state.Append($" error=\"{text.Error}\"");
-					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0) return null;
+					if (string.IsNullOrEmpty(text.Text) && state.Length == 0 && view.Id <= 0 && !(view is EditText)) return null;
 					return $"{type}{Name(view)} \"{text.Text}\"{state}";
 				case AdapterView list:
 					return $"{type}{Name(view)} ({Android.Host.Device.ItemViews(list).Count} items){state}";
 				case ViewPager _:
 					return $"{type}{Name(view)}";
+				case Android.Gms.Maps.MapView map:
+					return $"{type}{Name(view)} {map}";
 				case ViewGroup _:
 					return null;
 				default:
