@@ -117,7 +117,7 @@ namespace PellaTra.Tests
       held.Release.Set();
       Assert.Contains("Button #buttonOk \"OK\"", cancelled);
       Assert.Null(DbLogic.GetEmployeeByPin(2222));
-      Assert.Contains("Button #buttonOk \"OK\"", Run(session, "menu Sync now|wait"));
+      Assert.Contains("Button #buttonOk \"OK\"", Run(session, "wait|menu Sync now|wait"));
       Assert.NotNull(DbLogic.GetEmployeeByPin(2222));
     }
 
