@@ -235,7 +235,6 @@ namespace PellaTra.Tasks
 				TokenSource.Cancel();
 			}
 
-			AsyncTask = null;
 			TokenSource = null;
 		}
 
