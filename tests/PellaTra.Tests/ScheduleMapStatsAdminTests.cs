@@ -66,5 +66,24 @@ namespace PellaTra.Tests
       Assert.Contains("imgBtnTimesheetPrevious is disabled", session.Run("tap imgBtnTimesheetPrevious"));
       Assert.Contains("Northgate Depot", session.Run("tap imgBtnTimesheetNext"));
     }
+
+    static string Row(string name, object value) => $"TextView \"{name}\"\n  TextView \"{value}\"";
+
+    [Fact]
+    public void J27_statistics_counts_send_app_logs_delete_all_data_and_set_up_again()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      var stats = session.Run("menu 1");
+      Assert.Contains(Row("Sites", PellaTra.Logic.DbLogic.GetSiteCount()), stats);
+      Assert.Contains(Row("Schedules", PellaTra.Logic.DbLogic.GetScheduleCount()), stats);
+      Assert.Contains("0: Send app logs (disabled)", session.Run("menu"));
+      PellaTra.Logic.SharedLogic.Log(Android.Util.LogPriority.Warn, null, "Test", "a warning");
+      session.Run("back", "menu 1", "menu 0", "wait");
+      Assert.Contains(Row("AppLogs", 0), session.Screen);
+      Assert.Equal("a warning", (string)session.Listed("applog").Single()["message"]);
+      Assert.Contains(Row("Sites", 0), session.Run("menu 2", "dialog Yes"));
+      Assert.Contains("== SetupActivity ==", session.Run("menu 1", "dialog Yes", "wait"));
+    }
   }
 }
