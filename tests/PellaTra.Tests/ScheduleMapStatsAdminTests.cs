@@ -85,5 +85,35 @@ namespace PellaTra.Tests
       Assert.Contains(Row("Sites", 0), session.Run("menu 2", "dialog Yes"));
       Assert.Contains("== SetupActivity ==", session.Run("menu 1", "dialog Yes", "wait"));
     }
+
+    [Fact]
+    public void J28_admin_reads_and_writes_a_site_tag_which_a_clock_in_by_NFC_then_finds()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      Assert.Contains("This tag holds no site", session.Run("menu 6", "nfc J28-tag"));
+      Assert.Contains("error=\"Select a valid site\"", session.Run("page 1", "type txtNfcWriteSite Nowhere", "nfc J28-tag"));
+      Assert.Contains("Tag written for (NOR002) Northgate Depot", session.Run("type txtNfcWriteSite Northgate Depot", "nfc J28-tag", "wait"));
+      Assert.Equal("d5a403d5-61dd-4210-8650-da0605906838", (string)session.Listed("nfctag").Single()["siteuniqueid"]);
+      Assert.Contains("#lblNfcReadSite \"(NOR002) Northgate Depot\"", session.Run("page 0", "nfc J28-tag"));
+      var clockIn = session.Run("back", "tap btnAction", "page 4", "nfc J28-tag");
+      Assert.Contains("== TransScheduleActivity ==", clockIn);
+      Assert.Contains("-- toast: (NOR002) Northgate Depot", clockIn);
+    }
+
+    [Fact]
+    public void J29_biotouch_enrolment_by_QR_and_by_NFC_reaches_the_server()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      session.Run("menu 6", "page 1", "type txtNfcWriteSite Northgate Depot", "nfc J29-tag", "wait", "back", "back");
+      Assert.Contains("pages: *Scan | NFC Tag", session.Run("menu 13", "scan not-a-guid|Nowhere"));
+      Assert.Contains("Biotouch enrolment", session.Run("scan 41f2b74c-7ec4-401d-89f3-1854a71e1a04|Parkview House"));
+      session.Run("dialog Yes", "wait", "menu 13", "page 1", "nfc J29-tag", "dialog Yes", "wait");
+      Assert.Equal(new[] { "41f2b74c-7ec4-401d-89f3-1854a71e1a04", "d5a403d5-61dd-4210-8650-da0605906838" },
+        session.Listed("biotouchenrollment").Select(e => (string)e["siteuniqueid"]));
+    }
   }
 }
