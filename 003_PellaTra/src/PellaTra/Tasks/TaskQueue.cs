@@ -51,12 +51,6 @@ namespace PellaTra.Tasks
 							AutoResetEvent.WaitOne();
 						}
 
-						if (_Instance.AsyncTask != this)
-						{
-							AutoResetEvent.Set();
-							return null;
-						}
-
 						if (!RequestQueue.TryDequeue(out var MyTask))
 						{
 							continue;
