@@ -115,5 +115,27 @@ namespace PellaTra.Tests
       Assert.Equal(new[] { "41f2b74c-7ec4-401d-89f3-1854a71e1a04", "d5a403d5-61dd-4210-8650-da0605906838" },
         session.Listed("biotouchenrollment").Select(e => (string)e["siteuniqueid"]));
     }
+
+    [Fact]
+    public void J30_privacy_policy_push_and_version_at_start_trips_and_helpdesk()
+    {
+      using var session = new PhoneSession();
+      Assert.Contains("-- opened: https://www.dorvibex.example/MobilePrivacyPolicy.aspx", session.Run("dialog Allow", "menu 15"));
+      session.Run("scan " + PhoneSession.SetupQr(), "wait");
+      Assert.Equal(PellaTra.AlleriaApplication.GoogleHelper.GetRegistrationId(), (string)session.Listed("pushchannel").Single()["channeluri"]);
+      Assert.Equal("1.0", (string)session.Listed("version").Last()["currentversion"]);
+      session.LogIn(2222);
+      session.Run("menu 2", "wait");
+      Assert.True((bool)session.Listed("peopletrip").Single()["active"]);
+      Assert.Contains("3: Finish Trip", session.Run("menu"));
+      session.Run("menu 3", "wait");
+      Assert.False((bool)session.Listed("peopletrip").Single()["active"]);
+      Assert.Contains("-- opened: tel:+44 20 7946 0001", session.Run("menu 4"));
+      PellaTra.Logic.DbLogic.SetPhoneSetting("Helpdesk", "");
+      PellaTra.Logic.DbLogic.SetCompanySetting("Helpdesk", "");
+      // the number is read once a process, as after a restart of the app
+      typeof(PellaTra.Logic.SharedLogic).GetField("_HelpdeskNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+      Assert.Contains("4: Call help desk (disabled)", session.Run("back", "menu"));
+    }
   }
 }
