@@ -66,5 +66,76 @@ namespace PellaTra.Tests
       Assert.Contains("imgBtnTimesheetPrevious is disabled", session.Run("tap imgBtnTimesheetPrevious"));
       Assert.Contains("Northgate Depot", session.Run("tap imgBtnTimesheetNext"));
     }
+
+    static string Row(string name, object value) => $"TextView \"{name}\"\n  TextView \"{value}\"";
+
+    [Fact]
+    public void J27_statistics_counts_send_app_logs_delete_all_data_and_set_up_again()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      var stats = session.Run("menu 1");
+      Assert.Contains(Row("Sites", PellaTra.Logic.DbLogic.GetSiteCount()), stats);
+      Assert.Contains(Row("Schedules", PellaTra.Logic.DbLogic.GetScheduleCount()), stats);
+      Assert.Contains("0: Send app logs (disabled)", session.Run("menu"));
+      PellaTra.Logic.SharedLogic.Log(Android.Util.LogPriority.Warn, null, "Test", "a warning");
+      session.Run("back", "menu 1", "menu 0", "wait");
+      Assert.Contains(Row("AppLogs", 0), session.Screen);
+      Assert.Equal("a warning", (string)session.Listed("applog").Single()["message"]);
+      Assert.Contains(Row("Sites", 0), session.Run("menu 2", "dialog Yes"));
+      Assert.Contains("== SetupActivity ==", session.Run("menu 1", "dialog Yes", "wait"));
+    }
+
+    [Fact]
+    public void J28_admin_reads_and_writes_a_site_tag_which_a_clock_in_by_NFC_then_finds()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      Assert.Contains("This tag holds no site", session.Run("menu 6", "nfc J28-tag"));
+      Assert.Contains("error=\"Select a valid site\"", session.Run("page 1", "type txtNfcWriteSite Nowhere", "nfc J28-tag"));
+      Assert.Contains("Tag written for (NOR002) Northgate Depot", session.Run("type txtNfcWriteSite Northgate Depot", "nfc J28-tag", "wait"));
+      Assert.Equal("d5a403d5-61dd-4210-8650-da0605906838", (string)session.Listed("nfctag").Single()["siteuniqueid"]);
+      Assert.Contains("#lblNfcReadSite \"(NOR002) Northgate Depot\"", session.Run("page 0", "nfc J28-tag"));
+      var clockIn = session.Run("back", "tap btnAction", "page 4", "nfc J28-tag");
+      Assert.Contains("== TransScheduleActivity ==", clockIn);
+      Assert.Contains("-- toast: (NOR002) Northgate Depot", clockIn);
+    }
+
+    [Fact]
+    public void J29_biotouch_enrolment_by_QR_and_by_NFC_reaches_the_server()
+    {
+      using var session = new PhoneSession();
+      session.Register();
+      session.LogIn(1111);
+      session.Run("menu 6", "page 1", "type txtNfcWriteSite Northgate Depot", "nfc J29-tag", "wait", "back", "back");
+      Assert.Contains("pages: *Scan | NFC Tag", session.Run("menu 13", "scan not-a-guid|Nowhere"));
+      Assert.Contains("Biotouch enrolment", session.Run("scan 41f2b74c-7ec4-401d-89f3-1854a71e1a04|Parkview House"));
+      session.Run("dialog Yes", "wait", "menu 13", "page 1", "nfc J29-tag", "dialog Yes", "wait");
+      Assert.Equal(new[] { "41f2b74c-7ec4-401d-89f3-1854a71e1a04", "d5a403d5-61dd-4210-8650-da0605906838" },
+        session.Listed("biotouchenrollment").Select(e => (string)e["siteuniqueid"]));
+    }
+
+    [Fact]
+    public void J30_privacy_policy_push_and_version_at_start_trips_and_helpdesk()
+    {
+      using var session = new PhoneSession();
+      Assert.Contains("-- opened: https://www.dorvibex.example/MobilePrivacyPolicy.aspx", session.Run("dialog Allow", "menu 15"));
+      session.Run("scan " + PhoneSession.SetupQr(), "wait");
+      Assert.Equal(PellaTra.AlleriaApplication.GoogleHelper.GetRegistrationId(), (string)session.Listed("pushchannel").Single()["channeluri"]);
+      Assert.Equal("1.0", (string)session.Listed("version").Last()["currentversion"]);
+      session.LogIn(2222);
+      session.Run("menu 2", "wait");
+      Assert.True((bool)session.Listed("peopletrip").Single()["active"]);
+      Assert.Contains("3: Finish Trip", session.Run("menu"));
+      session.Run("menu 3", "wait");
+      Assert.False((bool)session.Listed("peopletrip").Single()["active"]);
+      Assert.Contains("-- opened: tel:+44 20 7946 0001", session.Run("menu 4"));
+      PellaTra.Logic.DbLogic.SetPhoneSetting("Helpdesk", "");
+      PellaTra.Logic.DbLogic.SetCompanySetting("Helpdesk", "");
+      // the number is read once a process, as after a restart of the app
+      typeof(PellaTra.Logic.SharedLogic).GetField("_HelpdeskNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+      Assert.Contains("4: Call help desk (disabled)", session.Run("back", "menu"));
+    }
   }
 }
