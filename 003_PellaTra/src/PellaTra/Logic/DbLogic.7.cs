@@ -326,11 +326,6 @@ namespace PellaTra.Logic
             return new JavaList<AuditResponseItem>(Helper.Connection.Table<AuditResponseItem>().Where(p => p.AuditResponseUniqueId == auditResponseUniqueId));
         }
 
-        public static AuditResponseItem GetAuditResponseItem(int auditItemId, Guid auditResponseUniqueId)
-        {
-            return GetAuditResponseItem(auditResponseUniqueId, auditItemId);
-        }
-
         public static AuditResponseItem GetAuditResponseItemByRemoteId(long remoteId)
         {
             return Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(p => p.RemoteId == remoteId);

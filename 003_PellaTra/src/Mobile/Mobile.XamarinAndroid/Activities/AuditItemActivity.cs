@@ -52,7 +52,7 @@ namespace PellaTra.Activities
                 {
                     var auditResponse = DbLogic.GetAuditResponse(Item.AuditId);
                     ResponseId = auditResponse.AuditResponseUniqueId;
-                    var responseItem = DbLogic.GetAuditResponseItem(auditItemId, ResponseId);
+                    var responseItem = DbLogic.GetAuditResponseItem(ResponseId, auditItemId);
 
                     var auditItemIndex = this.Intent.GetIntExtra("AuditItemIndex", -1);
 
