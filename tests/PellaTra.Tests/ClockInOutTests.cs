@@ -35,6 +35,7 @@ namespace PellaTra.Tests
       Assert.Equal(Northgate, (string)time["insiteuniqueid"]);
       Assert.Equal(Northgate, (string)time["outsiteuniqueid"]);
       Assert.Contains(session.Listed("timex"), x => (string)x["datacode"] == "Kilometres" && (string)x["datavalue"] == "12");
+      Assert.DoesNotContain(session.Listed("timex"), x => (string)x["datacode"] == "NOTES");
     }
 
     [Fact]
@@ -114,12 +115,12 @@ namespace PellaTra.Tests
       Assert.Contains("You are still logged in at another Site", session.Run("tap btnAction", "scan " + Parkview + "|Parkview House"));
       Assert.Contains("[1] [ ] | Unplanned visit | Parkview House", session.Run("tap TransMismatchSite_BtnNext"));
       session.Run("tap TransSchedule_LstSummary 0", "tap TransSchedule_BtnNext");
-      var checks = session.Run("tap ToggleButton", "tap ToggleButton:1", "type EditText 12.5", "type EditText:2 .", "type EditText:3 4", "tap frame_layout_ok");
+      var checks = session.Run("tap ToggleButton", "tap ToggleButton:1", "type EditText 12.5", "type EditText:2 .", "type EditText:3 25", "tap frame_layout_ok");
       Assert.Contains("Must be a whole number", checks);
       Assert.Contains("Enter a valid number", checks);
-      Assert.Contains("Must be between 0 and 0", checks);
+      Assert.Contains("Must be between 0 and 24", checks);
       Assert.Contains("Must be between 0 and 500", session.Run("type EditText 600", "tap frame_layout_ok"));
-      session.Run("type EditText 12", "type EditText:1 Gate fixed", "type EditText:2 5.5", "type EditText:3 0", "select Spinner 3", "select Spinner:2 1");
+      session.Run("type EditText 12", "type EditText:1 Gate fixed", "type EditText:2 5.5", "type EditText:3 7.5", "select Spinner 3", "select Spinner:2 1");
       Assert.Contains("(PRK003) Parkview House", session.Run("tap frame_layout_ok", "wait"));
       var times = session.Listed("time");
       Assert.Equal(4, (int)times[0]["outtripaction"]);
@@ -127,7 +128,7 @@ namespace PellaTra.Tests
       Assert.Equal(602, (long)times[1]["matchedscheduleid"]);
       Assert.Equal(3, (int)times[1]["intripaction"]);
       var timex = session.Listed("timex").Select(x => (string)x["datacode"] + "=" + (string)x["datavalue"]).ToList();
-      Assert.Equal(new[] { "Work type=1", "Kilometres=12", "Notes=Gate fixed", "Materials=5.5", "Rating=4", "Hours=0", "Work type=2" }, timex);
+      Assert.Equal(new[] { "Work type=1", "Kilometres=12", "NOTES=Gate fixed", "Materials=5.5", "Rating=4", "Hours=7.5", "Work type=2" }, timex);
       Assert.True((bool)session.Listed("peopletrip").Single()["active"]);
       Assert.Contains("Site check", session.Run("tap btnAction", "scan " + Parkview + "|Parkview House"));
       Assert.Contains("Logged out at Parkview House", session.Run("tap TransSurvey_LstSurveys 0", "check rNo", "tap btn_next", "type txtResponse Lock broken", "tap btn_next"));

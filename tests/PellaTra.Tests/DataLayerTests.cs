@@ -97,5 +97,18 @@ namespace PellaTra.Tests
       Assert.Null(DbLogic.GetOpenTime(7));
       Assert.Equal(500, DbLogic.GetUnSyncedTime().Single().RemoteId);
     }
+
+    [Fact]
+    public void Synced_times_stay_from_the_start_of_the_week_the_timesheet_pages_back_to()
+    {
+      DbLogic.SetCompanySetting("StartDayOfWeek", "3");
+      var previousWeek = zalbeRex.Common.StartOfWeek(DateTime.Today, DayOfWeek.Wednesday).AddDays(-7);
+      foreach (var login in new[] { previousWeek, previousWeek.AddSeconds(-1) })
+      {
+        DbLogic.SaveTime(new Time { EmployeeId = 7, LoginDateTime = login, LogoutDateTime = login.AddHours(1), IsInSync = true });
+      }
+      DbLogic.DeleteOldTime();
+      Assert.Equal(previousWeek, DbLogic.GetAll<Time>().Single().LoginDateTime);
+    }
   }
 }

@@ -43,7 +43,7 @@ namespace PellaTra.Tests
       Assert.Contains("lines: 14 points", session.Screen);
       var directions = session.Run("page 1");
       Assert.Contains("2.45 miles (0 h 6 m)", directions);
-      Assert.Contains("[2] Turn left and head west", directions);
+      Assert.Contains("[2] Turn left and head west\nDestination will be ahead", directions);
     }
 
     [Fact]
@@ -122,7 +122,7 @@ namespace PellaTra.Tests
       using var session = new PhoneSession();
       Assert.Contains("-- opened: https://www.dorvibex.example/MobilePrivacyPolicy.aspx", session.Run("dialog Allow", "menu 15"));
       session.Run("scan " + PhoneSession.SetupQr(), "wait");
-      Assert.Equal(PellaTra.AlleriaApplication.GoogleHelper.GetRegistrationId(), (string)session.Listed("pushchannel").Single()["channeluri"]);
+      Assert.Equal(Android.Gms.Gcm.GoogleCloudMessaging.GetInstance(Android.App.Application.Context).Register("YOUR_GCM_SENDER_ID"), (string)session.Listed("pushchannel").Single()["channeluri"]);
       Assert.Equal("1.0", (string)session.Listed("version").Last()["currentversion"]);
       session.LogIn(2222);
       session.Run("menu 2", "wait");

@@ -126,8 +126,8 @@ namespace PellaTra.Tests
     {
       using var session = new PhoneSession();
       session.Register();
-      session.LogIn(2222);
       Run(session, "menu Settings|check SingleUser|check TeamUser|back");
+      session.LogIn(2222);
       var restarted = Restart(session);
       Assert.Contains("== MainActivity ==", restarted);
       Assert.Contains("| Expenses | Team | Timesheet", restarted);

@@ -36,7 +36,7 @@ namespace PellaTra.Tests
       Assert.Contains("Survey \"Night patrol\" completed", session.Run("tap btn_next"));
       session.Run("wait");
       var answers = session.Listed("surveyitemresponse");
-      Assert.Equal(new[] { "1", "2", "14", "RED|Fence down", "Broken fence~Litter", "", "Gate light flickers" }, answers.Select(a => (string)a["score"]));
+      Assert.Equal(new[] { "1", "1", "14", "RED|Fence down", "Broken fence~Litter", "", "Gate light flickers" }, answers.Select(a => (string)a["score"]));
       var photo = session.Listed("photo").Single();
       Assert.Equal((long)answers[5]["id"], (long)photo["linkid"]);
       Assert.Equal(0, (int)photo["linktype"]);
@@ -46,7 +46,7 @@ namespace PellaTra.Tests
     public void J21_an_audit_finishes_only_when_mandatory_items_are_done_and_reaches_the_server()
     {
       using var session = ClockedInAtRiverside();
-      session.Run("page 7", "tap lstAudits 0", "tap lstResponses 2", "tap lstResponses 1", "tap lstResponses 0",
+      session.Run("page 7", "tap lstAudits 0", "check chkExpandAll",
         "tap lstResponses 1", "type txtResponse Sam Lee", "tap btnSurveyAreaDone",
         "tap lstResponses 1", "check rdGreen", "tap btnSurveyAreaDone",
         "tap lstResponses 1", "check rdRed", "type txtResponse No paper", "tap btnSurveyAreaDone",
@@ -63,6 +63,7 @@ namespace PellaTra.Tests
       var items = session.Listed("auditresponseitem");
       Assert.Equal(8, items.Count);
       Assert.Equal("AMBER|", (string)items.Single(i => (int)i["audititemid"] == 413)["response"]);
+      Assert.Equal("0", (string)items.Single(i => (int)i["audititemid"] == 417)["response"]);
       Assert.NotNull((string)items.Single(i => (int)i["audititemid"] == 416)["imagedata"]);
       Assert.Equal(1, (int)session.Listed("photo").Single()["linktype"]);
     }

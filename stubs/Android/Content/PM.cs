@@ -66,7 +66,13 @@ namespace Android.Content.PM
 
 		public bool HasSystemFeature(string name) => true;
 
-		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1 };
+		// The app's own package answers the version of its AndroidManifest.xml.
+		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+		{
+			var manifest = Android.Host.ResourceTable.Manifest?.Root;
+			if (manifest == null || (string)manifest.Attribute("package") != packageName) return new PackageInfo { PackageName = packageName, VersionName = "1.0", VersionCode = 1 };
+			return new PackageInfo { PackageName = packageName, VersionName = (string)manifest.Attribute(Android.Host.ResourceTable.AndroidNs + "versionName"), VersionCode = (int)manifest.Attribute(Android.Host.ResourceTable.AndroidNs + "versionCode") };
+		}
 		public PackageInfo GetPackageInfo(string packageName, int flags) => GetPackageInfo(packageName, (PackageInfoFlags)flags);
 	}
 }

@@ -11,10 +11,11 @@ namespace AndroidX.Core.Text
 		public const int FromHtmlModeLegacy = 0;
 		public const int FromHtmlModeCompact = 63;
 
-		// The text of the HTML: <br> and paragraphs become line breaks, other tags go, entities are decoded.
+		// The text of the HTML: <br> and paragraphs become line breaks, a div starts its own line, other tags go, entities are decoded.
 		public static Java.Lang.ICharSequence FromHtml(string source, int flags)
 		{
 			var text = Regex.Replace(source ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase);
+			text = Regex.Replace(text, @"(?<=[^\n])<div[^>]*>", "\n", RegexOptions.IgnoreCase);
 			text = Regex.Replace(text, "<[^>]+>", "");
 			return new Java.Lang.String(System.Net.WebUtility.HtmlDecode(text));
 		}

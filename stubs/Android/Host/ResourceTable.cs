@@ -19,6 +19,7 @@ namespace Android.Host
 		internal static readonly Dictionary<string, int> Colors = new Dictionary<string, int>();
 		private static readonly Dictionary<string, XDocument> Files = new Dictionary<string, XDocument>();
 		private static Assembly app;
+		internal static XDocument Manifest { get; private set; }
 
 		internal static void Load(Assembly assembly)
 		{
@@ -30,6 +31,7 @@ namespace Android.Host
 			if (designer != null) Register(designer, false);
 			Strings.Clear();
 			foreach (var s in new[] { "Ok:OK", "Cancel:Cancel", "Yes:Yes", "No:No" }) Strings["android:" + s.Split(':')[0]] = s.Split(':')[1];
+			using (var manifest = assembly.GetManifestResourceStream("AndroidManifest.xml")) Manifest = manifest == null ? null : XDocument.Load(manifest);
 			Files.Clear();
 			foreach (var name in assembly.GetManifestResourceNames().Where(n => n.StartsWith("Resources/") && n.EndsWith(".xml")))
 			{

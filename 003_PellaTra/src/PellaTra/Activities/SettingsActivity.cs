@@ -39,7 +39,7 @@ namespace PellaTra.Activities
             }
             else
             {
-                Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutInt("SingleUserPin", AlleriaApplication.Employee.PinNo).Commit();
+                Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutInt("SingleUserPin", AlleriaApplication.Employee?.PinNo ?? 0).Commit();
             }
         }
 

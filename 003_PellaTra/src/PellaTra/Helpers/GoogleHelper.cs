@@ -1,10 +1,11 @@
 using System;
 using Android.Content;
+using Android.Gms.Gcm;
 using AndroidX.Preference;
 
 namespace PellaTra.Helpers
 {
-    // The push registration id is made once for the phone and kept, with whether the server has it, in the preferences
+    // The push registration id is asked of the push service once and kept, with whether the server has it, in the preferences
     public class GoogleHelper
     {
         private const string KeyRegistrationId = "GcmRegistrationId";
@@ -25,7 +26,7 @@ namespace PellaTra.Helpers
             if (string.IsNullOrEmpty(GetRegistrationId()))
             {
                 Preferences.Edit()
-                    .PutString(KeyRegistrationId, Guid.NewGuid().ToString("N"))
+                    .PutString(KeyRegistrationId, GoogleCloudMessaging.GetInstance(Context).Register(senderId))
                     .PutBoolean(KeySentToServer, false)
                     .Commit();
             }

@@ -49,8 +49,9 @@ namespace PellaTra.Logic
 
         public static void DeleteOldTime()
         {
-            var today = CommonLogic.Fixed(DateTime.Now).Date;
-            foreach (var time in Helper.Connection.Table<Time>().Where(p => p.IsInSync && p.LogoutDateTime != null && p.LoginDateTime < today).ToList())
+            // Keeps what the timesheet can still show: from the start of the week it pages back to (TimesheetController.MaxPrevious, one week).
+            var oldest = zalbeRex.Common.StartOfWeek(DateTime.Now.Date, (DayOfWeek)GetCompanySetting(zalbeRex.Constants.COMPANY_SETTINGS_START_DAY_OF_WEEK, (int)DayOfWeek.Monday)).AddDays(-7);
+            foreach (var time in Helper.Connection.Table<Time>().Where(p => p.IsInSync && p.LogoutDateTime != null && p.LoginDateTime < oldest).ToList())
             {
                 Helper.Connection.Delete(time);
             }

@@ -144,7 +144,8 @@ namespace PellaTra.Controls.SurveyControls
 		        choiceList.Add(FindViewById<RadioButton>(Resource.Id.rScore5));
                 choiceList.Add(FindViewById<RadioButton>(Resource.Id.rNA));
 
-				return choiceList.FirstOrDefault(b => b.Checked)?.Tag?.ToString();
+				var checkedScore = choiceList.FirstOrDefault(b => b.Checked);
+				return checkedScore?.Tag?.ToString() == "-" ? "-" : checkedScore?.Text;
 	        }
 
 	        //editext as textview

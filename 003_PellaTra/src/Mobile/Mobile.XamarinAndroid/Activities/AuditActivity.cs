@@ -57,6 +57,8 @@ namespace PellaTra.Activities
                 btnBack.Visibility = ViewStates.Visible;
                 btnBack.Click += BtnBack_Click;
 
+                FindViewById<CheckBox>(Resource.Id.chkExpandAll).CheckedChange += (s, e) => { if (e.IsChecked) ExpandAll(); else CollapseAll(); };
+
 
                 SearchManager searchManager = (SearchManager)GetSystemService(SearchService);
                 srhSearch.SetSearchableInfo(searchManager.GetSearchableInfo(ComponentName));

@@ -200,7 +200,8 @@ namespace PellaTra.Controls.AuditControls
                 views.Add(FindViewById<RadioButton>(Resource.Id.rdScore5));
                 views.Add(FindViewById<RadioButton>(Resource.Id.rdNone));
 
-                return views.First(b => b.Checked).Tag.ToString();
+                var checkedScore = views.First(b => b.Checked);
+                return checkedScore.Tag.ToString() == "-" ? "-" : checkedScore.Text;
             }
 
             var txtResponse = FindViewById<EditText>(Resource.Id.txtResponse);
