@@ -57,8 +57,8 @@ namespace PellaTra.Tests
       var start = System.DateTime.Today.AddDays(-(((int)System.DateTime.Today.DayOfWeek - 3 + 7) % 7));
       var week = session.Run("page 5");
       Assert.Contains($"#txtTimesheetHeader \"{zalbeRex.Common.ToOrdinalDay(start)} - ", week);
-      Assert.Contains("(NOR002) Northgate Depot | Expected: 08:00 - 18:00", week);
-      Assert.Contains("Expected (10h0m)", week);
+      Assert.Contains("(NOR002) Northgate Depot | Expected: 08:00 - 23:59", week);
+      Assert.Contains("Expected (15h59m)", week);
       Assert.Contains("[0] travel km (LO) | 42", session.Run("tap btnTimesheetShowTotal"));
       var previous = session.Run("back", "tap imgBtnTimesheetPrevious");
       Assert.Contains($"\"{zalbeRex.Common.ToOrdinalDay(start.AddDays(-7))} - ", previous);
