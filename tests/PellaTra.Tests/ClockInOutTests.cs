@@ -199,13 +199,14 @@ namespace PellaTra.Tests
       Assert.Contains("Added to the team (1)", Add(1111));
       Assert.Contains("error=\"This employee is already in the team\"", Add(1111));
       Assert.Contains("Added to the team (2)", Add(4444));
-      Assert.Contains("Northgate Depot | 2", session.Run("page 1", "tap btnTeamLogin", "wait"));
-      Assert.Contains("Northgate Depot | 1", session.Run("tap sites_listview 0", "check chbxEmpoyeeLogout 1", "tap btn_employee_logout", "wait"));
+      Assert.Contains("Added to the team (3)", Add(5555));
+      Assert.Contains("Northgate Depot | 3", session.Run("page 1", "tap btnTeamLogin", "wait"));
+      Assert.Contains("Northgate Depot | 2", session.Run("tap sites_listview 0", "check chbxEmpoyeeLogout 1", "tap btn_employee_logout", "wait"));
       var times = session.Listed("time");
-      Assert.Equal(new long[] { 101, 104 }, times.Select(t => (long)t["peopleid"]));
-      Assert.Equal(JTokenType.Null, times[0]["logoutdatetime"].Type);
-      Assert.Equal(Northgate, (string)times[1]["outsiteuniqueid"]);
-      Assert.Equal("NN", (string)times[1]["workcodes"]);
+      Assert.Equal(new long[] { 101, 104, 105 }, times.Select(t => (long)t["peopleid"]).OrderBy(id => id));
+      var loggedOut = times.Single(t => t["logoutdatetime"].Type != JTokenType.Null);
+      Assert.Equal(Northgate, (string)loggedOut["outsiteuniqueid"]);
+      Assert.Equal("NN", (string)loggedOut["workcodes"]);
     }
 
     [Fact]

@@ -128,9 +128,9 @@ namespace PellaTra.Activities
         {
         }
 
-        private bool ContainsEmployee(string name)
+        private bool ContainsEmployee(long employeeId)
         {
-            return (ScannedEmployees.Any(E => E.EmployeeName == name));
+            return (ScannedEmployees.Any(E => E.EmployeeId == employeeId));
         }
 
         private TeamEmployeeDetail GetEmployee(long employeeId)
@@ -218,7 +218,7 @@ namespace PellaTra.Activities
                     {
                         if (employee.EmployeeId != AlleriaApplication.Employee.EmployeeId)
                         {
-                            if (!ContainsEmployee(employee.EmployeeName))
+                            if (!ContainsEmployee(employee.EmployeeId))
                             {
                                 var newEmployee = new TeamEmployeeDetail(employee.EmployeeName, employee.EmployeeId, employee.PinNo);
                                 ScannedEmployees.Add(newEmployee);

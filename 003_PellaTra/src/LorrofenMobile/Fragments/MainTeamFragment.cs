@@ -42,7 +42,7 @@ namespace PellaTra.Fragments
                 var buttonLogin = view.FindViewById<Button>(Resource.Id.btn_employee_login); 
                 var buttonLogout = view.FindViewById<Button>(Resource.Id.btn_employee_logout);
 
-                var loginParams = new LinearLayout.LayoutParams(Resource.Id.btn_employee_login, Resource.Id.btn_employee_logout, 20f);
+                var loginParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, 20f);
 
                 loginParams.SetMargins(250, 250, 10, 50);
                 loginParams.Height = 135;
@@ -250,6 +250,7 @@ namespace PellaTra.Fragments
 
             siteList.Adapter = siteListAdapter;
 
+            siteList.ItemClick -= LstSite_OnItemClick;
             siteList.ItemClick += LstSite_OnItemClick;
 
             #if DEBUG
@@ -278,11 +279,11 @@ namespace PellaTra.Fragments
                 team = new JavaList<Employee>();
             }
 
-            var names = new JavaDictionary<string, long>();
+            var names = new JavaDictionary<long, string>();
 
             foreach (var item in team)
             {
-                names.Add(item.EmployeeName, item.EmployeeId);
+                names.Add(item.EmployeeId, item.EmployeeName);
             }
 
             var employeeListAdapter = new TeamEmployeeDetailAdapter(this.Activity, names);

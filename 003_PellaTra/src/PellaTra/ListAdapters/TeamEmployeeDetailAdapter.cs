@@ -39,14 +39,14 @@ namespace PellaTra.ListAdapters
 		readonly JavaList<EmployeeDetail> Objects;
 
 
-		public TeamEmployeeDetailAdapter(Activity activity, JavaDictionary<string, long> objects)
+		public TeamEmployeeDetailAdapter(Activity activity, JavaDictionary<long, string> objects)
 		{
 			Activity = activity;
 			Objects  = new JavaList<EmployeeDetail>();
 
 			foreach (var pair in objects)
 			{
-				var employeeDetail = new EmployeeDetail(pair.Key, pair.Value);
+				var employeeDetail = new EmployeeDetail(pair.Value, pair.Key);
 				Objects.Add(employeeDetail);
 			}
 		}
@@ -109,6 +109,7 @@ namespace PellaTra.ListAdapters
             holder.TxtEmployeeName.Visibility = ViewStates.Visible;
             holder.ChkBxLogout.Visibility = ViewStates.Visible;
 
+            holder.ChkBxLogout.CheckedChange -= ChkBxLogout_CheckedChange;
             holder.ChkBxLogout.CheckedChange += ChkBxLogout_CheckedChange;
             holder.ChkBxLogout.Checked = employeeDetail.IsChecked;
 

@@ -103,6 +103,7 @@ namespace PellaTra.Fragments
             switch (data.Action)
             {
                 case "com.lantalor.dorvibex.movetolocation":
+                    if (Map == null || CurrentLocation == null) break;
                     var camPosCurrentLoc = CameraPosition.InvokeBuilder();
                     camPosCurrentLoc.Target(CurrentLocation);
                     camPosCurrentLoc.Zoom(14);
@@ -112,6 +113,7 @@ namespace PellaTra.Fragments
                     Map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(camPosCurrent));
                     break;
                 case "com.lantalor.dorvibex.movetodestination":
+                    if (Map == null) break;
                     var camPosDestLoc = CameraPosition.InvokeBuilder();
                     camPosDestLoc.Target(SiteLocation);
                     camPosDestLoc.Zoom(14);
