@@ -22,7 +22,8 @@ namespace PellaTra.Tests
     public void J20_a_survey_follows_its_path_checks_each_control_and_sends_answers_and_photo()
     {
       using var session = ClockedInAtRiverside();
-      session.Run("page 6", "tap lstSurveys 1", "check rYes", "tap btn_next", "check rScore2", "tap btn_next");
+      Assert.Contains("pages: *Item 1 |", session.Run("page 6", "tap lstSurveys 0", "page 1", "tap btn_back"));
+      session.Run("back", "page 6", "tap lstSurveys 1", "check rYes", "tap btn_next", "check rScore2", "tap btn_next");
       Assert.Contains("#btn_next \"Next\" (disabled)", session.Run("type txtScore 51"));
       session.Run("type txtScore 14", "tap btn_next", "check rRed");
       Assert.Contains("(disabled)", session.Run("screen").Split('\n').Single(l => l.Contains("btn_next")));

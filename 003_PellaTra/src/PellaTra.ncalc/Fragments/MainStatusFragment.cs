@@ -69,7 +69,7 @@ namespace PellaTra.Fragments
                 }
                 else
                 {
-                    var autoLogoutTime = DbLogic.GetOpenAutoLogoutTime(AlleriaApplication.Employee.EmployeeId);
+                    var autoLogoutTime = DbLogic.GetOpenAutoLogoutTime(AlleriaApplication.Employee?.EmployeeId ?? 0);
                     if (autoLogoutTime != null && (AlleriaApplication.Employee == null || AlleriaApplication.DisableAutologoutCorrection))
                     {
                         AlleriaApplication.LoginData.IsLoggedIn = false;
@@ -266,7 +266,7 @@ namespace PellaTra.Fragments
                     item = menu.Add(0, 14, 6, Resource.String.retask);
                     item.SetIcon(Android.Resource.Drawable.IcMenuAgenda);
                 }
-                if (AlleriaApplication.EnableNfc && AlleriaApplication.Employee.IsAdmin)
+                if (AlleriaApplication.EnableNfc && AlleriaApplication.Employee?.IsAdmin == true)
                 {
                     NfcAdapter nfc = NfcAdapter.GetDefaultAdapter(this.Context);
                     if (nfc != null && nfc.IsEnabled)
@@ -275,7 +275,7 @@ namespace PellaTra.Fragments
                         item.SetIcon(Android.Resource.Drawable.IcMenuManage);
                     }
                 }
-                if (AlleriaApplication.Employee.IsBiotouchEnroller)
+                if (AlleriaApplication.Employee?.IsBiotouchEnroller == true)
                 {
                     item = menu.Add(0, 13, 7, Resource.String.enrollBiotouch);
                     item.SetIcon(Android.Resource.Drawable.IcMenuWeek);

@@ -198,7 +198,7 @@ namespace PellaTra.Activities
 
 		private SurveyItemFragment GetCurrentSurveyFragment()
 		{
-			return (FragmentAdapter?.FragmentDefs.Count >= ViewPager?.CurrentItem)
+			return (FragmentAdapter?.FragmentDefs.Count > ViewPager?.CurrentItem)
 				? FragmentAdapter.FragmentDefs[ViewPager.CurrentItem]?.Instance as SurveyItemFragment
 				: null;
 		}
@@ -265,7 +265,7 @@ namespace PellaTra.Activities
 		{
 			SurveyItem surveyItem = GetCurrentSurveyItem();
 
-			SurveyItem previousSurveyItem = DbLogic.GetSurveyItem(SurveyItemHistory.Last(x => x != surveyItem?.SurveyItemId));
+			SurveyItem previousSurveyItem = DbLogic.GetSurveyItem(SurveyItemHistory.LastOrDefault(x => x != surveyItem?.SurveyItemId));
 			if (previousSurveyItem != null)
 			{
 				int fragPos = FragmentAdapter.GetFragmentPosByParam(previousSurveyItem.SurveyItemId);
