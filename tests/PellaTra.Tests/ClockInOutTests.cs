@@ -115,7 +115,7 @@ namespace PellaTra.Tests
       Assert.Contains("You are still logged in at another Site", session.Run("tap btnAction", "scan " + Parkview + "|Parkview House"));
       Assert.Contains("[1] [ ] | Unplanned visit | Parkview House", session.Run("tap TransMismatchSite_BtnNext"));
       session.Run("tap TransSchedule_LstSummary 0", "tap TransSchedule_BtnNext");
-      var checks = session.Run("tap ToggleButton", "tap ToggleButton:1", "type EditText 12.5", "type EditText:2 .", "type EditText:3 25", "tap frame_layout_ok");
+      var checks = session.Run("tap ToggleButton:1", "tap ToggleButton", "type EditText 12.5", "type EditText:2 .", "type EditText:3 25", "tap frame_layout_ok");
       Assert.Contains("Must be a whole number", checks);
       Assert.Contains("Enter a valid number", checks);
       Assert.Contains("Must be between 0 and 24", checks);
@@ -126,10 +126,10 @@ namespace PellaTra.Tests
       Assert.Equal(4, (int)times[0]["outtripaction"]);
       Assert.Equal("W", (string)times[0]["workcodes"]);
       Assert.Equal(602, (long)times[1]["matchedscheduleid"]);
-      Assert.Equal(3, (int)times[1]["intripaction"]);
+      Assert.Equal(0, (int)times[1]["intripaction"]);
       var timex = session.Listed("timex").Select(x => (string)x["datacode"] + "=" + (string)x["datavalue"]).ToList();
       Assert.Equal(new[] { "Work type=1", "Kilometres=12", "NOTES=Gate fixed", "Materials=5.5", "Rating=4", "Hours=7.5", "Work type=2" }, timex);
-      Assert.True((bool)session.Listed("peopletrip").Single()["active"]);
+      Assert.False((bool)session.Listed("peopletrip").Single()["active"]);
       Assert.Contains("Site check", session.Run("tap btnAction", "scan " + Parkview + "|Parkview House"));
       Assert.Contains("Logged out at Parkview House", session.Run("tap TransSurvey_LstSurveys 0", "check rNo", "tap btn_next", "type txtResponse Lock broken", "tap btn_next"));
       Assert.Contains("You are logged out", session.Run("tap frame_layout_ok", "wait"));

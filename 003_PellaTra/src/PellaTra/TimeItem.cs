@@ -357,6 +357,7 @@ namespace PellaTra
         {
             ToggleButton.TextOff = Application.Context.GetText(Resource.String.Ignore);
             ToggleButton.Checked = false;
+            SelectedTripAction = TripActionEnum.Ignore;
             ToggleButton.TextOn = MyTripAction == TripActionEnum.Start
                 ? Application.Context.GetText(Resource.String.StartTrip)
                 : Application.Context.GetText(Resource.String.EndTrip);

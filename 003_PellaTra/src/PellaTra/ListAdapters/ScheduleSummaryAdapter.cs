@@ -76,7 +76,7 @@ namespace PellaTra.ListAdapters
             {
                 if (!item.StartTime.HasValue ||
                     !item.EndTime.HasValue)
-                    return null;
+                    return view;
 
                 var start = item.StartTime.Value.ToString(item.StartTime.Value.Date == CommonLogic.Fixed(System.DateTime.Now).Date ? "HH:mm" : "ddd HH:mm");
                 var duration = item.EndTime.Value.Subtract(item.StartTime.Value);

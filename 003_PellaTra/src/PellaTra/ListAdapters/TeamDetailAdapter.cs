@@ -83,7 +83,7 @@ namespace PellaTra.ListAdapters
 		
 			var siteDetail = Objects[position];
 			if (siteDetail.TextSiteName == null || siteDetail.TextSiteCount == 0 || holder.TextSiteName == null || holder.TextSiteCount == null)
-				return null;
+				return view;
 
 			holder.TextSiteName.Text = siteDetail.TextSiteName;
 			holder.TextSiteCount.Text = siteDetail.TextSiteCount.ToString();

@@ -120,8 +120,9 @@ namespace PellaTra.Logic
                         return;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    SharedLogic.LogException(AlleriaApplication.Employee, "RegistrationLogic.HandleRegistrationResult", ex);
                 }
 
 
@@ -130,7 +131,7 @@ namespace PellaTra.Logic
             {
                                 editor.PutString(KeySetupMessage, activationData.message);
             }
-            AlleriaApplication.RegistrationDetailsNotFoundCount = activationData.errorcount;
+            AlleriaApplication.RegistrationDetailsNotFoundCount = activationData?.errorcount ?? AlleriaApplication.RegistrationDetailsNotFoundCount;
             editor.PutBoolean(KeySetupComplete, false);
             editor.PutString(KeyUserName, null);
             editor.PutString(KeyPassword, null);

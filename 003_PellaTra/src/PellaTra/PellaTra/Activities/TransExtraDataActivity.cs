@@ -90,7 +90,7 @@ namespace PellaTra.Activities
 
         private void RenderDataTables()
         {
-            if (TimeItems.TakeWhile(timeItem => !timeItem.IsInputRequired).Any())
+            if (TimeItems.All(timeItem => !timeItem.IsInputRequired))
             {
                 SaveAndFinish();
                 return;
