@@ -236,6 +236,7 @@ namespace PellaTra.Activities
             var button = FindViewById<Button>(Resource.Id.buttonOk);
             var progress = FindViewById<ProgressBar>(Resource.Id.progressBarSync);
             var txtPin = FindViewById<EditText>(Resource.Id.editTxtPin);
+            txtPin.EditorAction -= EditTxtPin_EditorAction;
             txtPin.EditorAction += EditTxtPin_EditorAction;
             txtPin.RequestFocus();
             button.Visibility = ViewStates.Visible;
