@@ -12,7 +12,7 @@ namespace PellaTra.Logic
 
             if (audit == null)
             {
-                audit = new Audit();
+                audit = new Audit { AuditId = myItem.auditid };
                 Helper.Connection.Insert(audit);
             }
 
@@ -44,7 +44,7 @@ namespace PellaTra.Logic
 
             if (auditItem == null)
             {
-                auditItem = new AuditItem();
+                auditItem = new AuditItem { AuditItemId = myItem.Id };
 
                 Helper.Connection.Insert(auditItem);
             }
@@ -64,7 +64,7 @@ namespace PellaTra.Logic
 
         public static AuditItemResponse InsertAuditItemResponse(AuditItemResponseData myItem)
         {
-            var auditItemResponse = Helper.Connection.Table<AuditItemResponse>().FirstOrDefault(p => p.AuditItemId == myItem.AuditItemId);
+            var auditItemResponse = Helper.Connection.Table<AuditItemResponse>().FirstOrDefault(p => p.AuditItemId == myItem.AuditItemId && p.AUID == myItem.Auid);
 
             if (auditItemResponse == null)
             {
@@ -92,7 +92,7 @@ namespace PellaTra.Logic
 
             if (auditItemPath == null)
             {
-                auditItemPath = new AuditItemPath();
+                auditItemPath = new AuditItemPath { AuditItemPathId = myItem.id };
 
                 Helper.Connection.Insert(auditItemPath);
             }

@@ -12,11 +12,12 @@ namespace PellaTra.Logic
     {
         public static AuditResponsible InsertAuditResponsible(AuditResponsibleData myAuditResponsible, int storeId)
         {
-            var auditResponsible = Helper.Connection.Table<AuditResponsible>().FirstOrDefault(p => p.RemoteId == myAuditResponsible.AccountId && p.StoreId == storeId);
+            var auditResponsible = Helper.Connection.Table<AuditResponsible>().FirstOrDefault(p => p.RemoteId == myAuditResponsible.DisplayPersonId && p.StoreId == storeId);
 
             if (auditResponsible == null)
             {
-                return null;
+                auditResponsible = new AuditResponsible();
+                Helper.Connection.Insert(auditResponsible);
             }
 
             auditResponsible.AccountId = myAuditResponsible.AccountId;
@@ -151,7 +152,7 @@ namespace PellaTra.Logic
 
             if (myAuditResponse == null)
             {
-                myAuditResponse = new AuditResponse();
+                myAuditResponse = new AuditResponse { AuditResponseUniqueId = item.AuditResponseUniqueId };
 
                 Helper.Connection.Insert(myAuditResponse);
             }
@@ -168,9 +169,10 @@ namespace PellaTra.Logic
 
             if (item.AuditResponseItems != null)
             {
-                foreach (AuditResponseItemData myAuditResponseItem in from myAuditResponseItem in item.AuditResponseItems let sectionItem = InsertAuditResponseItem(myAuditResponseItem) select myAuditResponseItem)
+                foreach (AuditResponseItemData myAuditResponseItem in item.AuditResponseItems)
                 {
                     myAuditResponseItem.AccountId = item.AccountId;
+                    InsertAuditResponseItem(myAuditResponseItem);
                 }
             }
 
@@ -183,7 +185,7 @@ namespace PellaTra.Logic
 
             if (auditResponseItem == null)
             {
-                auditResponseItem = new AuditResponseItem();
+                auditResponseItem = new AuditResponseItem { AuditResponseItemUniqueId = Guid.NewGuid() };
 
                 Helper.Connection.Insert(auditResponseItem);
             }
@@ -203,8 +205,8 @@ namespace PellaTra.Logic
         public static IEnumerable<Audit> GetAudits(int[] accountId)
         {
             return Helper.Connection.Table<Audit>()
-                .Where(p => accountId.Contains(p.AccountId) && p.DeletedTime == null &&
-                            p.OrganisationNumberRaw.Length > 0);
+                .Where(p => Enumerable.Contains(accountId, p.AccountId) && p.DeletedTime == null &&
+                            !string.IsNullOrEmpty(p.OrganisationNumberRaw));
         }
 
         public static List<AuditDataAccount> GetAuditsData(int[] accountId)
@@ -249,8 +251,8 @@ namespace PellaTra.Logic
                         };
 
                         // Store Persons
-                        SQLite.TableQuery<AuditResponsible> storePersons =
-                            Helper.Connection.Table<AuditResponsible>().Where(p => p.StoreId.ToString() == audit.StoreId);
+                        IEnumerable<AuditResponsible> storePersons =
+                            Helper.Connection.Table<AuditResponsible>().ToList().Where(p => p.StoreId.ToString() == audit.StoreId);
 
                         if (storePersons != null)
                         {

@@ -12,7 +12,7 @@ namespace PellaTra.Logic
 
             if (expenseType == null)
             {
-                expenseType = new ExpenseType();
+                expenseType = new ExpenseType { ExpenseTypeId = myItem.id };
                 Helper.Connection.Insert(expenseType);
             }
 

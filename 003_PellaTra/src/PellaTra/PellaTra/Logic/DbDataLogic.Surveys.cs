@@ -61,7 +61,7 @@ namespace PellaTra.Logic
 
                         if (surveySiteLinkFromDb == null)
                         {
-                            surveySiteLinkFromDb = new SurveySiteLink();
+                            surveySiteLinkFromDb = new SurveySiteLink { SurveySiteLinkId = surveySiteLink.id };
                             Helper.Connection.Insert(surveySiteLinkFromDb);
                         }
 
@@ -145,7 +145,7 @@ namespace PellaTra.Logic
 
                     if (surveyitemPathfromDb == null)
                     {
-                        surveyitemPathfromDb = new SurveyItemPath();
+                        surveyitemPathfromDb = new SurveyItemPath { SurveyItemPathId = surveyItemPath.id };
                         Helper.Connection.Insert(surveyitemPathfromDb);
                     }
 

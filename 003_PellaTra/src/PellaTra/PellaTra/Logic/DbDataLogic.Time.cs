@@ -81,6 +81,7 @@ namespace PellaTra.Logic
                 Helper.Connection.Insert(localItem);
             }
 
+            localItem.EmpId = item.EmpId;
             if (item.TimeIdKey != null)
             {
                 localItem.TimeId = item.TimeIdKey.Value;
@@ -89,7 +90,6 @@ namespace PellaTra.Logic
                     localItem.EmpId = myTime.EmpId;
             }
 
-            localItem.EmpId = item.EmpId;
             localItem.ExcursionIdKey = item.ExcursionIdKey;
             localItem.RelationId = item.RelationId;
             localItem.SurveyIdKey = item.SurveyIdKey;
@@ -119,7 +119,7 @@ namespace PellaTra.Logic
 
             if (myTimeXDef == null)
             {
-                myTimeXDef = new TimeXDef();
+                myTimeXDef = new TimeXDef { TimeXDefId = myItem.id };
                 Helper.Connection.Insert(myTimeXDef);
             }
 
