@@ -475,7 +475,7 @@ namespace PellaTra.Logic
             var existingItems = Helper.Connection.Table<AuditResponse>().Where(x => x.AuditId == auditId && x.PeopleId == employeeId && x.Completed == false).DefaultIfEmpty(new AuditResponse());
             var existingItem = (from x in existingItems
                                 join y in Helper.Connection.Table<AuditItem>() on new { x.AuditId, x.RemoteGid } equals new { AuditId = item.AuditId, RemoteGid =  y.RemoteGid } into yr
-                                from y in yr.DefaultIfEmpty()
+                                from y in yr.DefaultIfEmpty(item)
                                 select new JoinedPair<AuditItem, AuditResponse>(y, x)).FirstOrDefault(x => x.e2 != null);
             
 
@@ -627,7 +627,6 @@ namespace PellaTra.Logic
                  && x.RemoteGid == item.RemoteGid).DefaultIfEmpty(new AuditResponseItem())
                   from photo in Helper.Connection.Table<AuditResponseItemPhoto>()
                       .Where(x => x.AuditResponseItemId == item2.AuditResponseItemUniqueId)
-                      .DefaultIfEmpty(new AuditResponseItemPhoto())
                   select photo).ToList()
                 : new List<AuditResponseItemPhoto>();
         }
@@ -668,7 +667,7 @@ namespace PellaTra.Logic
                 4 when existingDec == null => false,
                 102 when existingExplanation == null => false,
                 201 or 202 or 203 when existingSelection == null => false,
-                107 when selectedPhotos == null => false,
+                107 when selectedPhotos == null || selectedPhotos.Count == 0 => false,
                 _ => true
             };
         }
@@ -735,6 +734,7 @@ namespace PellaTra.Logic
         public static Guid SaveResponse(AuditItem item, long employeeId, int auditId, Guid? responseId)
         {
             var myAuditResponse = Helper.Connection.Table<AuditResponse>().FirstOrDefault(x => x.AuditResponseUniqueId == responseId);
+            if (myAuditResponse == null) return Guid.Empty;
             var myResult = Helper.Connection.InsertOrReplaceWithChildren(myAuditResponse);
             if (myResult != 0)
             {

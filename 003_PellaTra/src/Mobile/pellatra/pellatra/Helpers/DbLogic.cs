@@ -27,12 +27,12 @@ namespace PellaTra.Logic
                     var deladatarecord = (from ResponseList in responses
                                           where ResponseList != null
                                           join photoslist in photos
-                                               on ResponseList.AuditResponseUniqueId equals photoslist.AuditResponseItemId into Result
+                                               on ResponseList.AuditResponseUniqueId equals photoslist.AuditResponseUniqueId into Result
                                           join itemslist in (from s in ItemList
                                                              let photo = photos.FirstOrDefault(p => p.AuditResponseItemId == s.AuditResponseItemUniqueId)
                                                              select new { isValid = CheckAuditResponseItemValidation(s) || photo != null, data = s }).ToList()
                                                on ResponseList.AuditResponseUniqueId equals itemslist.data.AuditResponseUniqueId into ItemResult
-                                          let responsePhotos = Result
+                                          let responsePhotos = Result.Where(p => !ItemResult.Any(i => i.isValid && i.data.AuditResponseItemUniqueId == p.AuditResponseItemId))
                                           let responseItems = ItemResult.Where(i => false == i.isValid)
                                           let validItemCount = ItemResult.Count(i => i.isValid)
                                           select new { response = ResponseList, photos = responsePhotos, items = responseItems,
