@@ -59,10 +59,11 @@ namespace PellaTra.Tests
       Assert.Contains("[1] Kitchen condition | [ ]", session.Screen);
       session.Run("tap lstResponses 1", "check rdAmber", "tap btnSurveyAreaDone");
       Assert.DoesNotContain("(disabled)", session.Screen.Split('\n').Single(l => l.Contains("btnFinish")));
+      Assert.Contains("[3] Photo of the kitchen | [x]", session.Run("tap lstResponses 3", "tap btnSurveyAreaDone"));
       session.Run("tap btnFinish", "wait");
       Assert.Single(session.Listed("auditresponse"));
       var items = session.Listed("auditresponseitem");
-      Assert.Equal(8, items.Count);
+      Assert.Equal(9, items.Count);
       Assert.Equal("AMBER|", (string)items.Single(i => (int)i["audititemid"] == 413)["response"]);
       Assert.Equal("0", (string)items.Single(i => (int)i["audititemid"] == 417)["response"]);
       Assert.NotNull((string)items.Single(i => (int)i["audititemid"] == 416)["imagedata"]);

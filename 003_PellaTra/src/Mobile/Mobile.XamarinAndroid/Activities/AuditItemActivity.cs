@@ -148,6 +148,7 @@ namespace PellaTra.Activities
             catch (Exception ex)
             {
                 SharedLogic.LogException(AlleriaApplication.Employee, "AuditItemActivity.SaveAnswer", ex);
+                throw;
             }
         }
 

@@ -77,7 +77,7 @@ namespace PellaTra.Controls.AuditControls
 
         public override bool Validate()
         {
-            return SharedLogic.SupportPhotos && (Photo != null);
+            return Item.IsOptional || !SharedLogic.SupportPhotos || (Photo != null);
         }
 
         public void SetResponse(AuditResponseItemPhoto response)

@@ -144,6 +144,7 @@ namespace PellaTra.Controls.AuditControls
             catch (System.Exception ex)
             {
                 SharedLogic.LogException(AlleriaApplication.Employee, "SignatureControl.Save", ex);
+                throw;
             }
         }
     }

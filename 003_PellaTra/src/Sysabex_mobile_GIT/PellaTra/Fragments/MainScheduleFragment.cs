@@ -207,6 +207,7 @@ namespace PellaTra.Fragments
 
         public void TaskStarted(TaskEnum taskEnum)
         {
+            if (taskEnum != TaskEnum.DataSync) return;
             var btn = View.FindViewById<Button>(Resource.Id.btnScheduleAction);
             btn.Enabled = false;
         }
