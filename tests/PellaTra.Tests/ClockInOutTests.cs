@@ -178,7 +178,8 @@ namespace PellaTra.Tests
       Assert.Contains("== AutoLogoutActivity ==", session.Run("tap btnAction"));
       Assert.Contains("Cannot Logout before the Login time", session.Run($"date autoLogoutFragment_txtDate {login.AddMinutes(-1):yyyy-MM-dd HH:mm}", "tap autoLogoutFragment_btnOk"));
       Assert.Contains("Cannot Logout in the future.", session.Run($"date autoLogoutFragment_txtDate {now.AddDays(1):yyyy-MM-dd HH:mm}"));
-      Assert.Contains("== TransExtraDataActivity ==", session.Run($"date autoLogoutFragment_txtDate {login.AddHours(1):yyyy-MM-dd HH:mm}", "tap autoLogoutFragment_btnOk", "wait"));
+      session.Run($"date autoLogoutFragment_txtDate {login.AddHours(1):yyyy-MM-dd HH:mm}", "tap autoLogoutFragment_txtDate", "dialog OK", "dialog Cancel");
+      Assert.Contains("== TransExtraDataActivity ==", session.Run("tap autoLogoutFragment_btnOk", "wait"));
       Assert.Contains("You are logged out", session.Run("type EditText 30", "tap frame_layout_ok", "wait"));
       Assert.Equal(login.AddHours(1), (DateTime)Time(session)["logoutdatetime"]);
       Assert.Equal("G", (string)Time(session)["workcodes"]);

@@ -58,6 +58,7 @@ namespace PellaTra.ListAdapters
                 param.LeftMargin = CommonLogic.DpToInt(Activity, 10);
                 txtDescription.SetWidth((int)(screenWidth * 0.8));
                 txtDate.SetWidth((int)(screenWidth * 0.15));
+                txtDate.Visibility = ViewStates.Visible;
 
                 var bold = false;
                 if ((obj.SenderEmployeeId != AlleriaApplication.Employee.EmployeeId) && (obj.ReadAt == null || (obj.RepliedAt == null && obj.ReplyTypeId >= 2)))

@@ -24,6 +24,7 @@ namespace PellaTra.Activities
 
         private bool DateSelected;
         private DateTime SelectedLogoutDate;
+        private DateTime PickedLogoutDate;
         private DateTime LoginDate;
         private Time Time;
 
@@ -89,7 +90,7 @@ namespace PellaTra.Activities
         private void OnDateSet(object sender, DatePickerDialog.DateSetEventArgs e)
         {
             ShowDialog(DialogTime);
-            SelectedLogoutDate = e.Date;
+            PickedLogoutDate = e.Date;
         }
 
         private void OnTimeSet(object sender, TimePickerDialog.TimeSetEventArgs e)
@@ -98,7 +99,7 @@ namespace PellaTra.Activities
             var txtDate = FindViewById<Button>(Resource.Id.autoLogoutFragment_txtDate);
 
             // Update result
-            SelectedLogoutDate = SelectedLogoutDate.Add(new TimeSpan(e.HourOfDay, e.Minute, 0));
+            SelectedLogoutDate = PickedLogoutDate.Add(new TimeSpan(e.HourOfDay, e.Minute, 0));
 
             // Update label
             txtDate.Text = SelectedLogoutDate.ToString("dd/MM/yyyy HH:mm");
