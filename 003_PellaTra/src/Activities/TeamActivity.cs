@@ -18,7 +18,7 @@ using AndroidX.Fragment.App;
 
 namespace PellaTra.Activities
 {
-    [Activity(Label = "TeamActivity", ConfigurationChanges = ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
+    [Activity(Label = "TeamActivity", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
 
     public class TeamActivity : BaseActivity, AndroidX.ViewPager.Widget.ViewPager.IOnPageChangeListener, ITeam
     {

@@ -20,7 +20,7 @@ using PellaTra.Tasks;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = ConfigChanges.Orientation,          // Required to stop Activity being killed during processing and restarted (no this is not ideal, but it'll do for now)
+    [Activity(ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize,          // Required to stop Activity being killed during processing and restarted (no this is not ideal, but it'll do for now)
               WindowSoftInputMode = SoftInput.AdjustResize)]
     public class MainActivity : LocationActivity, ViewPager.IOnPageChangeListener, IFragmentAdapterCallback
     {
@@ -330,6 +330,11 @@ namespace PellaTra.Activities
             var commands = AlleriaApplication.PhoneCommands;
             if (commands != null && commands.Count > 0)
             {
+                if (this.PdCommands != null && this.PdCommands.IsShowing)
+                {
+                    return;
+                }
+
                 this.PdCommands = new ProgressDialog(this);
                 this.PdCommands.Indeterminate = true;
                 this.PdCommands.SetMessage("Processing Service Commands");
@@ -364,6 +369,7 @@ namespace PellaTra.Activities
                     catch (Exception ex)
                     {
                         SharedLogic.LogException(AlleriaApplication.Employee, "MainActivity.ProcessCommands.Task", ex);
+                        this.RunOnUiThread(() => this.PdCommands.Dismiss());
                         throw;
                     }
                 });

@@ -8,7 +8,7 @@ using PellaTra.Logic;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = ConfigChanges.Orientation)]
+    [Activity(ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class SettingsActivity : PreferenceActivity
     {
         protected override void OnCreate(Bundle bundle)

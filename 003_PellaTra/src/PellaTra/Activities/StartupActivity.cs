@@ -26,7 +26,7 @@ namespace PellaTra.Activities
     /// <item>Launches main activity of the app.</item>
     /// </list>
     /// </remarks>
-    [Activity(Label = "@string/ApplicationName", MainLauncher = true, Icon = "@drawable/Android", Theme = "@style/Theme.Splash", ConfigurationChanges = ConfigChanges.Orientation, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
+    [Activity(Label = "@string/ApplicationName", MainLauncher = true, Icon = "@drawable/Android", Theme = "@style/Theme.Splash", ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
     public class StartupActivity : BaseActivity, ActivityCompat.IOnRequestPermissionsResultCallback
     {
         protected override void OnCreate(Bundle savedInstanceState)

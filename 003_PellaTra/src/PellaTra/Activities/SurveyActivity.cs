@@ -23,7 +23,7 @@ using System.Timers;
 
 namespace PellaTra.Activities
 {
-	[Activity(ConfigurationChanges = ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
+	[Activity(ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
 	public class SurveyActivity : BaseActivity, ISurveyCallback, ViewPager.IOnPageChangeListener
 	{
 		#region Constants

@@ -14,7 +14,7 @@ using Android.Runtime;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation,WindowSoftInputMode = SoftInput.AdjustPan)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize,WindowSoftInputMode = SoftInput.AdjustPan)]
     public class AuditActivity : BaseActivity, global::AndroidX.ViewPager.Widget.ViewPager.IOnPageChangeListener, global::Android.Widget.SearchView.IOnQueryTextListener, global::Android.Widget.SearchView.IOnCloseListener
     {
         private Audit Audit;

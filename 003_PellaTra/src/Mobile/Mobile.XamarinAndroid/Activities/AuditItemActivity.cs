@@ -15,7 +15,7 @@ using PellaTra.Helpers;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
     public class AuditItemActivity : BaseActivity, global::AndroidX.ViewPager.Widget.ViewPager.IOnPageChangeListener
     {
         #region Properties

@@ -15,7 +15,7 @@ using System.Globalization;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public class StatisticsActivity : LocationActivity
     {
         JavaList<View> RowViews = new JavaList<View>();

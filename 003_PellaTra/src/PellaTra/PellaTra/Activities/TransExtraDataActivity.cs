@@ -16,7 +16,7 @@ using Resource = PellaTra.Resource;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateHidden)]
+    [Activity(ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateHidden)]
     public class TransExtraDataActivity : BaseActivity
     {
         public const string ExtraRemoveCancel = "RemoveCancel";

@@ -13,7 +13,7 @@ using static PellaTra.FragmentAdapters.MapFragmentAdapter;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
     public class MapActivity : LocationActivity
     {
         private MapFragmentAdapter FragmentAdapter;

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, WindowSoftInputMode = SoftInput.AdjustPan)]
     public class NewExpenseActivity : BaseActivity
     {
         protected override void OnCreate(Bundle SavedInstanceState)

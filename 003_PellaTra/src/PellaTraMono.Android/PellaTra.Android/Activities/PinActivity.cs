@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace PellaTra.Activities
 {
-    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation)]
+    [Activity(ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize)]
     public class PinActivity : BaseActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)

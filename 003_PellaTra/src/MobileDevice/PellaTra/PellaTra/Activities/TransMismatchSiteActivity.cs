@@ -11,7 +11,7 @@ using PellaTra.Logic;
 namespace PellaTra.Activities
 {
     [Activity(
-        ConfigurationChanges = ConfigChanges.Orientation,
+        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize,
         WindowSoftInputMode  = SoftInput.AdjustPan
     )]
     public class TransMismatchSiteActivity : BaseActivity

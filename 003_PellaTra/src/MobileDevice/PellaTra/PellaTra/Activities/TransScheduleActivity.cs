@@ -16,7 +16,7 @@ using PellaTra.ViewHolders;
 namespace PellaTra.Activities
 {
     [Activity(
-        ConfigurationChanges = ConfigChanges.Orientation,
+        ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize,
         WindowSoftInputMode  = SoftInput.AdjustPan
     )]
     public class TransScheduleActivity : BaseActivity
