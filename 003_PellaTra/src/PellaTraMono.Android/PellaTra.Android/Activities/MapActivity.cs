@@ -99,7 +99,7 @@ namespace PellaTra.Activities
                         }
 
                         FragmentAdapter.FragmentSetDirections(Directions);
-                    });
+                    }).ContinueWith(t => SharedLogic.LogException(AlleriaApplication.Employee, "MapActivity.FragmentAdapter_OnFragmentReady.Task", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (Exception ex)
@@ -114,6 +114,7 @@ namespace PellaTra.Activities
             if (CurrentLocation == null && Location != null)
             {
                 CurrentLocation = new LatLng(Location.Latitude, Location.Longitude);
+                FragmentAdapter_OnFragmentReady(this, EventArgs.Empty);
             }
         }
 
