@@ -120,6 +120,7 @@ namespace AndroidX.ViewPager.Widget
 		}
 
 		public override bool OnTouchEvent(MotionEvent e) => true;
+		public override bool OnInterceptTouchEvent(MotionEvent ev) => true;
 
 		public void SetCurrentItem(int item, bool smoothScroll)
 		{

@@ -180,6 +180,7 @@ namespace Android.Views
 		internal int IndexOfChild(View child) => children.IndexOf(child);
 		internal IReadOnlyList<View> Children => children;
 
+		public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 		public virtual void AddView(View child) => AddView(child, -1, child.LayoutParameters);
 		public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters);
 		public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);

@@ -21,5 +21,10 @@ namespace PellaTra.Paging
         {
             return PagingEnabled && base.OnTouchEvent(e);
         }
+
+        public override bool OnInterceptTouchEvent(MotionEvent e)
+        {
+            return PagingEnabled && base.OnInterceptTouchEvent(e);
+        }
     }
 }
