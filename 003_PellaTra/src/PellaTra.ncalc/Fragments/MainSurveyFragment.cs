@@ -53,6 +53,10 @@ namespace PellaTra.Fragments
                 {
                     Surveys = DbLogic.GetActiveUncompletedSurveysForSite(site.SiteId, time.TimeId, false);
                 }
+                else
+                {
+                    Surveys = new JavaList<Survey>();
+                }
 
                 ListView lstSurveys = View.FindViewById<ListView>(Resource.Id.lstSurveys);
 
@@ -64,6 +68,10 @@ namespace PellaTra.Fragments
                 if (lblNone.Text == "")
                 {
                     lblNone.Visibility = ViewStates.Gone;
+                }
+                else
+                {
+                    lblNone.Visibility = ViewStates.Visible;
                 }
             }
             catch (Exception ex)
