@@ -63,7 +63,7 @@ namespace PellaTra.Activities
                     Intent intent = new Intent(this, GetType()).AddFlags(ActivityFlags.SingleTop);
 
                     PendingIntent pendingIntent =
-                        PendingIntent.GetActivity(this, 0, intent, 0);
+                        PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.Mutable);
 
 
                     NfcAdapter.EnableForegroundDispatch(this, pendingIntent, filters, null);

@@ -69,7 +69,7 @@ namespace PellaTra.Activities
                     IntentFilter tagDetected = new IntentFilter(NfcAdapter.ActionTagDiscovered);
                     IntentFilter[] intentFiltersArray = new IntentFilter[] { tagDetected };
                     Intent nfcIntent = new Intent(this, GetType()).AddFlags(ActivityFlags.SingleTop);
-                    PendingIntent nfcPendingIntent = PendingIntent.GetActivity(this, 0, nfcIntent, 0);
+                    PendingIntent nfcPendingIntent = PendingIntent.GetActivity(this, 0, nfcIntent, PendingIntentFlags.Mutable);
                     NfcAdapter.EnableForegroundDispatch(this, nfcPendingIntent, intentFiltersArray, null);
                 }
             }

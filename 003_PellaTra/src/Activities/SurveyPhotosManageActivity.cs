@@ -59,7 +59,7 @@ namespace PellaTra.Activities
             try
             {
                 base.OnStart();
-                RegisterReceiver(DiscardReceiver, new IntentFilter("com.lantalor.dorvibex.discardphoto"));
+                RegisterReceiver(DiscardReceiver, new IntentFilter("com.lantalor.dorvibex.discardphoto"), ReceiverFlags.NotExported);
             }
             catch (Exception ex)
             {

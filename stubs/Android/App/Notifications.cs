@@ -25,7 +25,9 @@ namespace Android.App
 	[Flags]
 	public enum PendingIntentFlags
 	{
-		UpdateCurrent = 0x08000000
+		UpdateCurrent = 0x08000000,
+		Immutable = 0x04000000,
+		Mutable = 0x02000000
 	}
 
 	public class Notification : Java.Lang.Object

@@ -14,6 +14,12 @@ namespace Android.Content
 		Append = 32768
 	}
 
+	[Flags]
+	public enum ReceiverFlags
+	{
+		NotExported = 4
+	}
+
 	public abstract partial class Context
 	{
 		public const string ClipboardService = "clipboard";
@@ -42,6 +48,7 @@ namespace Android.Content
 		public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 		public virtual void SendBroadcast(Intent intent) => Device.SendBroadcast(intent);
 		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Device.RegisterReceiver(receiver, filter);
+		public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags) => Device.RegisterReceiver(receiver, filter);
 		public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Device.UnregisterReceiver(receiver);
 		public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
 		public virtual Permission CheckSelfPermission(string permission) => Device.IsGranted(permission) ? Permission.Granted : Permission.Denied;

@@ -15,6 +15,7 @@ namespace Android.Locations
 
 		readonly Dictionary<string, Location> lastKnown = new Dictionary<string, Location>();
 		readonly List<(string Provider, ILocationListener Listener)> requests = new List<(string, ILocationListener)>();
+		readonly List<(string Provider, ILocationListener Listener)> singles = new List<(string, ILocationListener)>();
 
 		public IList<string> GetProviders(bool enabledOnly) => new List<string> { GpsProvider, NetworkProvider, PassiveProvider };
 
@@ -33,13 +34,21 @@ namespace Android.Locations
 					requests.Add((provider, listener));
 		}
 
-		// A single update is answered through the pending intent only when a fix arrives; the stand-in sends none.
-		public void RequestSingleUpdate(string provider, PendingIntent intent) { }
+		// A single update goes to the listener with the next fix of its provider, then the request ends.
+		public void RequestSingleUpdate(string provider, ILocationListener listener, Looper looper)
+		{
+			lock (requests)
+				if (!singles.Contains((provider, listener)))
+					singles.Add((provider, listener));
+		}
 
 		public void RemoveUpdates(ILocationListener listener)
 		{
 			lock (requests)
+			{
 				requests.RemoveAll(r => r.Listener == listener);
+				singles.RemoveAll(r => r.Listener == listener);
+			}
 		}
 
 		internal void Fix(double latitude, double longitude)
@@ -49,7 +58,7 @@ namespace Android.Locations
 			lock (requests)
 			{
 				lastKnown[GpsProvider] = location;
-				listeners = requests.Where(r => r.Provider == GpsProvider || r.Provider == PassiveProvider).Select(r => r.Listener).Distinct().ToList();
+				listeners = requests.Concat(singles).Where(r => r.Provider == GpsProvider || r.Provider == PassiveProvider).Select(r => r.Listener).Distinct().ToList();
 			}
 			new Handler(Looper.MainLooper).Post(() =>
 			{
@@ -57,7 +66,7 @@ namespace Android.Locations
 				{
 					bool listening;
 					lock (requests)
-						listening = requests.Any(r => r.Listener == listener);
+						listening = singles.RemoveAll(r => r.Listener == listener && (r.Provider == GpsProvider || r.Provider == PassiveProvider)) > 0 || requests.Any(r => r.Listener == listener);
 					if (listening)
 						listener.OnLocationChanged(location);
 				}

@@ -100,7 +100,7 @@ namespace PellaTra.Activities
             intentFilter.AddAction("com.lantalor.dorvibex.taskcompleted");
             intentFilter.AddAction("com.lantalor.dorvibex.taskcancelled");
             intentFilter.AddAction(ConnectivityManager.ConnectivityAction);
-            RegisterReceiver(BroadcastReceiver, intentFilter);
+            RegisterReceiver(BroadcastReceiver, intentFilter, ReceiverFlags.NotExported);
         }
 
         protected override void OnPause()

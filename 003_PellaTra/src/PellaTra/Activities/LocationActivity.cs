@@ -32,9 +32,6 @@ namespace PellaTra.Activities
 
             this.LocationMgr.RemoveUpdates(this);
 
-            var intent = new Intent();
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, 0);
-
             IList<string> providers = this.LocationMgr.GetProviders(false);
             if (providers == null)
             {
@@ -54,7 +51,7 @@ namespace PellaTra.Activities
                     this.DetermineBestLocation(location);
                     if (this.IsSingleShot == true)
                     {
-                        this.LocationMgr.RequestSingleUpdate(provider, pendingIntent);
+                        this.LocationMgr.RequestSingleUpdate(provider, this, Looper.MainLooper);
                     }
                 }
 

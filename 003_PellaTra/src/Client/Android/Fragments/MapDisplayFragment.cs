@@ -88,7 +88,7 @@ namespace PellaTra.Fragments
 
             intentFilter.AddAction("com.lantalor.dorvibex.movetolocation");
             intentFilter.AddAction("com.lantalor.dorvibex.movetodestination");
-            Activity.RegisterReceiver(BroadcastReceiver, intentFilter);
+            Activity.RegisterReceiver(BroadcastReceiver, intentFilter, ReceiverFlags.NotExported);
         }
 
         public override void OnPause()

@@ -75,7 +75,7 @@ namespace PellaTra.Activities
                     IntentFilter tagDetected = new IntentFilter(NfcAdapter.ActionTagDiscovered);
                     IntentFilter[] tagFilters = new IntentFilter[] { tagDetected };
                     Intent intent = new Intent(this, GetType()).AddFlags(ActivityFlags.SingleTop);
-                    PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, 0);
+                    PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.Mutable);
                     NfcAdapter.EnableForegroundDispatch(this, pendingIntent, tagFilters, null);
                 }
             }
