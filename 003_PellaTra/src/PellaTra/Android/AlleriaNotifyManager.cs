@@ -136,6 +136,8 @@ namespace PellaTra
                     SingleAlert = null;
                 }
 
+                NotificationCounter++;
+
                 builder.SetSmallIcon(iconId);
                 builder.SetContentText(message);
                 if (!(currTime.TimeOfDay >= soundOffTime.TimeOfDay) && !(currTime.TimeOfDay < soundOnTime.TimeOfDay))
@@ -168,11 +170,11 @@ namespace PellaTra
                     alertNotification.NotificationBuilder.SetNumber(alertNotification.NotificationBuilder.Build().Number + 1);
                     if (!(currTime.TimeOfDay >= soundOffTime.TimeOfDay) && !(currTime.TimeOfDay < soundOnTime.TimeOfDay))
                     {
-                        alertNotification.NotificationBuilder.SetSound(default(global::Android.Net.Uri));
+                        alertNotification.NotificationBuilder.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
                     }
                     else
                     {
-                        alertNotification.NotificationBuilder.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
+                        alertNotification.NotificationBuilder.SetSound(default(global::Android.Net.Uri));
                     }
                 }
             }
@@ -181,7 +183,7 @@ namespace PellaTra
             var intent = new Intent(Application.Context, activityToRun);
             intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.NewTask | ActivityFlags.ClearTop);
             intent.PutExtra("Source", "Alert");
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             alertNotification.NotificationBuilder.SetContentIntent(pendingIntent);
 
             var notification = alertNotification.NotificationBuilder.Build();
@@ -230,6 +232,8 @@ namespace PellaTra
                     SingleAlert = null;
                 }
 
+                NotificationCounter++;
+
                 builder.SetSmallIcon(iconId);
                 builder.SetContentTitle(messageTitle);
                 builder.SetContentText(messageText);
@@ -264,11 +268,11 @@ namespace PellaTra
                     alertNotification.NotificationBuilder.SetNumber(alertNotification.NotificationBuilder.Build().Number + 1);
                     if (!(currTime.TimeOfDay >= soundOffTime.TimeOfDay) && !(currTime.TimeOfDay < soundOnTime.TimeOfDay))
                     {
-                        alertNotification.NotificationBuilder.SetSound(default(global::Android.Net.Uri));
+                        alertNotification.NotificationBuilder.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
                     }
                     else
                     {
-                        alertNotification.NotificationBuilder.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
+                        alertNotification.NotificationBuilder.SetSound(default(global::Android.Net.Uri));
                     }
                 }
             }
@@ -277,7 +281,7 @@ namespace PellaTra
             var intent = new Intent(Application.Context, activityToRun);
             intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.NewTask | ActivityFlags.ClearTop);
             intent.PutExtra("Source", "Alert");            
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             alertNotification.NotificationBuilder.SetContentIntent(pendingIntent);
 
             var notification = alertNotification.NotificationBuilder.Build();
@@ -322,7 +326,7 @@ namespace PellaTra
                     .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
 
             }
-            PendingIntent contentIntent = PendingIntent.GetActivity(Application.Context, 0, intent, 0);
+            PendingIntent contentIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.Immutable);
 
             NotificationCounter++;
 
