@@ -325,7 +325,7 @@ namespace PellaTra.Activities
                             System.Threading.Thread.Sleep(200);
                         }
 
-                        AutoFocus();
+                        RunOnUiThread(AutoFocus);
                     }
                     catch (System.Exception ex)
                     {
@@ -421,6 +421,7 @@ namespace PellaTra.Activities
                     resAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
                     spnPhotoResolution.Adapter = resAdapter;
                     spnPhotoResolution.SetSelection(resAdapter.GetPosition(parameters.SupportedPictureSizes[maxWidthPosition].Width.ToString() + "x" + parameters.SupportedPictureSizes[maxWidthPosition].Height.ToString()));
+                    spnPhotoResolution.ItemSelected -= SpnRes_ItemSelected;
                     spnPhotoResolution.ItemSelected += SpnRes_ItemSelected;
                 }
 

@@ -10,7 +10,7 @@ namespace zalbeRex.Helpers
 
       bool isPortrait = originalHeight > originalWidth;
 
-      if (isPortrait && originalHeight > Constants.MAX_PHOTO_LARGEST_SIDE)
+      if (isPortrait && originalHeight > maxLargestSide)
       {
         newHeight = maxLargestSide;
 
@@ -19,7 +19,7 @@ namespace zalbeRex.Helpers
 
         isPhotoScalingRequired = true;
       }
-      else if (!isPortrait && originalWidth > Constants.MAX_PHOTO_LARGEST_SIDE)
+      else if (!isPortrait && originalWidth > maxLargestSide)
       {
         newWidth = maxLargestSide;
 

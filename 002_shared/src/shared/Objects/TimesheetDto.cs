@@ -8,7 +8,7 @@ namespace zalbeRex.Objects
     public DateTime LoginDateTime { get; set; }
     public string LoginSite { get; set; } = string.Empty;
     public string LoginSiteRef { get; set; } = string.Empty;
-    public DateTime? LogoutDateTime { get; set; } = default(DateTime);
+    public DateTime? LogoutDateTime { get; set; }
     public bool IsSchedule { get; set; }
     public bool IsAutoLoggedOut { get; set; }
     public IList<ExtraDataDto> ExtraDatas { get; set; } = new List<ExtraDataDto>();

@@ -76,7 +76,7 @@ namespace PellaTra.Activities
 					Bitmap bitmap = BitmapFactory.DecodeByteArray(data, 0, data.Length);
 					var rotated = SharedLogic.RotateBitmap(bitmap, orientation);
 
-					using (var bitmapOutputStream = new System.IO.FileStream(pictureFile.AbsolutePath, System.IO.FileMode.OpenOrCreate))
+					using (var bitmapOutputStream = new System.IO.FileStream(pictureFile.AbsolutePath, System.IO.FileMode.Create))
 					{
 						rotated.Compress(Bitmap.CompressFormat.Jpeg, 100, bitmapOutputStream);
 						bitmapOutputStream.Close();

@@ -50,7 +50,7 @@ namespace PellaTra.Logic
         public static Intent CreateSelectPhotoIntent()
         {
             var intent = new Intent(Intent.ActionPick, MediaStore.Images.Media.ExternalContentUri);
-            intent.SetType(TYPE_IMAGE);
+            intent.SetDataAndType(MediaStore.Images.Media.ExternalContentUri, TYPE_IMAGE);
 
             return intent;
         }

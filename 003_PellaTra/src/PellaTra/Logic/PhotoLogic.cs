@@ -73,14 +73,16 @@ namespace PellaTra.Logic
             var readSrcDimOptions = new BitmapFactory.Options();
             readSrcDimOptions.InJustDecodeBounds = true;
 
-            BitmapFactory.DecodeStream(context.ContentResolver.OpenInputStream(photoUri), null, readSrcDimOptions);
+            using var boundsStream = context.ContentResolver.OpenInputStream(photoUri);
+            BitmapFactory.DecodeStream(boundsStream, null, readSrcDimOptions);
 
             byte[] bitmapData;
 
             if (PhotoHelper.DoesPhotoRequireScaling(1280, readSrcDimOptions.OutWidth, readSrcDimOptions.OutHeight, out var scaledHeight,
                 out var scaledWidth))
             {
-                var sourceBitmap = BitmapFactory.DecodeStream(context.ContentResolver.OpenInputStream(photoUri));
+                using var sourceStream = context.ContentResolver.OpenInputStream(photoUri);
+                var sourceBitmap = BitmapFactory.DecodeStream(sourceStream);
                 var scaledBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(sourceBitmap, scaledHeight, scaledWidth, false);
                 using (var memStream = new MemoryStream())
                 {

@@ -128,7 +128,7 @@ namespace PellaTra.Activities
                     int orientation = new Android.Media.ExifInterface(file.AbsolutePath).GetAttributeInt(Android.Media.ExifInterface.TagOrientation, 0);
 
                     Bitmap bitmap = SharedLogic.RotateBitmap(BitmapFactory.DecodeByteArray(data, 0, data.Length), orientation);
-                    using (FileStream stream = new FileStream(file.AbsolutePath, FileMode.OpenOrCreate))
+                    using (FileStream stream = new FileStream(file.AbsolutePath, FileMode.Create))
                     {
                         bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
                         stream.Close();
