@@ -84,6 +84,10 @@ namespace PellaTra.Tests
       Assert.Equal("a warning", (string)session.Listed("applog").Single()["message"]);
       Assert.Contains(Row("Sites", 0), session.Run("menu 2", "dialog Yes"));
       Assert.Contains("== SetupActivity ==", session.Run("menu 1", "dialog Yes", "wait"));
+      // set up again for another company, which has no help desk number
+      using var other = StandIn.StandInServer.Start(System.IO.Path.Combine(System.AppContext.BaseDirectory, "TestData", "server-data.json"), "http://127.0.0.1:0");
+      var qr = $"test-phone|{System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("test-phone-pw"))}|{other.Urls.First()}/mobileoem/api/";
+      Assert.Contains("Call help desk (disabled)", session.Run("scan " + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(qr)), "wait", "menu"));
     }
 
     [Fact]

@@ -16,6 +16,8 @@ namespace Android.Media
 		public ToneGenerator(Stream streamType, int volume) { }
 
 		public bool StartTone(Tone toneType) => true;
+
+		public void Release() { }
 	}
 
 	public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }

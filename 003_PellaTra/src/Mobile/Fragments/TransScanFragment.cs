@@ -52,6 +52,8 @@ namespace PellaTra.Fragments
                     {
                         var tone = new ToneGenerator(Android.Media.Stream.Notification, 100);
                         tone.StartTone(Tone.PropBeep);
+                        System.Threading.Thread.Sleep(200);
+                        tone.Release();
                     }
                     catch (Exception ex)
                     {

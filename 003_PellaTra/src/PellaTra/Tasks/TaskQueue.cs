@@ -83,8 +83,7 @@ namespace PellaTra.Tasks
 									MyTask.MessageId, false);
 							}
 
-							// ReSharper disable once PossibleNullReferenceException
-							MyTask.Execute(TokenSource.Token);
+							MyTask.Execute(TokenSource?.Token ?? new CancellationToken(true));
 						}
 						catch (TimeoutException)
 						{

@@ -67,6 +67,8 @@ namespace PellaTra.Logic
             _TripFlavour = null;
             _SurveyFlavour = null;
             _SurveyItemFlavour = null;
+            _CountryCode = null;
+            _HelpdeskNumber = null;
             _SupportSchedules = null;
             _SupportPhotos = null;
         }

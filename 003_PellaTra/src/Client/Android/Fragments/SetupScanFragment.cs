@@ -61,6 +61,8 @@ namespace PellaTra.Fragments
                     {
                         var toneGen = new ToneGenerator(Stream.Notification, 100);
                         toneGen.StartTone(Tone.PropBeep);
+                        System.Threading.Thread.Sleep(200);
+                        toneGen.Release();
                     }
                     catch (Exception ex)
                     {
