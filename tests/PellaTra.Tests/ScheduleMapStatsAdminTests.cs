@@ -38,6 +38,7 @@ namespace PellaTra.Tests
       session.Run("page 3", "tap lstSummary 0", "tap HapticButton", "wait");
       Assert.Contains("markers: Northgate Depot", session.Screen);
       Assert.Contains("No directions are available.", session.Run("page 1"));
+      Assert.Contains("2.45 miles (0 h 6 m)", session.Run("gps 51.5079 -0.0877", "wait"));
       session.Run("back", "back", "gps 51.5079 -0.0877", "page 3", "tap lstSummary 0", "tap HapticButton", "wait");
       Assert.Contains("markers: Your Location lat/lng: (51.5079,-0.0877), Northgate Depot", session.Screen);
       Assert.Contains("lines: 14 points", session.Screen);

@@ -112,6 +112,10 @@ namespace PellaTra.Fragments
 
                 textAttribution.Text = Directions.ResultDirections.routes[0].copyrights;
 
+                this.View.FindViewById<TextView>(Resource.Id.directions_text_error).Visibility = ViewStates.Gone;
+
+                dirList.Visibility = ViewStates.Visible;
+
                 progressBar.Visibility = ViewStates.Gone;
             }
             catch(Exception ex)
