@@ -52,7 +52,7 @@ namespace PellaTra
             if (Schedule.StartTime.HasValue && Schedule.EndTime.HasValue)
             {
                 var myTimespan = Schedule.EndTime.Value.Subtract(Schedule.StartTime.Value);
-                myTimeDiff = myTimespan.Hours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins);
+                myTimeDiff = (int)myTimespan.TotalHours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins);
             }
 
             SiteId = mySiteId;
@@ -113,7 +113,7 @@ namespace PellaTra
                         myEndTime = myTime.LogoutDateTime.Value.ToString(myTime.LogoutDateTime.Value.Date == CommonLogic.Fixed(DateTime.Now).Date ? "HH:mm:ss" : "dd/MM HH:mm:ss");
                         myItems.Add(CreateDetailRow(_Activity.GetText(Resource.String.clockedout), myEndTime, dataStyle));
                         var myTimespan = myTime.LogoutDateTime.Value.Subtract(myTime.LoginDateTime);
-                        myTimeDiff = myTimespan.Hours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins) + " " + myTimespan.Seconds + " " + _Activity.GetText(Resource.String.seconds);
+                        myTimeDiff = (int)myTimespan.TotalHours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins) + " " + myTimespan.Seconds + " " + _Activity.GetText(Resource.String.seconds);
                         myItems.Add(CreateDetailRow(_Activity.GetText(Resource.String.actualtime), myTimeDiff, dataStyle));
                     }
                 }
@@ -187,7 +187,7 @@ namespace PellaTra
             if (ScheduleDeleted.StartTime.HasValue && ScheduleDeleted.EndTime.HasValue)
             {
                 var myTimespan = ScheduleDeleted.EndTime.Value.Subtract(ScheduleDeleted.StartTime.Value);
-                myTimeDiff = myTimespan.Hours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins);
+                myTimeDiff = (int)myTimespan.TotalHours + " " + _Activity.GetText(Resource.String.hours) + " " + myTimespan.Minutes + " " + _Activity.GetText(Resource.String.mins);
             }
 
             SiteId = mySiteId;

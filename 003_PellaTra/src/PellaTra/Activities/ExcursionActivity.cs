@@ -120,7 +120,7 @@ namespace PellaTra.Activities
                     p_MinDateTime: AlleriaApplication.LoginData.LoggedInDateTime,
                     p_MaxDateTime: DateTime.MaxValue,
                     p_DateButtonType: DateButton.DateButtonTypeEnum.DateTimeSingleLine,
-                    p_DateButtonResourceId: Resource.Array.datebutton_labels_end_date);
+                    p_DateButtonResourceId: Resource.Array.datebutton_labels_start_date);
 
             tableRow.AddView(this.StartDateButton);
 

@@ -40,7 +40,7 @@ namespace PellaTra.Activities
                 DbLogic.GetAppLogCount();
 
                 // Request permissions (internet and location) - caters for Android 6.0 and above.
-                bool bHavePermissionsAll = Helpers.PermissionsHelper.GetAllPermissions(this, ApplicationContext, FindViewById(Resource.Layout.StartupView));
+                bool bHavePermissionsAll = Helpers.PermissionsHelper.GetAllPermissions(this, ApplicationContext, Window.DecorView);
                 if (bHavePermissionsAll)
                 {
                     CompleteApplicationLaunch();
@@ -67,7 +67,7 @@ namespace PellaTra.Activities
                     alert.SetPositiveButton(Resource.String.Ok, (senderAlert, args) =>
                     {
                         alert.Dispose();
-                        Helpers.PermissionsHelper.GetAllPermissions(this, ApplicationContext, FindViewById(Resource.Layout.StartupView));
+                        Helpers.PermissionsHelper.GetAllPermissions(this, ApplicationContext, Window.DecorView);
                     });
                     alert.Show();
                 }

@@ -21,6 +21,7 @@ namespace PellaTra.Fragments
 		private IParentCallback ParentCallback;
 		private int SelectedExpenseId;
 		private Dialog DeleteDialog;
+		private EventHandler<Android.Text.TextChangedEventArgs> AmountTextChanged;
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,	Bundle savedInstanceState)
 		{
@@ -245,7 +246,8 @@ namespace PellaTra.Fragments
 				txtSite.Text = "";
 			}
 
-			editTxtAmount.TextChanged += (sender, args) =>
+			editTxtAmount.TextChanged -= AmountTextChanged;
+			AmountTextChanged = (sender, args) =>
 			{
 				if (args.Text != null && args.Text.ToString() != String.Empty)
 				{
@@ -258,6 +260,7 @@ namespace PellaTra.Fragments
 					}
 				}
 			};
+			editTxtAmount.TextChanged += AmountTextChanged;
 		    var itemIndex = ((ArrayAdapter) spnExpenseItems.Adapter).GetPosition(ExpenseType.Description);
 		    spnExpenseItems.SetSelection(itemIndex);
 		    

@@ -109,8 +109,8 @@ namespace PellaTra.ListAdapters
             // Sort the "Required" items first, by "Completed", then Text
             return OriginalListDataChild
                 .OrderBy(item => item.IsOptional)
+                .ThenBy(item => item.Completed)
                 .ThenBy(item => item.Text)
-                .OrderBy(item => item.Completed)
                 .ToList();
         }
 

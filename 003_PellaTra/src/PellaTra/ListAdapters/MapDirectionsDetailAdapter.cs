@@ -58,7 +58,7 @@ namespace PellaTra.ListAdapters
                 lblDistance.Text = obj.distance.text;
             }
 
-            lblInstructions.TextFormatted = HtmlCompat.FromHtml(obj.html_instructions.Replace("<", "<").Replace(">", ">"), HtmlCompat.FromHtmlModeLegacy);
+            lblInstructions.TextFormatted = HtmlCompat.FromHtml(obj.html_instructions.Replace("&lt;", "<").Replace("&gt;", ">"), HtmlCompat.FromHtmlModeLegacy);
 
             return row;
         }

@@ -80,7 +80,7 @@ namespace PellaTra.ListAdapters
 
                 var start = item.StartTime.Value.ToString(item.StartTime.Value.Date == CommonLogic.Fixed(System.DateTime.Now).Date ? "HH:mm" : "ddd HH:mm");
                 var duration = item.EndTime.Value.Subtract(item.StartTime.Value);
-                var elapsed = $"{duration.Hours}h  {duration.Minutes}m";
+                var elapsed = $"{(int)duration.TotalHours}h  {duration.Minutes}m";
                 var site = DbLogic.GetSiteName(item.SiteUniqueId) ?? Activity.GetText(Resource.String.prompt_list_unknown);
                 holder.TxtSite.Text = site;
                 holder.TxtStart.Text = string.Format(Activity.GetText(Resource.String.schedule_summary_start), start) + " " + string.Format(Activity.GetText(Resource.String.schedule_summary_duration), elapsed);

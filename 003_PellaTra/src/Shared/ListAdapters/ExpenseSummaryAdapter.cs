@@ -51,7 +51,7 @@ namespace PellaTra.ListAdapters
             {
                 llRow.LeftMargin = CommonLogic.DpToInt(Activity, 5);
                 txtDescription.Text = expenseItem.Notes;
-                TextViewCompat.SetTextAppearance(txtDescription, 2131689645);
+                TextViewCompat.SetTextAppearance(txtDescription, Resource.Style.ExpenseSummaryHeader);
                 txtDescription.SetWidth(displayWidth);
                 txtValue.Visibility = ViewStates.Gone;
                 txtDate.Visibility = ViewStates.Gone;
@@ -74,9 +74,9 @@ namespace PellaTra.ListAdapters
             txtValue.Text = expenseItem.Value.ToString("C");
             txtDate.Text = expenseItem.Date.ToString("dd/MM");
 
-            TextViewCompat.SetTextAppearance(txtDescription, 2131689711);
-            TextViewCompat.SetTextAppearance(txtValue, 2131689711);
-            TextViewCompat.SetTextAppearance(txtDate, 2131689711);
+            TextViewCompat.SetTextAppearance(txtDescription, Resource.Style.ExpenseSummaryRow);
+            TextViewCompat.SetTextAppearance(txtValue, Resource.Style.ExpenseSummaryRow);
+            TextViewCompat.SetTextAppearance(txtDate, Resource.Style.ExpenseSummaryRow);
 
             txtDescription.SetWidth((int)(displayWidth * 0.6));
             txtValue.SetWidth((int)(displayWidth * 0.2));
