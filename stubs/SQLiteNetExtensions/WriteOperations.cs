@@ -1,4 +1,5 @@
-// Stand-in for SQLiteNetExtensions.Extensions.WriteOperations: inserts the object itself (no callers mark child lists).
+// Stand-in for SQLiteNetExtensions.Extensions.WriteOperations: inserts the object itself (no callers mark child lists);
+// as its callers read it, 0 means the row was written.
 using SQLite;
 
 namespace SQLiteNetExtensions.Extensions
@@ -7,12 +8,12 @@ namespace SQLiteNetExtensions.Extensions
     {
         public static int InsertWithChildren(this SQLiteConnection connection, object element)
         {
-            return connection.Insert(element);
+            return connection.Insert(element) == 1 ? 0 : 1;
         }
 
         public static int InsertOrReplaceWithChildren(this SQLiteConnection connection, object element)
         {
-            return connection.InsertOrReplace(element);
+            return connection.InsertOrReplace(element) == 1 ? 0 : 1;
         }
     }
 }
