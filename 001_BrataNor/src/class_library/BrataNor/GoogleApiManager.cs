@@ -71,12 +71,10 @@ namespace BrataNor
                     if (_Instance != null) 
                         return _Instance;
 
-                    var apiManager = new GoogleApiManager()
+                    _Instance = new GoogleApiManager
                     {
                         IsInitialised = true
                     };
-
-                    _Instance = apiManager;
                 }
 
                 return _Instance;
@@ -113,10 +111,10 @@ namespace BrataNor
 
                 url = string.Format(url, originLatLng, destinationLatLng, unitOfMeasure);
 
-                // Substitue of Client is a secret key generated in Google api config panel
-                var privateSubstitueOfClient = "YOUR_SIGNING_KEY";
+                // The signing key is a secret key generated in Google api config panel
+                var signingKey = "YOUR_SIGNING_KEY";
 
-                var signedUrl = GetDirectionUrlWithSignature(url, privateSubstitueOfClient);
+                var signedUrl = GetDirectionUrlWithSignature(url, signingKey);
         
                 var webRequest =
                     GetWebRequest(signedUrl);
@@ -281,8 +279,7 @@ namespace BrataNor
                 int dlng = ((result & 1) != 0 ? ~(result >> 1) : (result >> 1));
                 lng += dlng;
 
-                LatLng p = new LatLng((((double)lat / 1E5)),
-                    (((double)lng / 1E5)));
+                LatLng p = new LatLng(lat / 1E5, lng / 1E5);
                 poly.Add(p);
             }
 
