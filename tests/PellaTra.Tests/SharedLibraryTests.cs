@@ -22,7 +22,7 @@ namespace PellaTra.Tests
       public bool? Back, Next;
       public int Binds;
       public void EnableBackButton(bool enabled) => Back = enabled;
-      public void EnabledNextButton(bool enabled) => Next = enabled;
+      public void EnableNextButton(bool enabled) => Next = enabled;
       public void Bind() => Binds++;
     }
 

@@ -58,7 +58,7 @@ namespace zalbeRex.Controller
       }
 
       NativeController.EnableBackButton(false);
-      NativeController.EnabledNextButton(true);
+      NativeController.EnableNextButton(true);
       SetDate(CurrentDate.AddDays(-7));
       NativeController.Bind();
     }
@@ -67,11 +67,11 @@ namespace zalbeRex.Controller
     {
       if (CurrentDate.AddDays(7) > Common.StartOfWeek(DateTime.Now.Date, StartDayOfWeek).AddDays(MaxNext * 7)) 
       {
-        NativeController.EnabledNextButton(false);
+        NativeController.EnableNextButton(false);
         return;
       }
 
-      NativeController.EnabledNextButton(false);
+      NativeController.EnableNextButton(false);
       NativeController.EnableBackButton(true);
       SetDate(CurrentDate.AddDays(7));
       NativeController.Bind();

@@ -123,7 +123,7 @@ namespace PellaTra.Fragments
             if(this.ImgBtnPrevious != null) this.ImgBtnPrevious.SetEnabled(enabled);
         }
 
-        public void EnabledNextButton(bool enabled)
+        public void EnableNextButton(bool enabled)
         {
             if (this.ImgBtnNext !=  null) this.ImgBtnNext.SetEnabled(enabled);
         }

@@ -3,7 +3,7 @@ namespace zalbeRex.Interfaces.Timesheet
   public interface ITimesheetNativeController
   {
     void EnableBackButton(bool enabled);
-    void EnabledNextButton(bool enabled);
+    void EnableNextButton(bool enabled);
     void Bind();
   }
 }
