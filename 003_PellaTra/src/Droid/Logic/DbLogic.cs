@@ -116,11 +116,7 @@ namespace PellaTra.Logic
             try
             {
                 Helper.Connection.SaveTransactionPoint();
-                var mySchedules = myData.Select(myItem =>
-                {
-                    Schedule myRec = GetSchedule(myItem.id);
-                    return myRec;
-                }).Where(myRec => myRec != null).ToList();
+                var mySchedules = myData.Select(myItem => GetSchedule(myItem.id)).Where(myRec => myRec != null).ToList();
                 foreach (var myItem in myData)
                 {
                     if (token.IsCancellationRequested)

@@ -103,9 +103,7 @@ namespace PellaTra.Logic
 
         public static int AddAuditItem(AuditItemData myItem)
         {
-            var result = Helper.Connection.InsertWithChildren(myItem);
-
-            return result;
+            return Helper.Connection.InsertWithChildren(myItem);
         }
 
         public static void UpdateAuditItem(int remoteId, int auditItemId, int auditId, int parentAuditItemId, int peopleId, int? dateTimeValue, string description, string verifiedBy, string notificationEmail, bool doNotEmailWhenComplete, string trigger, bool completed, string updatedGMT)
@@ -180,7 +178,7 @@ namespace PellaTra.Logic
             var myItem = new AuditResponseItem()
             {
                 AuditResponseItemUniqueId = Guid.NewGuid(),
-                AuditResponseUniqueId = (Guid)answer.AuditResponseUniqueId,
+                AuditResponseUniqueId = answer.AuditResponseUniqueId,
                 AuditId = auditId,
                 RemoteGid = item.RemoteGid,
                 Name = item.Name,
@@ -195,7 +193,7 @@ namespace PellaTra.Logic
 
             result = Helper.Connection.InsertWithChildren(myItem);
 
-            return (Guid)answer.AuditResponseUniqueId;
+            return answer.AuditResponseUniqueId;
         }
 
         public static Guid CreateResponse(int auditId, long employeeId, AuditItem item, bool responseBoolean)
@@ -212,7 +210,7 @@ namespace PellaTra.Logic
             var myItem = new AuditResponseItem()
             {
                 AuditResponseItemUniqueId = Guid.NewGuid(),
-                AuditResponseUniqueId = (Guid)answer.AuditResponseUniqueId,
+                AuditResponseUniqueId = answer.AuditResponseUniqueId,
                 AuditId = auditId,
                 RemoteGid = item.RemoteGid,
                 Name = item.Name,
@@ -227,7 +225,7 @@ namespace PellaTra.Logic
 
             result = Helper.Connection.InsertWithChildren(myItem);
 
-            return (Guid)answer.AuditResponseUniqueId;
+            return answer.AuditResponseUniqueId;
         }
 
         public static Guid CreateResponse(int auditId, long employeeId, AuditItem item, int? responseInt)
@@ -244,7 +242,7 @@ namespace PellaTra.Logic
             var myItem = new AuditResponseItem()
             {
                 AuditResponseItemUniqueId = Guid.NewGuid(),
-                AuditResponseUniqueId = (Guid)answer.AuditResponseUniqueId,
+                AuditResponseUniqueId = answer.AuditResponseUniqueId,
                 AuditId = auditId,
                 RemoteGid = item.RemoteGid,
                 Name = item.Name,
@@ -259,7 +257,7 @@ namespace PellaTra.Logic
 
             result = Helper.Connection.InsertWithChildren(myItem);
 
-            return (Guid)answer.AuditResponseUniqueId;
+            return answer.AuditResponseUniqueId;
         }
 
         public static Guid CreateResponse(int auditId, long employeeId, AuditItem item, decimal? responseDecimal)
@@ -276,7 +274,7 @@ namespace PellaTra.Logic
             var myItem = new AuditResponseItem()
             {
                 AuditResponseItemUniqueId = Guid.NewGuid(),
-                AuditResponseUniqueId = (Guid)answer.AuditResponseUniqueId,
+                AuditResponseUniqueId = answer.AuditResponseUniqueId,
                 AuditId = auditId,
                 RemoteGid = item.RemoteGid,
                 Name = item.Name,
@@ -291,7 +289,7 @@ namespace PellaTra.Logic
 
             result = Helper.Connection.InsertWithChildren(myItem);
 
-            return (Guid)answer.AuditResponseUniqueId;
+            return answer.AuditResponseUniqueId;
         }
 
         public static Guid CreateResponse(int auditId, long employeeId, AuditItem item, int? responseList, string responseText)
@@ -308,7 +306,7 @@ namespace PellaTra.Logic
             var myItem = new AuditResponseItem()
             {
                 AuditResponseItemUniqueId = Guid.NewGuid(),
-                AuditResponseUniqueId = (Guid)answer.AuditResponseUniqueId,
+                AuditResponseUniqueId = answer.AuditResponseUniqueId,
                 AuditId = auditId,
                 RemoteGid = item.RemoteGid,
                 Name = item.Name,
@@ -324,12 +322,12 @@ namespace PellaTra.Logic
 
             result = Helper.Connection.InsertWithChildren(myItem);
 
-            return (Guid)answer.AuditResponseUniqueId;
+            return answer.AuditResponseUniqueId;
         }
 
-        private static void SetAuditDetails(AuditItem item = null, int? sequence = null)
+        private static void SetAuditDetails(AuditItem item = null, int? fallbackAuditId = null)
         {
-            var auditId = item?.AuditId ?? sequence.GetValueOrDefault();
+            var auditId = item?.AuditId ?? fallbackAuditId.GetValueOrDefault();
             if (LocationLogic.CachedLocation().Result == null)
             {
                 return;
@@ -338,8 +336,8 @@ namespace PellaTra.Logic
             var existingItem = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.AuditId == auditId);
             if (auditData != null && existingItem != null)
             {
-                var existingItem2 = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.RemoteGid == auditData.remoteid && x.AuditId != auditId);
-                if (existingItem2 == null)
+                var otherAudit = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.RemoteGid == auditData.remoteid && x.AuditId != auditId);
+                if (otherAudit == null)
                 {
                     existingItem.RemoteGid = auditData.remoteid;
                     existingItem.AssetNo = auditData.assetno;
@@ -350,23 +348,23 @@ namespace PellaTra.Logic
                 }
                 else
                 {
-                    foreach (var item2 in Helper.Connection.Table<AuditItem>().Where(x => x.AuditId == existingItem2.AuditId))
+                    foreach (var auditItem in Helper.Connection.Table<AuditItem>().Where(x => x.AuditId == otherAudit.AuditId))
                     {
-                        var existingItem4 = Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(x => x.AuditId == item2.AuditId && x.RemoteGid == item2.RemoteGid);
-                        if (existingItem4 != null)
+                        var responseItem = Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(x => x.AuditId == auditItem.AuditId && x.RemoteGid == auditItem.RemoteGid);
+                        if (responseItem != null)
                         {
-                            existingItem4.AuditId = existingItem.AuditId;
-                            Helper.Connection.Update(existingItem4);
+                            responseItem.AuditId = existingItem.AuditId;
+                            Helper.Connection.Update(responseItem);
                         }
                     }
 
-                    foreach (var item3 in Helper.Connection.Table<AuditResponse>().Where(x => x.AuditId == existingItem2.AuditId && x.Completed == false))
+                    foreach (var openResponse in Helper.Connection.Table<AuditResponse>().Where(x => x.AuditId == otherAudit.AuditId && x.Completed == false))
                     {
-                        item3.AuditId = auditId;
-                        Helper.Connection.Update(item3);
+                        openResponse.AuditId = auditId;
+                        Helper.Connection.Update(openResponse);
                     }
 
-                    Helper.Connection.Delete(existingItem2);
+                    Helper.Connection.Delete(otherAudit);
                 }
                 var existingAudit = Helper.Connection.Table<Audit>().FirstOrDefault(x => x.AuditId == auditId);
                 if (existingAudit != null)
@@ -623,10 +621,10 @@ namespace PellaTra.Logic
         public static List<AuditResponseItemPhoto> GetPhotos(Guid? responseUniqueId, AuditItem item = null)
         {
             return responseUniqueId != null ?
-                 (from item2 in Helper.Connection.Table<AuditResponseItem>().Where(x => x.AuditResponseUniqueId == responseUniqueId
+                 (from responseItem in Helper.Connection.Table<AuditResponseItem>().Where(x => x.AuditResponseUniqueId == responseUniqueId
                  && x.RemoteGid == item.RemoteGid).DefaultIfEmpty(new AuditResponseItem())
                   from photo in Helper.Connection.Table<AuditResponseItemPhoto>()
-                      .Where(x => x.AuditResponseItemId == item2.AuditResponseItemUniqueId)
+                      .Where(x => x.AuditResponseItemId == responseItem.AuditResponseItemUniqueId)
                   select photo).ToList()
                 : new List<AuditResponseItemPhoto>();
         }
@@ -651,8 +649,7 @@ namespace PellaTra.Logic
             ? Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(x =>
                 x.ResponseList != null && x.AuditResponseUniqueId == responseId && x.RemoteGid == item.RemoteGid)
             : new AuditResponseItem();
-            var photos = (responseId != null && responseId != Guid.Empty ) ? GetPhotos((Guid)responseId, item) : null;
-            var selectedPhotos = photos;
+            var photos = (responseId != null && responseId != Guid.Empty ) ? GetPhotos(responseId, item) : null;
             var existingDateTime = (responseId != null && responseId != Guid.Empty)
             ? Helper.Connection.Table<AuditResponseItem>().FirstOrDefault(x =>
                  x.ResponseDateTime != null && x.AuditResponseUniqueId == responseId && x.RemoteGid == item.RemoteGid)
@@ -667,7 +664,7 @@ namespace PellaTra.Logic
                 4 when existingDec == null => false,
                 102 when existingExplanation == null => false,
                 201 or 202 or 203 when existingSelection == null => false,
-                107 when selectedPhotos == null || selectedPhotos.Count == 0 => false,
+                107 when photos == null || photos.Count == 0 => false,
                 _ => true
             };
         }
@@ -741,7 +738,7 @@ namespace PellaTra.Logic
                 CommonLogic.ApplyNotification("Save of Response failed",
                     NotificationTypeEnum.LongBottomRed);
             }
-            return (Guid)myAuditResponse.AuditResponseUniqueId;
+            return myAuditResponse.AuditResponseUniqueId;
 
         }
 

@@ -38,7 +38,7 @@ namespace PellaTra.Logic
 
         public static void SyncCommands(JavaList<ServiceData> myData)
         {
-            long lastData = -1;
+            long lastData = NoLatestRv;
 
             if (myData == null || myData.Count == 0)
             {
@@ -69,8 +69,7 @@ namespace PellaTra.Logic
 
         public static int GetSiteCount()
         {
-            var count = Helper.Connection.Table<Db.Site>().Count();
-            return count;
+            return Helper.Connection.Table<Db.Site>().Count();
         }
 
         public static int GetTimeCount()
@@ -140,7 +139,7 @@ namespace PellaTra.Logic
 
         public static void SyncAudits(JavaList<AuditData> myData, CancellationToken token, string resource)
         {
-            long lastData = -1;
+            long lastData = NoLatestRv;
 
             if (myData == null || myData.Count == 0)
             {

@@ -59,7 +59,7 @@ namespace PellaTra.Logic
 
         public static void SyncExcursions(JavaList<ExcursionData> myData, CancellationToken token, String resource)
         {
-            Int64 maxRvNo = -1;
+            Int64 maxRvNo = NoLatestRv;
 
             if (myData == null || myData.Count == 0)
             {
@@ -183,7 +183,7 @@ namespace PellaTra.Logic
 
         public static void SyncSurveys(JavaList<SurveyData> myData, CancellationToken token, String resource)
         {
-            Int64 maxRvNo = -1;
+            Int64 maxRvNo = NoLatestRv;
 
             if (myData == null || myData.Count == 0)
             {
@@ -260,7 +260,7 @@ namespace PellaTra.Logic
 
         public static void SyncSurveySiteLinks(JavaList<SurveySiteLinkData> myData, CancellationToken token, String resource)
         {
-            Int64 maxRvNo = -1;
+            Int64 maxRvNo = NoLatestRv;
 
             if (myData == null || myData.Count == 0)
             {

@@ -33,7 +33,7 @@ namespace PellaTra.Logic
 
         public static void SyncMessages(Android.Runtime.JavaList< MessageData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
+            long last = NoLatestRv;
             if (myData == null || myData.Count == 0)
                 return;
             try
@@ -149,7 +149,7 @@ namespace PellaTra.Logic
 
         public static void SyncExpenses(Android.Runtime.JavaList< ExpenseData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
+            long last = NoLatestRv;
             if (myData == null || myData.Count == 0)
                 return;
             try
@@ -226,7 +226,7 @@ namespace PellaTra.Logic
 
         public static void SyncExpenseTypes(Android.Runtime.JavaList< ExpenseTypeData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
+            long last = NoLatestRv;
             if (myData == null || myData.Count == 0)
                 return;
             try
@@ -281,8 +281,8 @@ namespace PellaTra.Logic
 
         static void SetLast(string resource, long last)
         {
-            if (last == -1) return;
-            var lastSynced = GetCompanySetting<long>(resource, -1);
+            if (last == NoLatestRv) return;
+            var lastSynced = GetCompanySetting<long>(resource, NoLatestRv);
             if (last > lastSynced)
                 SetCompanySetting(resource, last.ToString(CultureInfo.InvariantCulture));
         }

@@ -76,7 +76,7 @@ namespace PellaTra.Logic
 
         public static void SyncSurveyItems(JavaList<SurveyItemData> myData, CancellationToken token, string resource)
         {
-            long maxLast = -1;
+            long maxLast = NoLatestRv;
             if (myData is null || myData.Count == 0) return;
 
             try
@@ -264,7 +264,7 @@ namespace PellaTra.Logic
         public static void SyncSurveyItemPaths(JavaList<SurveyItemPathData> myData, CancellationToken token,
             string resource)
         {
-            long maxLast = -1;
+            long maxLast = NoLatestRv;
             if (myData == null || myData.Count == 0) return;
             try
             {
@@ -277,26 +277,26 @@ namespace PellaTra.Logic
                 {
                     if (token.IsCancellationRequested) break;
                     if (maxLast < myItem.rvno) maxLast = myItem.rvno;
-                    var sieItem = list.FirstOrDefault(p => p.SurveyItemPathId == myItem.id);
-                    if (sieItem == null)
+                    var surveyItemPath = list.FirstOrDefault(p => p.SurveyItemPathId == myItem.id);
+                    if (surveyItemPath == null)
                     {
                         // Don't save deleted items
                         if (myItem.isdeleted) continue;
-                        sieItem = new SurveyItemPath { SurveyItemPathId = myItem.id };
-                        Helper.Connection.Insert(sieItem);
+                        surveyItemPath = new SurveyItemPath { SurveyItemPathId = myItem.id };
+                        Helper.Connection.Insert(surveyItemPath);
                     }
                     if (myItem.isdeleted)
                     {
-                        Helper.Connection.Delete(sieItem);
+                        Helper.Connection.Delete(surveyItemPath);
                     }
                     else
                     {
-                        sieItem.SurveyItemId = myItem.surveyitemid;
-                        sieItem.NextItemId = myItem.nextitemid;
-                        sieItem.AnswerValue = myItem.answer;
-                        sieItem.IsEndpoint = myItem.isendpoint;
-                        sieItem.RvNo = myItem.rvno;
-                        Helper.Connection.Update(sieItem);
+                        surveyItemPath.SurveyItemId = myItem.surveyitemid;
+                        surveyItemPath.NextItemId = myItem.nextitemid;
+                        surveyItemPath.AnswerValue = myItem.answer;
+                        surveyItemPath.IsEndpoint = myItem.isendpoint;
+                        surveyItemPath.RvNo = myItem.rvno;
+                        Helper.Connection.Update(surveyItemPath);
                     }
                 }
                 Helper.Connection.Commit();

@@ -37,7 +37,7 @@ namespace PellaTra.Logic
 
         public static void SyncTimeX(JavaList<TimeXData> data, CancellationToken token, string resource)
         {
-            var myLast = (long)-1;
+            var myLast = NoLatestRv;
             if (data != null && data.Count != 0)
             {
                 try
@@ -122,10 +122,10 @@ namespace PellaTra.Logic
 
         public static JavaList<TimeXDef> GetTimeXDefs(TimeXDefFilterEnum timeXDefFilter, Guid? siteUniqueId, Guid peopleUniqueId)
         {
-            var x = Helper.Connection.Table<TimeXDef>().OrderBy(p => p.DataOrder).ToList();
+            var timeXDefs = Helper.Connection.Table<TimeXDef>().OrderBy(p => p.DataOrder).ToList();
 
             var myResult = new JavaList<TimeXDef>();
-            foreach (var item in x)
+            foreach (var item in timeXDefs)
             {
                 if ((item.PeopleUniqueId == null || item.PeopleUniqueId == peopleUniqueId) && (item.SiteUniqueId == null || (siteUniqueId != null && item.SiteUniqueId == siteUniqueId)))
                 {
@@ -172,7 +172,7 @@ namespace PellaTra.Logic
 
         public static void SyncTimeXDefs(JavaList<TimeXDefData> myData, CancellationToken token, string resource)
         {
-            var myLast = (long)-1;
+            var myLast = NoLatestRv;
 
             if (myData != null && myData.Count != 0)
             {

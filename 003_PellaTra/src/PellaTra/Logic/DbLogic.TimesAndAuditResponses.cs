@@ -66,7 +66,7 @@ namespace PellaTra.Logic
 
         public static void SyncTimes(JavaList<TimeData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
+            long last = NoLatestRv;
             if (myData == null || myData.Count == 0) return;
             try
             {
@@ -142,8 +142,8 @@ namespace PellaTra.Logic
 
         public static void SyncSites(JavaList<SiteData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
-            long lastExtra = -1;
+            long last = NoLatestRv;
+            long lastExtra = NoLatestRv;
             if (myData == null || myData.Count == 0) return;
             try
             {
@@ -199,7 +199,7 @@ namespace PellaTra.Logic
 
         public static void SyncAuditItems(JavaList<AuditItemData> myData, CancellationToken token, string resource)
         {
-            long last = -1;
+            long last = NoLatestRv;
             if (myData == null || myData.Count == 0) return;
             try
             {
@@ -434,7 +434,7 @@ namespace PellaTra.Logic
 
         #endregion
 
-        #region Used by the files written against another schema
+        #region Audit helpers
 
         public static AuditResponsible GetUserPerson(int accountId)
         {

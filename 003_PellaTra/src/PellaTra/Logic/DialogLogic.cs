@@ -41,9 +41,7 @@ namespace PellaTra.Logic
 
         public static ProgressDialog ShowBlockingProgressDialog(Android.Content.Context context, string title, string message)
         {
-            var progress = ProgressDialog.Show(context, title, message, true, false);
-
-            return progress;
+            return ProgressDialog.Show(context, title, message, true, false);
         }
     }
 }

@@ -33,19 +33,18 @@ namespace PellaTra.Logic
         public static TableRow.LayoutParams GetRowLayoutParamsForSingleFullView(Activity Context)
         {
             // Create the key text for formatting
-            var myLayout = new TableRow.LayoutParams(0)
+            return new TableRow.LayoutParams(0)
             {
                 Height = ViewGroup.LayoutParams.WrapContent,
                 LeftMargin = CommonLogic.DpToInt(Context, 5), RightMargin = CommonLogic.DpToInt(Context, 5), TopMargin = CommonLogic.DpToInt(Context, 10),
                 Weight = 1
             };
-            return myLayout;
         }
 
         public static TableRow.LayoutParams GetRowLayoutParamsForSingleHalfView(Activity Context)
         {
             // Create the key text for formatting
-            var myLayout = new TableRow.LayoutParams(0)
+            return new TableRow.LayoutParams(0)
             {
                 Height = ViewGroup.LayoutParams.WrapContent,
                 LeftMargin = CommonLogic.PercentToInt(Context, 25),
@@ -53,7 +52,6 @@ namespace PellaTra.Logic
                 TopMargin = CommonLogic.DpToInt(Context, 10),
                 Weight = 1
             };
-            return myLayout;
         }
 
         #endregion

@@ -78,12 +78,12 @@ namespace PellaTra.Logic
 
             byte[] bitmapData;
 
-            if (PhotoHelper.DoesPhotoRequireScaling(1280, readSrcDimOptions.OutWidth, readSrcDimOptions.OutHeight, out var scaledHeight,
-                out var scaledWidth))
+            if (PhotoHelper.DoesPhotoRequireScaling(zalbeRex.Constants.MAX_PHOTO_LARGEST_SIDE, readSrcDimOptions.OutWidth, readSrcDimOptions.OutHeight, out var scaledWidth,
+                out var scaledHeight))
             {
                 using var sourceStream = context.ContentResolver.OpenInputStream(photoUri);
                 var sourceBitmap = BitmapFactory.DecodeStream(sourceStream);
-                var scaledBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(sourceBitmap, scaledHeight, scaledWidth, false);
+                var scaledBitmap = Android.Graphics.Bitmap.CreateScaledBitmap(sourceBitmap, scaledWidth, scaledHeight, false);
                 using (var memStream = new MemoryStream())
                 {
                     scaledBitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, memStream);

@@ -960,13 +960,13 @@ namespace PellaTra.Tasks
 			{
 				if (item.TransactionId <= 0)
 				{
-					var unSyncedTime = DbLogic.GetTime(item.TimeId);
+					var time = DbLogic.GetTime(item.TimeId);
 
-					if (unSyncedTime != null)
+					if (time != null)
 					{
-						if (unSyncedTime.IsInSync)
+						if (time.IsInSync)
 						{
-							item.TransactionId = unSyncedTime.RemoteId;
+							item.TransactionId = time.RemoteId;
 						}
 					}
 

@@ -144,8 +144,7 @@ namespace PellaTra.Logic
             {
                 if (_SupportSchedules == null)
                 {
-                    var value = DbLogic.GetPhoneSetting<bool>("SupportSchedules", false);
-                    _SupportSchedules = value;
+                    _SupportSchedules = DbLogic.GetPhoneSetting<bool>("SupportSchedules", false);
                 }
                 return (bool)_SupportSchedules;
             }
@@ -157,8 +156,7 @@ namespace PellaTra.Logic
             {
                 if (_SupportPhotos == null)
                 {
-                    var value = DbLogic.GetPhoneSetting<bool>("SupportPhotos", false);
-                    _SupportPhotos = value;
+                    _SupportPhotos = DbLogic.GetPhoneSetting<bool>("SupportPhotos", false);
                 }
                 return (bool)_SupportPhotos;
             }

@@ -46,9 +46,9 @@ namespace PellaTra.Logic
                         .Where(p => p.SurveyId == myItem.id)
                         .ToList();
 
-                foreach (SurveySiteLink surveyisteLink in surveySites)
+                foreach (SurveySiteLink surveySiteLink in surveySites)
                 {
-                    Helper.Connection.Delete(surveyisteLink);
+                    Helper.Connection.Delete(surveySiteLink);
                 }
 
 

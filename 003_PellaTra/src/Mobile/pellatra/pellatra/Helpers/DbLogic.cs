@@ -24,7 +24,7 @@ namespace PellaTra.Logic
                      
                      List<AuditResponseItem> ItemList=Helper.Connection.Table<AuditResponseItem>().ToList();
 
-                    var deladatarecord = (from ResponseList in responses
+                    var deleteDataRecords = (from ResponseList in responses
                                           where ResponseList != null
                                           join photoslist in photos
                                                on ResponseList.AuditResponseUniqueId equals photoslist.AuditResponseUniqueId into Result
@@ -42,7 +42,7 @@ namespace PellaTra.Logic
                     
 
 
-                    foreach (var deletedata in deladatarecord)
+                    foreach (var deletedata in deleteDataRecords)
                     {
                         if (deletedata.photos != null)
                         { 
