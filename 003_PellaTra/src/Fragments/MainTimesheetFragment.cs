@@ -73,11 +73,11 @@ namespace PellaTra.Fragments
         {
             try
             {
-                IMenuItem gpsitem = menu.Add(0, 0, 1, Resource.String.option_location);
+                IMenuItem gpsitem = menu.Add(0, (int)MenuItemEnum.SyncNow, 1, Resource.String.option_location);
 
                 gpsitem.SetIcon(Android.Resource.Drawable.IcMenuMyLocation);
 
-                IMenuItem helpitem = menu.Add(0, 4, 2, Resource.String.option_fait_help);
+                IMenuItem helpitem = menu.Add(0, (int)MenuItemEnum.PhoneHelpdesk, 2, Resource.String.option_fait_help);
 
                 helpitem.SetIcon(Android.Resource.Drawable.IcMenuHelp);
 
@@ -86,7 +86,7 @@ namespace PellaTra.Fragments
                     helpitem.SetEnabled(false);
                 }
 
-                IMenuItem exititem = menu.Add(0, 12, 3, Resource.String.option_exit);
+                IMenuItem exititem = menu.Add(0, (int)MenuItemEnum.Settings, 3, Resource.String.option_exit);
 
                 exititem.SetIcon(Android.Resource.Drawable.IcMenuCloseClearCancel);
             }
@@ -142,15 +142,15 @@ namespace PellaTra.Fragments
             {
                 foreach (ExtraDataDto exd in exds)
                 {
-                    var x = exList.FirstOrDefault(r => r.ExtraDataType == exd.ExtraDataType && r.Prompt == exd.Prompt && r.IsLogin == exd.IsLogin);
+                    var summaryDetail = exList.FirstOrDefault(r => r.ExtraDataType == exd.ExtraDataType && r.Prompt == exd.Prompt && r.IsLogin == exd.IsLogin);
 
-                    if (x == null)
+                    if (summaryDetail == null)
                     {
-                        x = new TimesheetExtraDataSummaryDetail(exd.ExtraDataType, exd.Prompt, exd.IsLogin);
-                        exList.Add(x);
+                        summaryDetail = new TimesheetExtraDataSummaryDetail(exd.ExtraDataType, exd.Prompt, exd.IsLogin);
+                        exList.Add(summaryDetail);
                     }
 
-                    x.SetValue(exd.Value);                                       
+                    summaryDetail.AddValue(exd.Value);                                       
                 }
             }
 

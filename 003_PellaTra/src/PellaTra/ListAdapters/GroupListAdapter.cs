@@ -24,7 +24,7 @@ namespace PellaTra.ListAdapters
         public GroupListAdapter(Activity context, Android.Runtime.JavaList<AuditItemDetailAdapter.AuditItemDetail> listChildData)
         {
             Context = context;
-            OriginalListDataChild = new Android.Runtime.JavaList<AuditItemDetailAdapter.AuditItemDetail>((System.Collections.Generic.IEnumerable<AuditItemDetailAdapter.AuditItemDetail>)listChildData);
+            OriginalListDataChild = new Android.Runtime.JavaList<AuditItemDetailAdapter.AuditItemDetail>(listChildData);
             ListDataChild = GetAuditItemDetails();
         }
 
@@ -64,7 +64,7 @@ namespace PellaTra.ListAdapters
 
         public AuditItemDetailAdapter.AuditItemDetail GetAuditItem(int groupPosition, int childPosition)
         {
-            return (AuditItemDetailAdapter.AuditItemDetail)GetChild(groupPosition, childPosition).ToNetObject<AuditItemDetailAdapter.AuditItemDetail>();
+            return GetChild(groupPosition, childPosition).ToNetObject<AuditItemDetailAdapter.AuditItemDetail>();
         }
 
         public bool HasFinished()

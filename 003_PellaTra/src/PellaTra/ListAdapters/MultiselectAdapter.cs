@@ -92,7 +92,7 @@ namespace PellaTra.ListAdapters
                 return;
             }
 
-            var option = GetOptionById((int)((Android.Views.View)(CheckBox)sender).Tag);
+            var option = GetOptionById((int)((CheckBox)sender).Tag);
             option.Checked = args.IsChecked;
             OptionCheckChanged?.Invoke(option);
         }

@@ -30,9 +30,9 @@ namespace PellaTra.ListAdapters
         public string GetHeader(int position)
         {
             var item = Source[position];
-            var alsoStart = item.IsLogin ? " (LI)" : " (LO)";
+            var inOutCode = item.IsLogin ? " (LI)" : " (LO)";
 
-            return zalbeRex.Common.GetDescription(item.ExtraDataType).ToLowerInvariant() + alsoStart;
+            return zalbeRex.Common.GetDescription(item.ExtraDataType).ToLowerInvariant() + inOutCode;
         }
 
 
@@ -91,7 +91,7 @@ namespace PellaTra.ListAdapters
         }
 
 
-        public void SetValue(double value)
+        public void AddValue(double value)
         {
             Value += value;
         }

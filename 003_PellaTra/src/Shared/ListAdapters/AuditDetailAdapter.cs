@@ -50,7 +50,7 @@ namespace PellaTra.ListAdapters
 
             resValue.Text = $"{AuditDetailItem.ResponseCount} / {AuditDetailItem.MandatoryCount}";
             resValue.SetTextColor(AuditDetailItem.ResponseCount != AuditDetailItem.MandatoryCount ? Color.White : Color.Black);
-            resDescription.TextFormatted = HtmlCompat.FromHtml("<b>" + Application.Context.GetText(Resource.String.detail) + ":</b> " + AuditDetailItem.Name, 0);
+            resDescription.TextFormatted = HtmlCompat.FromHtml("<b>" + Application.Context.GetText(Resource.String.detail) + ":</b> " + AuditDetailItem.Name, HtmlCompat.FromHtmlModeLegacy);
 
             return v;
         }

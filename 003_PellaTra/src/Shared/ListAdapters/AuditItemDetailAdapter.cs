@@ -39,7 +39,7 @@ namespace PellaTra.ListAdapters
             var optional = v.FindViewById<ImageView>(Resource.Id.imgOptional);
             var completed = v.FindViewById<CheckBox>(Resource.Id.chkCompleted);
 
-            text.TextFormatted = HtmlCompat.FromHtml(AuditItemDetailItem.Text, 0);
+            text.TextFormatted = HtmlCompat.FromHtml(AuditItemDetailItem.Text, HtmlCompat.FromHtmlModeLegacy);
             completed.Checked = AuditItemDetailItem.Completed;
             optional.SetImageResource(AuditItemDetailItem.IsOptional ? Android.Resource.Color.Transparent : Resource.Drawable.button_radio_mandatory);
 

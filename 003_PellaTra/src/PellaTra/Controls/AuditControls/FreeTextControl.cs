@@ -31,14 +31,14 @@ namespace PellaTra.Controls.AuditControls
         private void SetupControls()
         {
             var txt = FindViewById<TextView>(Resource.Id.txtCharacterNote);
-            txt.Text = string.Format("Please enter up to {0} characters", 50);
+            txt.Text = string.Format("Please enter up to {0} characters", zalbeRex.Constants.AUDIT_TEXT_LIMIT);
 
             var txtResponse = FindViewById<EditText>(Resource.Id.txtResponse);
             txtResponse.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine;
             txtResponse.SetHorizontallyScrolling(false);
             txtResponse.SetFilters(new IInputFilter[]
             {
-                new InputFilterLengthFilter(50),
+                new InputFilterLengthFilter(zalbeRex.Constants.AUDIT_TEXT_LIMIT),
             });
             txtResponse.TextChanged += ValidateEvent;
         }
@@ -89,9 +89,7 @@ namespace PellaTra.Controls.AuditControls
         public string GetResponse()
         {
             var txtResponse = FindViewById<EditText>(Resource.Id.txtResponse);
-            var resp = txtResponse.Text;
-
-            return resp;
+            return txtResponse.Text;
         }
     }
 }

@@ -61,9 +61,9 @@ namespace PellaTra.Controls.AuditControls
             rbNone.CheckedChange += ValidateEvent;
 
             var txt = FindViewById<TextView>(Resource.Id.txtCharacterNote);
-            txt.Text = string.Format("Please enter up to {0} characters", 50);
+            txt.Text = string.Format("Please enter up to {0} characters", zalbeRex.Constants.AUDIT_TEXT_LIMIT);
 
-            var txtResponse = (TextView)FindViewById<EditText>(Resource.Id.txtResponse);
+            var txtResponse = FindViewById<EditText>(Resource.Id.txtResponse);
             txtResponse.TextChanged += ValidateEvent;
             txtResponse.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine;
 
@@ -71,7 +71,7 @@ namespace PellaTra.Controls.AuditControls
 
             txtResponse.SetFilters(new IInputFilter[]
             {
-                new InputFilterLengthFilter(50),
+                new InputFilterLengthFilter(zalbeRex.Constants.AUDIT_TEXT_LIMIT),
             });
         }
 
@@ -151,9 +151,7 @@ namespace PellaTra.Controls.AuditControls
                                                   ? Item.IsOptional && b.Checked
                                                   : b.Checked);
 
-            var resp = string.Format("{0}|{1}", rag?.Tag, text);
-
-            return resp;
+            return string.Format("{0}|{1}", rag?.Tag, text);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace PellaTra.Controls.AuditControls
             txtHint.Text =
                 $"Please enter a value between {Item.MinScore} and {Item.MaxScore}";
 
-            var txtResponse = (TextView)FindViewById<EditText>(Resource.Id.txtResponse);
+            var txtResponse = FindViewById<EditText>(Resource.Id.txtResponse);
             txtResponse.Tag = Item.MinScore + "|" + Item.MaxScore;
 
             txtResponse.TextChanged += (s, e) => (Context as AuditItemActivity)?.ValidateControls(s, e);
@@ -110,16 +110,14 @@ namespace PellaTra.Controls.AuditControls
             if (Item.IsOptional && string.IsNullOrWhiteSpace(txtResponse.Text))
                 return true;
 
-            var x = int.TryParse(txtResponse.Text, out var value);
+            var parsable = int.TryParse(txtResponse.Text, out var value);
 
-            return x && (Item.MaxScore >= value) && value >= (int)Item.MinScore;
+            return parsable && (Item.MaxScore >= value) && value >= Item.MinScore;
         }
 
         public override bool Validate()
         {
-            var validate = Item.IsSmallScore ? ValidateSmallScore() : ValidateLargeScore();
-
-            return validate;
+            return Item.IsSmallScore ? ValidateSmallScore() : ValidateLargeScore();
         }
 
         public void SetResponse(AuditResponseItem response)

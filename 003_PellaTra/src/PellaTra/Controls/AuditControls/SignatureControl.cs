@@ -126,10 +126,10 @@ namespace PellaTra.Controls.AuditControls
         {
             try
             {
-                var _signaturePad = FindViewById<SignaturePadView>(Resource.Id.signature_view);
+                var signaturePad = FindViewById<SignaturePadView>(Resource.Id.signature_view);
                 Guid id = Guid.NewGuid();
 
-                var bmp = _signaturePad.GetImage(Color.Black, Color.Rgb(255, 255, 200), false, true);
+                var bmp = signaturePad.GetImage(Color.Black, Color.Rgb(255, 255, 200), false, true);
                 var path = Context.ApplicationInfo.DataDir + File.Separator + "Signatures" + File.Separator + "Img" + File.Separator + $"{id.ToString()}.jpg";
 
                 var file = new File(path);

@@ -20,7 +20,7 @@ namespace PellaTra.Controls.SurveyControls
 		private const string RagRedTag = "RED";
 		private const string RagAmberTag = "AMBER";
 		private const string RagGreenTag = "GREEN";
-		private const int TextAreaMaxLength = 255;
+		private const int TextAreaMaxLength = zalbeRex.Constants.SURVEY_TEXT_LIMIT;
 
         public RagControl(SurveyItemFragment fragment, SurveyItem item) : base(fragment, item)
         {

@@ -27,7 +27,7 @@ namespace PellaTra.Controls.SurveyControls
 
 		#region Constructor
 
-		public static IList<SurveyControlBase> GetAllControlClasses(SurveyItemFragment context, SurveyItem item)
+		public static IList<SurveyControlBase> GetAllControlClasses(SurveyItemFragment fragment, SurveyItem item)
 		{
             //Creates the controls for each supported item type
             IList<SurveyControlBase> controls = new List<SurveyControlBase>();
@@ -35,33 +35,33 @@ namespace PellaTra.Controls.SurveyControls
             //special handling for photos.
             if (item.IsPhoto && SharedLogic.SupportPhotos)
 			{
-                controls.Add(new PhotoControl(context, item));
+                controls.Add(new PhotoControl(fragment, item));
             }
 
 
             if (item.IsScore)
 			{
-				controls.Add(new ScoreControl(context, item));
+				controls.Add(new ScoreControl(fragment, item));
             }
 
             if (item.IsYesNo)
 			{
-	            controls.Add(new YesNoControl(context, item));
+	            controls.Add(new YesNoControl(fragment, item));
             }
 
             if (item.IsMultiSelect)
 			{
-				controls.Add(new MultiselectControl(context, item));
+				controls.Add(new MultiselectControl(fragment, item));
             }
 
 			if (item.IsRAG)
 			{
-				controls.Add(new RagControl(context, item));
+				controls.Add(new RagControl(fragment, item));
 			}
 
 			if (item.IsFreeText && !item.IsRAG)
 			{
-				controls.Add(new FreeTextControl(context, item));
+				controls.Add(new FreeTextControl(fragment, item));
 			}
 
             return controls;

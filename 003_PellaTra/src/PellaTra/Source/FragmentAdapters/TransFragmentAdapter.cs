@@ -38,8 +38,8 @@ namespace PellaTra.FragmentAdapters
 
             if (AlleriaApplication.EnableNfc)
             {
-                NfcAdapter NfcManager = NfcAdapter.GetDefaultAdapter(Android.App.Application.Context);
-                if (NfcManager is not null && NfcManager.IsEnabled == true)
+                NfcAdapter nfcAdapter = NfcAdapter.GetDefaultAdapter(Android.App.Application.Context);
+                if (nfcAdapter is not null && nfcAdapter.IsEnabled == true)
                 {
                     list.Add(new FragmentDef(Resource.String.fragment_title_trans_nfc, typeof(TransNfcFragment)));
                 }

@@ -2,7 +2,7 @@ namespace PellaTra.Interfaces
 {
     public interface ISurveyControlSave
     {
-        void Save(int responesId);
+        void Save(int responseId);
     }
 
 }
