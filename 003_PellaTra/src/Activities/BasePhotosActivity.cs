@@ -78,7 +78,7 @@ namespace PellaTra.Activities
             {
                 base.OnResume();
 
-                ViewGroup topLayout = FindViewById<PhotoCameraLayout>(Resource.Id.CameraLayout) as ViewGroup;
+                ViewGroup topLayout = FindViewById<PhotoCameraLayout>(Resource.Id.CameraLayout);
 
                 // Create SurfaceView in OnResume and add it to camera layout
                 SurfaceView = new SurfaceView(this)
@@ -267,12 +267,12 @@ namespace PellaTra.Activities
             
             if (appDir.Exists())
             {
-                Java.IO.File surveyDir = new Java.IO.File(ApplicationInfo.DataDir + Java.IO.File.Separator + "photos");
+                Java.IO.File photosDir = new Java.IO.File(ApplicationInfo.DataDir + Java.IO.File.Separator + "photos");
 
-                if (!surveyDir.Exists())
-                    surveyDir.Mkdir();
+                if (!photosDir.Exists())
+                    photosDir.Mkdir();
 
-                if (surveyDir.Exists())
+                if (photosDir.Exists())
                 {
                     Java.IO.File tempDir = new Java.IO.File(ApplicationInfo.DataDir + Java.IO.File.Separator + "photos" + Java.IO.File.Separator + "temp");
 
@@ -381,7 +381,7 @@ namespace PellaTra.Activities
 
                 for (int i = 0; i < parameters.SupportedPictureSizes.Count; i++)
                 {
-                    if (parameters.SupportedPictureSizes[i].Width <= 1280)
+                    if (parameters.SupportedPictureSizes[i].Width <= zalbeRex.Constants.MAX_PHOTO_LARGEST_SIDE)
                     {
                         resolutions.Add(parameters.SupportedPictureSizes[i].Width.ToString() + "x" + parameters.SupportedPictureSizes[i].Height.ToString());
 

@@ -35,7 +35,7 @@ namespace PellaTra.Activities
                 LoadPhotoPaths();
 
                 var txtDesc = FindViewById<TextView>(Resource.Id.txtSurveyPhotosHeader);
-                txtDesc.Text = string.Format(txtDesc.Text, 3);
+                txtDesc.Text = string.Format(txtDesc.Text, PhotoLogic.MAX_SURVEY_PHOTOS);
 
                 FindViewById<Button>(Resource.Id.btnSurveyPhotosCancel).Click += BtnCancel_Click;
                 FindViewById<Button>(Resource.Id.btnSurveyPhotosDone).Click += BtnFinish_Click;
@@ -94,11 +94,11 @@ namespace PellaTra.Activities
 
                     switch (requestCode)
                     {
-                        case 0:
+                        case (int)DataCache.SharedPreferences.RequestCodes.TakeSurveyPhoto:
                             //from camera
                             newPhotoFullPath = data.GetStringExtra("PhotoFullPath");
                             break;
-                        case 1:
+                        case (int)DataCache.SharedPreferences.RequestCodes.SelectPhoto:
                             //from storage
                             PhotoLogic.CopyPhotoToTemp(this, data.Data, out newPhotoFullPath);
                             break;
@@ -147,7 +147,7 @@ namespace PellaTra.Activities
                     }
                 }
 
-                for (var i = PhotoPaths.Count; i < 3; i++)
+                for (var i = PhotoPaths.Count; i < PhotoLogic.MAX_SURVEY_PHOTOS; i++)
                 {
                     PhotoPaths.Add(string.Empty);
                 }

@@ -206,7 +206,7 @@ namespace PellaTra.Fragments
             {
                 var time = DbLogic.GetOpenTime(employee.EmployeeId);
 
-                TimeItem timeItem = new TimeItem((Android.App.Activity)this.Activity, this.Activity.SupportFragmentManager, time);
+                TimeItem timeItem = new TimeItem(this.Activity, this.Activity.SupportFragmentManager, time);
 
                 if (time != null)
                 {
@@ -384,7 +384,7 @@ namespace PellaTra.Fragments
 
             AlleriaApplication.TeamData.IsTeamLogin = true;
 
-            this.Activity.StartActivityForResult(i, 1);
+            this.Activity.StartActivityForResult(i, (int)AlleriaApplication.StartActivityRequestCodes.Status);
 
             #endregion
         }
@@ -462,11 +462,11 @@ namespace PellaTra.Fragments
         {
             try
             {
-                IMenuItem gpsitem = menu.Add(0, 0, 1, Resource.String.option_location);
+                IMenuItem gpsitem = menu.Add(0, (int)MenuItemEnum.SyncNow, 1, Resource.String.option_location);
 
                 gpsitem.SetIcon(Android.Resource.Drawable.IcMenuMyLocation);
 
-                IMenuItem helpitem = menu.Add(0, 4, 2, Resource.String.option_fait_help);
+                IMenuItem helpitem = menu.Add(0, (int)MenuItemEnum.PhoneHelpdesk, 2, Resource.String.option_fait_help);
 
                 helpitem.SetIcon(Android.Resource.Drawable.IcMenuHelp);
 
@@ -475,7 +475,7 @@ namespace PellaTra.Fragments
                     helpitem.SetEnabled(false);
                 }
 
-                IMenuItem exititem = menu.Add(0, 12, 3, Resource.String.option_exit);
+                IMenuItem exititem = menu.Add(0, (int)MenuItemEnum.Settings, 3, Resource.String.option_exit);
 
                 exititem.SetIcon(Android.Resource.Drawable.IcMenuCloseClearCancel);
             }

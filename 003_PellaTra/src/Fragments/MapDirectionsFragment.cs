@@ -136,7 +136,7 @@ namespace PellaTra.Fragments
         {
             try
             {
-                IMenuItem helpitem = menu.Add(0, 4, 1, Resource.String.option_fait_help);
+                IMenuItem helpitem = menu.Add(0, (int)MenuItemEnum.PhoneHelpdesk, 1, Resource.String.option_fait_help);
 
                 helpitem.SetIcon(Android.Resource.Drawable.IcMenuHelp);
 

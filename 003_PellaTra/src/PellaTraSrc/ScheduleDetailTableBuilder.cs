@@ -287,7 +287,7 @@ namespace PellaTra
                     myIntent.PutExtra("SiteLng", SiteLng);
                     myIntent.PutExtra("SiteName", SiteName);
                     myIntent.AddFlags(ActivityFlags.NoAnimation);
-                    _Activity.StartActivityForResult(myIntent, 10);
+                    _Activity.StartActivityForResult(myIntent, SharedLogic.RequestMap);
                 };
 
             myFrame.AddView(myMapButton);

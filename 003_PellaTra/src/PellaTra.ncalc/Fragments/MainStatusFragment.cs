@@ -245,25 +245,25 @@ namespace PellaTra.Fragments
             try
             {
                 IMenuItem item;
-                item = menu.Add(0, 0, 1, Resource.String.scheduleWork);
+                item = menu.Add(0, (int)MenuItemEnum.SyncNow, 1, Resource.String.scheduleWork);
                 item.SetIcon(Android.Resource.Drawable.IcMenuRotate);
-                item = menu.Add(0, 2, 2, SharedLogic.ApplyTripFlavour(Resource.String.startTripp));
+                item = menu.Add(0, (int)MenuItemEnum.StartTrip, 2, SharedLogic.ApplyTripFlavour(Resource.String.startTripp));
                 item.SetIcon(Android.Resource.Drawable.IcMenuDirections);
-                item = menu.Add(0, 3, 2, SharedLogic.ApplyTripFlavour(Resource.String.finishTripp));
+                item = menu.Add(0, (int)MenuItemEnum.EndTrip, 2, SharedLogic.ApplyTripFlavour(Resource.String.finishTripp));
                 item.SetIcon(Android.Resource.Drawable.IcMenuDirections);
-                item = menu.Add(0, 11, 3, Resource.String.refreshSettings);
+                item = menu.Add(0, (int)MenuItemEnum.StartExcursion, 3, Resource.String.refreshSettings);
                 item.SetIcon(Android.Resource.Drawable.IcMenuRecentHistory);
-                item = menu.Add(0, 4, 4, Resource.String.help);
+                item = menu.Add(0, (int)MenuItemEnum.PhoneHelpdesk, 4, Resource.String.help);
                 item.SetIcon(Android.Resource.Drawable.IcMenuCall);
                 if (String.IsNullOrEmpty(SharedLogic.HelpdeskNumber))
                 {
                     item.SetEnabled(false);
                 }
-                item = menu.Add(0, 12, 5, Resource.String.toggleDarkMode);
+                item = menu.Add(0, (int)MenuItemEnum.Settings, 5, Resource.String.toggleDarkMode);
                 item.SetIcon(Android.Resource.Drawable.IcMenuPreferences);
                 if (AlleriaApplication.EnableRetask)
                 {
-                    item = menu.Add(0, 14, 6, Resource.String.retask);
+                    item = menu.Add(0, (int)MenuItemEnum.Retask, 6, Resource.String.retask);
                     item.SetIcon(Android.Resource.Drawable.IcMenuAgenda);
                 }
                 if (AlleriaApplication.EnableNfc && AlleriaApplication.Employee?.IsAdmin == true)
@@ -271,13 +271,13 @@ namespace PellaTra.Fragments
                     NfcAdapter nfc = NfcAdapter.GetDefaultAdapter(this.Context);
                     if (nfc != null && nfc.IsEnabled)
                     {
-                        item = menu.Add(0, 6, 7, Resource.String.nfcWrite);
+                        item = menu.Add(0, (int)MenuItemEnum.NfcAdmin, 7, Resource.String.nfcWrite);
                         item.SetIcon(Android.Resource.Drawable.IcMenuManage);
                     }
                 }
                 if (AlleriaApplication.Employee?.IsBiotouchEnroller == true)
                 {
-                    item = menu.Add(0, 13, 7, Resource.String.enrollBiotouch);
+                    item = menu.Add(0, (int)MenuItemEnum.BiotouchEnroller, 7, Resource.String.enrollBiotouch);
                     item.SetIcon(Android.Resource.Drawable.IcMenuWeek);
                 }
             }
@@ -295,21 +295,21 @@ namespace PellaTra.Fragments
             {
                 bool autostartTripOn = SharedLogic.AutoStartTrip();
 
-                var startTripItem = menu.FindItem(2);
-                var finishTripItem = menu.FindItem(3);
+                var startTripItem = menu.FindItem((int)MenuItemEnum.StartTrip);
+                var finishTripItem = menu.FindItem((int)MenuItemEnum.EndTrip);
 
-                IMenuItem refreshSettingsItem = menu.FindItem(11);
-                IMenuItem retaskItem = menu.FindItem(14);
+                IMenuItem startExcursionItem = menu.FindItem((int)MenuItemEnum.StartExcursion);
+                IMenuItem retaskItem = menu.FindItem((int)MenuItemEnum.Retask);
 
-                if (refreshSettingsItem != null)
+                if (startExcursionItem != null)
                 {
                     if (AlleriaApplication.LoginData.IsLoggedIn && !AlleriaApplication.LoginData.IsOnExcursion)
                     {
-                        refreshSettingsItem.SetVisible(true);
+                        startExcursionItem.SetVisible(true);
                     }
                     else
                     {
-                        refreshSettingsItem.SetVisible(false);
+                        startExcursionItem.SetVisible(false);
                     }
                 }
 

@@ -106,7 +106,7 @@ namespace PellaTra.Activities
 
             // Validate time
             string errorMessage = string.Empty;
-            if (AutoLogoutHelper.Validate(SelectedLogoutDate, Time?.AutoLogoutHours ?? AlleriaApplication.Employee?.AutologoutHours ?? 14, LoginDate, ref errorMessage))
+            if (AutoLogoutHelper.Validate(SelectedLogoutDate, Time?.AutoLogoutHours ?? AlleriaApplication.Employee?.AutologoutHours ?? zalbeRex.Constants.MAX_LOGOUT_TIME, LoginDate, ref errorMessage))
                 txtDate.Error = null;
             else
                 txtDate.Error = errorMessage;

@@ -261,7 +261,7 @@ namespace PellaTra.Activities
                 return false;
             }
 
-            if (extraDataItem.TimeXDef.DataType == 1)
+            if (extraDataItem.TimeXDef.DataType == (int)ExtraDataDataTypeEnum.Text)
             {
                 return true;
             }

@@ -242,7 +242,7 @@ namespace PellaTra.Activities
             {
                 base.OnActivityResult(requestCode, resultCode, data);
 
-                if (requestCode == 10 || requestCode == 1)
+                if (requestCode == SharedLogic.RequestMap || requestCode == (int)AlleriaApplication.StartActivityRequestCodes.Status)
                 {
                     if (data != null)
                     {
@@ -297,8 +297,8 @@ namespace PellaTra.Activities
                 return;
             }
 
-            var hasAutoLogoutTime = DbLogic.GetOpenAutoLogoutTime(AlleriaApplication.Employee.EmployeeId);
-            if (hasAutoLogoutTime == null)
+            var autoLogoutTime = DbLogic.GetOpenAutoLogoutTime(AlleriaApplication.Employee.EmployeeId);
+            if (autoLogoutTime == null)
             {
                 return;
             }

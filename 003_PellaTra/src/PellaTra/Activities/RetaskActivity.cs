@@ -212,7 +212,7 @@ namespace PellaTra.Activities
                     return;
                 }
 
-                RelativeLayout prevItem = adapter.SelectedPosition > -1 ? lview.GetChildAt((int)adapter.SelectedPosition - lview.FirstVisiblePosition) as RelativeLayout : null;
+                RelativeLayout prevItem = adapter.SelectedPosition > -1 ? lview.GetChildAt(adapter.SelectedPosition - lview.FirstVisiblePosition) as RelativeLayout : null;
                 if (prevItem != null && prevItem.Tag != null)
                 {
                     ScheduleSummaryViewHolder viewHolderPrev = prevItem.Tag as ScheduleSummaryViewHolder;
@@ -224,7 +224,7 @@ namespace PellaTra.Activities
 
                 adapter.SelectedPosition = e.Position;
 
-                RelativeLayout item = adapter.SelectedPosition > -1 ? lview.GetChildAt((int)adapter.SelectedPosition - lview.FirstVisiblePosition) as RelativeLayout : null;
+                RelativeLayout item = adapter.SelectedPosition > -1 ? lview.GetChildAt(adapter.SelectedPosition - lview.FirstVisiblePosition) as RelativeLayout : null;
                 if (item != null && item.Tag != null)
                 {
                     ScheduleSummaryViewHolder viewHolder = item.Tag as ScheduleSummaryViewHolder;

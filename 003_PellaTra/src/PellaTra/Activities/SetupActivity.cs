@@ -89,7 +89,7 @@ namespace PellaTra.Activities
         {
             try
             {
-                menu.Add(0, 15, 1, Resource.String.HelpText)
+                menu.Add(0, (int)MenuItemEnum.PrivacyPolicy, 1, Resource.String.HelpText)
                     .SetIcon(Android.Resource.Drawable.IcDialogInfo);
             }
             catch (Exception ex)

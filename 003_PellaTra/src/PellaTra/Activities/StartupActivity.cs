@@ -55,7 +55,7 @@ namespace PellaTra.Activities
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            if (requestCode == 0)
+            if (requestCode == (int)Enums.PermissionRequest.All)
             {
                 bool bHavePermissions = !grantResults.Any(x => x == Permission.Denied);
                 if (!bHavePermissions)

@@ -31,7 +31,7 @@ namespace PellaTra.Activities
 		public const string ExtraSiteId = "SiteId";
 		public const string ExtraTimeId = "TimeId";
 
-		private const string NextBtnTextFiish = "Finish";
+		private const string NextBtnTextFinish = "Finish";
 		
 		#endregion
 
@@ -95,7 +95,7 @@ namespace PellaTra.Activities
                 
 				if (FragmentAdapter.Count == 1)
 				{
-					BtnNext.Text = NextBtnTextFiish;
+					BtnNext.Text = NextBtnTextFinish;
 				}
 
 				int timeId = Intent.GetIntExtra(ExtraTimeId, -1);
@@ -205,8 +205,7 @@ namespace PellaTra.Activities
 
 		private SurveyItemFragment GetSurveyFragment(long itemId)
 		{
-			SurveyItemFragment fragment = SurveyFragments.FirstOrDefault(f => f.SurveyItem.SurveyItemId == itemId);
-			return fragment;
+			return SurveyFragments.FirstOrDefault(f => f.SurveyItem.SurveyItemId == itemId);
 		}
 
 		private SurveyItem GetCurrentSurveyItem()
@@ -225,7 +224,7 @@ namespace PellaTra.Activities
 
 			if (ViewPager.CurrentItem + 1 == FragmentAdapter.Count)
 			{
-				BtnNext.Text = NextBtnTextFiish;
+				BtnNext.Text = NextBtnTextFinish;
 			}
 		}
 
@@ -361,9 +360,9 @@ namespace PellaTra.Activities
 		{
 			get
 			{
-				IEnumerable<SurveyItem> surveyServices = DbLogic.GetActiveSurveyItemsForSurvey(Survey.SurveyId);
+				IEnumerable<SurveyItem> surveyItems = DbLogic.GetActiveSurveyItemsForSurvey(Survey.SurveyId);
 
-				if (surveyServices.All(s => GetSurveyFragment(s.SurveyItemId).Validate()))
+				if (surveyItems.All(s => GetSurveyFragment(s.SurveyItemId).Validate()))
 				{
 					return true;
 				}
@@ -458,7 +457,7 @@ namespace PellaTra.Activities
 
 				BtnNext.Enabled = false;
 
-				if (BtnNext.Text == SurveyActivity.NextBtnTextFiish)
+				if (BtnNext.Text == SurveyActivity.NextBtnTextFinish)
 				{
 					SaveAndFinish();
 				}
@@ -489,7 +488,7 @@ namespace PellaTra.Activities
 			}
 			foreach (var frag in SurveyFragments.Where(f => SurveyItemHistory.Contains(f.SurveyItemId)))
 			{
-				((ISurveyFragmentSaveAnswer)frag).SaveAnswer(TimeId.Value, SiteId.Value);
+				frag.SaveAnswer(TimeId.Value, SiteId.Value);
 			}
 
 			string surveyTerm = SharedLogic.ApplySurveyFlavour(Resource.String.survey);

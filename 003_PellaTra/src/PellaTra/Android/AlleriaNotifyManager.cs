@@ -56,7 +56,7 @@ namespace PellaTra
             NotificationCounter = 0;
 
             // If on Android 8 and up, we have to create the notification channel.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             CreateNotificationChannel(DefaultChannelId, DefaultChannelName, NotificationImportance.Default);
@@ -301,10 +301,10 @@ namespace PellaTra
             return alertNotification.NotificationId;
         }
 
-        public int Display(string applicationName, int iconId, int messageId, bool PpaySound = false)
+        public int Display(string applicationName, int iconId, int messageId, bool playSound = false)
         {
             string myMessage = Application.Context.GetText(messageId);
-            return Display(applicationName, iconId, myMessage, PpaySound);
+            return Display(applicationName, iconId, myMessage, playSound);
         }
 
         public int Display(string applicationName, int iconId, string message, bool playSound = false)

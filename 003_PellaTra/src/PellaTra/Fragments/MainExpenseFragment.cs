@@ -251,10 +251,10 @@ namespace PellaTra.Fragments
 			{
 				if (args.Text != null && args.Text.ToString() != String.Empty)
 				{
-					decimal dd;
-					decimal.TryParse(args.Text.ToString(), out dd);
+					decimal amount;
+					decimal.TryParse(args.Text.ToString(), out amount);
 
-					if (dd <= 0)
+					if (amount <= 0)
 					{
 						editTxtAmount.Error = GetText(Resource.String.txtEnterExpenseAmount);
 					}
@@ -373,9 +373,9 @@ namespace PellaTra.Fragments
             var spnExpenseItems = View.FindViewById<Spinner>(Resource.Id.spnExpenseItems);
             var txtSite = View.FindViewById<AutoCompleteTextView>(Resource.Id.txtSite);
             
-            decimal dd;
-			decimal.TryParse(editTxtAmount.Text, out dd);
-			if (dd <= 0)
+            decimal amount;
+			decimal.TryParse(editTxtAmount.Text, out amount);
+			if (amount <= 0)
 			{
 				editTxtAmount.Error = GetText(Resource.String.txtAmountError);
 				OK = false;
@@ -409,7 +409,7 @@ namespace PellaTra.Fragments
 			}
 
 		    Model.SiteId = siteId;
-		    Model.Value = dd;
+		    Model.Value = amount;
 			Model.Notes = editTxtDetail.Text.Trim();
 			Model.Date = dateDate.GetDate();
 		    var itemType = DbLogic.GetExpenseTypeByText(spnExpenseItems.SelectedItem.ToString());
@@ -471,7 +471,7 @@ namespace PellaTra.Fragments
 		{
 			try
 			{
-				var addMenuItem = menu.Add(0, 0, 1, Resource.String.txtMenuRefresh);
+				var addMenuItem = menu.Add(0, (int)MenuItemEnum.SyncNow, 1, Resource.String.txtMenuRefresh);
 				addMenuItem.SetIcon(Android.Resource.Drawable.IcMenuRefresh);
 
 				var helpOption = menu.Add(0, (int)MenuFlags.HelpOption, 2, Resource.String.txtMenuHelp);

@@ -102,7 +102,7 @@ namespace PellaTra.Fragments
                 AlleriaApplication.RefreshScanData();
                 AlleriaApplication.ScanData.ScheduleId = SelectedScheduleId;
                 AlleriaApplication.ScanData.RequestedAction = RequestedAction;
-                Activity.StartActivityForResult(typeof(TransActivity), 1);
+                Activity.StartActivityForResult(typeof(TransActivity), (int)AlleriaApplication.StartActivityRequestCodes.Status);
             }
             catch (Exception ex)
             {

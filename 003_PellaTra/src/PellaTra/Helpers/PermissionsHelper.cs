@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Views;
 using AndroidX.Core.Content;
+using PellaTra.Enums;
 
 namespace PellaTra.Helpers
 {
@@ -30,7 +31,7 @@ namespace PellaTra.Helpers
                 return true;
             }
 
-            activity.RequestPermissions(missing, 0);
+            activity.RequestPermissions(missing, (int)PermissionRequest.All);
             return false;
         }
     }

@@ -31,8 +31,8 @@ namespace PellaTra.Fragments
 
                 try
                 {
-                    var siteLat = (double)Activity.Intent.GetDoubleExtra("SiteLat", 0);
-                    var siteLon = (double)Activity.Intent.GetDoubleExtra("SiteLng", 0);
+                    var siteLat = Activity.Intent.GetDoubleExtra("SiteLat", 0);
+                    var siteLon = Activity.Intent.GetDoubleExtra("SiteLng", 0);
                     SiteLocation = new LatLng(siteLat, siteLon);
                     SiteName = Activity.Intent.GetStringExtra("SiteName");
                 }
@@ -173,7 +173,7 @@ namespace PellaTra.Fragments
                             var listDirectionPoint = GoogleApiManager.Instance.GetDirectionPointList(Directions);
                             var polylineOpt = new PolylineOptions()
                                 .InvokeWidth(5)
-                                .InvokeColor(0x7F299DF0);
+                                .InvokeColor(GoogleApiManager.LINE_COLOUR);
 
                             foreach (var item in listDirectionPoint)
                             {
@@ -218,13 +218,13 @@ namespace PellaTra.Fragments
         {
             try
             {
-                var itemBack = menu.Add(0, 9, 1, Resource.String.back);
+                var itemBack = menu.Add(0, (int)MenuItemEnum.MoveToLocation, 1, Resource.String.back);
                 itemBack.SetIcon(Android.Resource.Drawable.IcMenuDirections);
 
-                var itemReScan = menu.Add(0, 10, 2, Resource.String.retry_scan);
+                var itemReScan = menu.Add(0, (int)MenuItemEnum.MoveToDestination, 2, Resource.String.retry_scan);
                 itemReScan.SetIcon(Android.Resource.Drawable.IcMenuDirections);
 
-                var itemHelp = menu.Add(0, 4, 3, Resource.String.help_call);
+                var itemHelp = menu.Add(0, (int)MenuItemEnum.PhoneHelpdesk, 3, Resource.String.help_call);
                 itemHelp.SetIcon(Android.Resource.Drawable.IcMenuCall);
 
                 if (string.IsNullOrEmpty(SharedLogic.HelpdeskNumber))
@@ -247,7 +247,7 @@ namespace PellaTra.Fragments
             {
                 if (CurrentLocation == null)
                 {
-                    var itemHome = menu.FindItem(9);
+                    var itemHome = menu.FindItem((int)MenuItemEnum.MoveToLocation);
                     itemHome.SetVisible(false);
                 }
             }

@@ -210,21 +210,21 @@ namespace PellaTra.Fragments
 
                 RegistrationLogic.StoreDetails(EditTxtCompRef.Text.Trim(), EditTxtPin.Text.Trim());
 
-                var targetRegion = string.Empty;
+                var targetUrl = string.Empty;
 
                 switch (SpnRegion.SelectedItemPosition)
                 {
                     case RegionIndexNZ:
-                        targetRegion = GetNZTargetURL();
+                        targetUrl = GetNZTargetURL();
                         break;
                     case RegionIndexAU:
-                        targetRegion = GetAUTargetURL();
+                        targetUrl = GetAUTargetURL();
                         break;
                     case RegionIndexUK:
-                        targetRegion = GetUKTargetURL();
+                        targetUrl = GetUKTargetURL();
                         break;
                     case RegionIndexDev:
-                        targetRegion = ApiDev;
+                        targetUrl = ApiDev;
                         break;
                 }
 
@@ -232,7 +232,7 @@ namespace PellaTra.Fragments
 
                 edit.PutString("Username", CommonLogic.DecodeFrom64(ActFirst));
                 edit.PutString("Password", CommonLogic.DecodeFrom64(ActSecond));
-                edit.PutString("Url", targetRegion);
+                edit.PutString("Url", targetUrl);
                 edit.Commit();
 
                 TaskQueue.Instance.Queue(new RegisterPhoneTask());

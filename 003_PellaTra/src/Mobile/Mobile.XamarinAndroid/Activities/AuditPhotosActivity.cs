@@ -74,10 +74,10 @@ namespace PellaTra.Activities
                 {
                     if (!string.IsNullOrEmpty(GetPhotoFullPath()))
                     {
-                        var key = new Java.IO.File(GetPhotoFullPath());
-                        if (key.Exists())
+                        var photoFile = new Java.IO.File(GetPhotoFullPath());
+                        if (photoFile.Exists())
                         {
-                            key.Delete();
+                            photoFile.Delete();
                         }
                     }
                     this.SetPhotoFileName(Guid.Empty);
@@ -100,9 +100,9 @@ namespace PellaTra.Activities
             private readonly Activity Parent;
             private readonly IPhotoCallback PhotoCallback;
 
-            public AuditPhotosPictureCallback(IPhotoCallback hotoCallback)
+            public AuditPhotosPictureCallback(IPhotoCallback photoCallback)
             {
-                this.PhotoCallback = hotoCallback;
+                this.PhotoCallback = photoCallback;
                 this.Parent = (Activity)this.PhotoCallback;
             }
 

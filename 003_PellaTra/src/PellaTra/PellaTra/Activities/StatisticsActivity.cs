@@ -29,9 +29,9 @@ namespace PellaTra.Activities
         {
             try
             {
-                var deleteAllDataMenuItem = menu.Add(0, (int)MenuItemEnum.SendAppLogs, 1, Resource.String.AppLogTitle);
-                deleteAllDataMenuItem.SetIcon(Android.Resource.Drawable.IcMenuSend);
-                deleteAllDataMenuItem.SetEnabled(DbLogic.GetAppLogCount() > 0);
+                var sendAppLogsMenuItem = menu.Add(0, (int)MenuItemEnum.SendAppLogs, 1, Resource.String.AppLogTitle);
+                sendAppLogsMenuItem.SetIcon(Android.Resource.Drawable.IcMenuSend);
+                sendAppLogsMenuItem.SetEnabled(DbLogic.GetAppLogCount() > 0);
 
                 menu.Add(0, (int)MenuItemEnum.Setup, 2, Resource.String.Setup).SetIcon(Android.Resource.Drawable.IcMenuAdd);
                 menu.Add(0, (int)MenuItemEnum.DeleteAllData, 3, Resource.String.DeleteData).SetIcon(Android.Resource.Drawable.IcMenuDelete);
@@ -211,8 +211,8 @@ namespace PellaTra.Activities
 
             if (AlleriaApplication.EnableNfc)
             {
-                var nfcAdatper = NfcAdapter.GetDefaultAdapter(this);
-                if (nfcAdatper != null && nfcAdatper.IsEnabled)
+                var nfcAdapter = NfcAdapter.GetDefaultAdapter(this);
+                if (nfcAdapter != null && nfcAdapter.IsEnabled)
                 {
                     RowViews.Add(CreateRow("Unsynced NFC Tags", DbLogic.GetUnSyncedNfcTags().Count, true));
                 }
@@ -236,8 +236,8 @@ namespace PellaTra.Activities
                 RowViews.Add(CreateRow("Location Longitude", BestLocation.Longitude.ToString(CultureInfo.InvariantCulture)));
             }
 
-            var gcmRegisterationId = AlleriaApplication.GoogleHelper.GetRegistrationId();
-            RowViews.Add(CreateRow("GCM Registered", string.IsNullOrEmpty(gcmRegisterationId) ? "Not registered" : "Registered"));
+            var gcmRegistrationId = AlleriaApplication.GoogleHelper.GetRegistrationId();
+            RowViews.Add(CreateRow("GCM Registered", string.IsNullOrEmpty(gcmRegistrationId) ? "Not registered" : "Registered"));
             RowViews.Add(CreateRow("GCM Sent To Server", AlleriaApplication.GoogleHelper.IsSentToServer() ? "Yes" : "No"));
 
             int index = 0;

@@ -357,8 +357,8 @@ namespace PellaTra.Activities
                         case ExtraDataControlTypeEnum.ListWithValue:
                             Spinner spinnerList = (Spinner)extraDataItem.PrimaryView;
                             EditText editTextValue = (EditText)extraDataItem.SecondaryView;
-                            TimeXDefList timeXDefListWithValueValue = DbLogic.GetTimeXDefListByText(timeX.TimeXDefId, spinnerList.SelectedItem.ToString());
-                            timeX.TimeXDefListId = timeXDefListWithValueValue.TimeXDefListId;
+                            TimeXDefList timeXDefListWithValue = DbLogic.GetTimeXDefListByText(timeX.TimeXDefId, spinnerList.SelectedItem.ToString());
+                            timeX.TimeXDefListId = timeXDefListWithValue.TimeXDefListId;
                             timeX.DataValue = editTextValue.Text.Trim();
                             break;
                         default:

@@ -107,7 +107,7 @@ namespace PellaTra.Activities
             base.OnPause();
         }
 
-        private void EditTxtPin_EditorAction(object sending, TextView.EditorActionEventArgs e)
+        private void EditTxtPin_EditorAction(object sender, TextView.EditorActionEventArgs e)
         {
             try
             {

@@ -36,7 +36,7 @@ namespace PellaTra.Activities
 
                     // Grab a reference to the ListView
                     var lstSchedules = this.FindViewById<ListView>(Resource.Id.TransSchedule_LstSummary);
-                    var btnNext      = (View) this.FindViewById<Button>(Resource.Id.TransSchedule_BtnNext);
+                    var btnNext      = this.FindViewById<Button>(Resource.Id.TransSchedule_BtnNext);
                     var btnCancel    = this.FindViewById<Button>(Resource.Id.TransSchedule_BtnCancel);
 
                     // Attach adapters and event handlers

@@ -70,7 +70,7 @@ namespace PellaTra.Activities
 
                 var tvHeading        = this.FindViewById<TextView>(Resource.Id.TransSurvey_LblHeading);
                 var tvSummary        = this.FindViewById<TextView>(Resource.Id.TransSurvey_LblSummary);
-                var btnCancel        = (View) this.FindViewById<Button>(Resource.Id.TransSurvey_BtnCancel);
+                var btnCancel        = this.FindViewById<Button>(Resource.Id.TransSurvey_BtnCancel);
 
                 tvHeading.Text       = SharedLogic.ApplySurveyFlavour(Resource.String.TransSurvey_Heading);
                 tvSummary.Text       = SharedLogic.ApplySurveyFlavour(Resource.String.TransSurvey_Summary);
@@ -108,7 +108,7 @@ namespace PellaTra.Activities
                 intent.PutExtra("SiteId",   LoginSite.SiteId);
                 if (TimeId.HasValue)
                     intent.PutExtra(ExtraTimeId, TimeId.Value);
-                StartActivityForResult(intent, 512);
+                StartActivityForResult(intent, (int)AlleriaApplication.StartActivityRequestCodes.Survey);
             }
             catch (Exception ex)
             {
